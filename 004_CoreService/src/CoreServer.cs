@@ -1,0 +1,287 @@
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Text;
+using TcpEx;
+using PelriVel;
+
+namespace CoreService
+{
+    public sealed class CoreServer : ICoreServer, IDisposable
+    {
+        readonly CoreServerConfig _config;
+        readonly ITcpServer<byte[]> _server;
+        readonly HashSet<CoreCmdCode> _skipLogCodes;
+        readonly Dictionary<Predicate<CoreMessage>, Action<CoreMessage>> _routes;
+
+        public event EventHandler<CoreEventArgs> CoreEvent;
+        public ICoreClient Client { get; private set; }
+
+        public IPAddress Address { get; }
+
+        public int Port => _config.Port;
+
+        public IRequestHandler<int, CoreMessage> RequestHandler { get; }
+
+        public CoreServer(
+            ITcpServer<byte[]> tcpServer,
+            IRequestHandler<int, CoreMessage> requestHandler,
+            CoreServerConfig config)
+        {
+            Address = IPAddress.Parse(config.Address);
+            RequestHandler = requestHandler;
+            _config = config;
+            _server = tcpServer;
+            _routes = GetRoutes();
+
+            _skipLogCodes = new HashSet<CoreCmdCode>(config.SkipLogCodes ?? new List<CoreCmdCode>());
+            _server.ConnectEvent += OnClientConnected;
+            _server.DisconnectEvent += OnClientDisconnected;
+            _server.ClientMessageReadEvent += OnReadMessage;
+            _server.UnhandledExceptionEvent += OnTcpServerUnhandledException;
+        }
+
+        void OnTcpServerUnhandledException(object sender, Exception e)
+        {
+            Logger.Error(e, "Core TCP server unhandled exception");
+        }
+
+        void OnClientDisconnected(object sender, ITcpClient<byte[]> e)
+        {
+            CoreEvent?.Invoke(this, GetEventArgs(CoreEventType.Disconnect, null));
+        }
+
+        void OnClientConnected(object sender, ITcpClient<byte[]> tcpClient)
+        {
+            Client = new CoreClient(tcpClient);
+            CoreEvent?.Invoke(this, GetEventArgs(CoreEventType.Connect, null));
+        }
+
+        void OnReadMessage(object sender, byte[] bytes)
+        {
+            // Analytic reports are found by a raw text match on the type field rather than by
+            // parsing, and they bypass message logging and routing entirely.
+            string analyticsKey = $"\"type\":\"{CmdType.Analytic}\"";
+            string jsonString = Encoding.UTF8.GetString(bytes);
+            if (jsonString.Contains(analyticsKey))
+            {
+                var analyticReport = JsonConvert.DeserializeObject<CoreAnalyticReport>(jsonString);
+                CoreEvent?.Invoke(this, GetEventArgs(CoreEventType.AnalyticReport, null, analyticReport));
+                return;
+            }
+            if (_config.LogCoreMessages)
+            {
+                // Braces are doubled so the JSON is not read as format placeholders by the logger.
+                string logMessage = jsonString.Replace("{", "{{").Replace("}", "}}");
+                Logger.Debug("<< " + logMessage);
+            }
+
+            var message = JsonConvert.DeserializeObject<CoreMessage>(jsonString);
+            // The code is captured before the legacy rewrite; the rewrite keeps the same code, so
+            // the skip-log check is unaffected.
+            var code = message.Code;
+            UpdateLegacyLogUpdateMessage(ref message);
+            if (!_skipLogCodes.Contains(code))
+            {
+                // Empty or long values (over 200 characters) are logged without the value to keep
+                // log lines short.
+                if (string.IsNullOrEmpty(message.Value) || message.Value.Length > 200)
+                {
+                    Logger.Debug("Core read {0}: {1}", message.Type, code);
+                }
+                else if (code == CoreCmdCode.GetGameName)
+                {
+                    Logger.Debug("Core read {0}: {1} {2}, value: {3}", message.Type, code, message.Text, message.Value);
+                }
+                else
+                {
+                    Logger.Debug("Core read {0}: {1}, value: {2}", message.Type, code, message.Value);
+                }
+            }
+
+            // Only the first matching route runs, so entry order matters; this depends on the
+            // dictionary enumerating in insertion order, which holds only while no entry is
+            // removed.
+            foreach (var route in _routes)
+            {
+                var predicate = route.Key;
+                var action = route.Value;
+
+                if (predicate(message))
+                {
+                    action(message);
+                    break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// A log message whose value is "0" carries its payload in Text; it is rebuilt with the
+        /// standard command text and that payload moved into Value.
+        /// </summary>
+        static void UpdateLegacyLogUpdateMessage(ref CoreMessage message)
+        {
+            if (message.Code != CoreCmdCode.Log)
+                return;
+            if (message.Value != "0")
+                return;
+
+            var v = message.Text;
+            message = new CoreMessage(message.Type, message.Code, CoreUtils.GetCmdText(message.Code), message.Date, v);
+        }
+
+        /// <summary>
+        /// Spin, spin-result and free-game routes sit before the facade route because it matches
+        /// every request, every fail and most responses. A Start response falls past it to
+        /// GameStarted; the catch-all must stay last.
+        /// </summary>
+        Dictionary<Predicate<CoreMessage>, Action<CoreMessage>> GetRoutes()
+        {
+            return new Dictionary<Predicate<CoreMessage>, Action<CoreMessage>>
+            {
+                {
+                    SpinRequestMessage,
+                    GetHandler(CoreEventType.SpinRequest, CoreEventType.GameProcessing)
+                },
+                {
+                    m => m.Code == CoreCmdCode.SpinResultWithoutAnimationData || m.Code == CoreCmdCode.SpinResultWithAnimationData,
+                    GetHandler(CoreEventType.SpinResult)
+                },
+                {
+                    m => m.Code == CoreCmdCode.FreeGameStart,
+                    GetHandler(CoreEventType.GlobalFreeGameStarted, CoreEventType.GameProcessing)
+                },
+                {
+                    HandleFacadeMessage,
+                    GetHandler(CoreEventType.GameProcessing)
+                },
+                {
+                    m => m.Type == CmdType.Response && m.Code == CoreCmdCode.Start,
+                    GetHandler(CoreEventType.GameStarted)
+                },
+                {
+                	m => m.Code == CoreCmdCode.UnidentifiedError,
+                	GetHandler(CoreEventType.UnidentifiedError)
+                },
+                {
+                	m => m.Code == CoreCmdCode.UnrecoverableError,
+                	GetHandler(CoreEventType.UnrecoverableError)
+                },
+                {
+                	m => m.Code == CoreCmdCode.UnsolvedError,
+                	GetHandler(CoreEventType.UnsolvedError)
+                },
+                {
+                	m => m.Code == CoreCmdCode.GetIdleCapacity,
+                    GetHandler(CoreEventType.SetNne)
+                },
+                {
+                    m => m.Code == CoreCmdCode.GetGameName,
+                    m =>
+                    {
+                        try
+                        {
+                            // The game-name response is keyed by the player command code parsed
+                            // from Text, not by the core code; a name missing from NameCodeMap
+                            // throws and is only logged.
+                            var code = GetCommandCode(m);
+                            RequestHandler.HandleResponse(code, m);
+                        }
+                        catch (Exception e)
+                        {
+                            // This repeats the lookup that may just have thrown, so an exception
+                            // raised here escapes the handler.
+                            var code = GetCommandCode(m);
+                            Logger.Warn($"Exception during handling response from Core, code: {code}, error: {e.Message}");
+                        }
+                    }
+                },
+                {
+                    m => true,
+                    m =>
+                    {
+                        try
+                        {
+                            // Other messages are keyed by the numeric core command code.
+                            RequestHandler.HandleResponse((int)m.Code, m);
+                        }
+                        catch (Exception e)
+                        {
+                            Logger.Warn($"Exception during handling response from Core, code: {m.Code}, error: {e.Message}");
+                        }
+                    }
+                }
+            };
+        }
+
+        static CoreEventArgs GetEventArgs(CoreEventType eventType,
+                                          CoreMessage message,
+                                          CoreAnalyticReport report = null)
+        {
+            return new CoreEventArgs(eventType, message, report);
+        }
+
+        public void Start()
+        {
+            // The address is parsed again from config rather than reusing Address; both come from
+            // the same string.
+            _server.Start(IPAddress.Parse(_config.Address), _config.Port);
+        }
+
+        public void Stop()
+        {
+            _server.Stop();
+        }
+        public void Dispose()
+        {
+            _server.Dispose();
+        }
+
+        Action<CoreMessage> GetHandler(CoreEventType eventType)
+        {
+            return message =>
+            {
+                CoreEvent?.Invoke(this, GetEventArgs(eventType, message));
+            };
+        }
+
+        /// <summary>
+        /// Each listed event is raised in order with the same message, for example SpinRequest then
+        /// GameProcessing.
+        /// </summary>
+        Action<CoreMessage> GetHandler(params CoreEventType[] eventTypes)
+        {
+            return message =>
+            {
+                foreach (var eventType in eventTypes)
+                {
+                    CoreEvent?.Invoke(this, GetEventArgs(eventType, message));
+                }
+            };
+        }
+
+        internal static int GetCommandCode(CoreMessage message)
+        {
+            string name = PlayerCommand.GetCommandName(message.Text);
+            return PlayerCommand.NameCodeMap[name];
+        }
+
+        internal static bool HandleFacadeMessage(CoreMessage message)
+        {
+            // A Start response is excluded so that it reaches the GameStarted route.
+            var facadeResponseMessage = message.Type == CmdType.Response && message.Code != CoreCmdCode.Start;
+            return message.Type == CmdType.Request || message.Type == CmdType.Fail || facadeResponseMessage;
+        }
+
+        internal static bool SpinRequestMessage(CoreMessage message)
+        {
+            return message.Type == CmdType.Request &&
+                   (message.Code == CoreCmdCode.NewGame ||
+                    message.Code == CoreCmdCode.Continue ||
+                    message.Code == CoreCmdCode.FreeGame ||
+                    message.Code == CoreCmdCode.Gamble ||
+                    message.Code == CoreCmdCode.AutoStart);
+        }
+    }
+}

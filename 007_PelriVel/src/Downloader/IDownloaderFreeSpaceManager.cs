@@ -1,0 +1,10 @@
+namespace PelriVel.Downloader
+{
+    public interface IDownloaderFreeSpaceManager
+    {
+        /// <summary>
+        /// Checked against the given download path.
+        /// </summary>
+        bool ShouldShrinkChunkDatabase(string downloadPath);
+    }
+}

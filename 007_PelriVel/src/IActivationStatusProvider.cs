@@ -1,0 +1,10 @@
+namespace PelriVel
+{
+    public interface IActivationStatusProvider
+    {
+        /// <summary>
+        /// Returns Ok or Error only.
+        /// </summary>
+        DeviceActivationStatus GetActivationStatus();
+    }
+}

@@ -1,0 +1,7 @@
+namespace PelriVel
+{
+    public interface ICoreStatusProvider
+    {
+        bool IsCoreConnected { get; }
+    }
+}

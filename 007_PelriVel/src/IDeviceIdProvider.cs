@@ -1,0 +1,7 @@
+namespace PelriVel
+{
+    public interface IDeviceIdProvider
+    {
+        string DeviceId { get; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace PelriVel
+{
+	public interface IDeviceModelProvider
+	{
+        /// <summary>
+        /// Reports the hardware model of the device.
+        /// </summary>
+        DeviceModel DeviceModel { get; }
+
+    }
+}

@@ -1,0 +1,10 @@
+namespace PelriVel
+{
+    public interface IEmailProvider
+    {
+        /// <summary>
+        /// The account email linked to the device.
+        /// </summary>
+        string Email { get; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace PelriVel
+{
+    public interface ILocalConfigProvider
+    {
+        IDorreNexLocalConfig Config { get; }
+        /// <summary>
+        /// Persists the current Config.
+        /// </summary>
+        void Save();
+    }
+}

@@ -1,0 +1,10 @@
+namespace PelriVel
+{
+    public interface IMediaKind
+    {
+        /// <summary>
+        /// Holds the code of a media kind.
+        /// </summary>
+        int Code { get; }
+    }
+}

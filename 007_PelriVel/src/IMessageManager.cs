@@ -1,0 +1,7 @@
+namespace PelriVel
+{
+    public interface IMessageManager
+    {
+        string GetMessage(string collectionName, object key);
+    }
+}

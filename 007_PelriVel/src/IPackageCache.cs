@@ -1,0 +1,17 @@
+namespace PelriVel
+{
+    public interface IPackageCache : ICache
+    {
+        /// <summary>
+        /// Entries are looked up by package name.
+        /// </summary>
+        PackageCacheItem Get(string packageName);
+
+        /// <summary>
+        /// Adds a package by its file path.
+        /// </summary>
+        void Add(string path);
+        
+        void Remove(string packageName);
+    }
+}

@@ -1,0 +1,12 @@
+namespace PelriVel
+{
+    public interface IPlaylistItem
+    {
+        PlaylistInfo Info { get; }
+
+        /// <summary>
+        /// The entries of the playlist.
+        /// </summary>
+        IPlaylist Playlist { get; }
+    }
+}

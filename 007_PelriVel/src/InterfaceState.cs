@@ -1,0 +1,14 @@
+namespace PelriVel
+{
+    public enum InterfaceState
+    {
+        /// <summary>
+        /// Configuring is the state between NotConfigured and Configured.
+        /// </summary>
+        NotConfigured,
+
+        Configured,
+
+        Configuring
+    }
+}

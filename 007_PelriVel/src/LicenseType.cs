@@ -1,0 +1,14 @@
+namespace PelriVel
+{
+    public enum LicenseType
+    {
+        /// <summary>
+        /// Kinds of license.
+        /// </summary>
+        Demo,
+
+        Time,
+
+        Sync
+    }
+}

@@ -1,0 +1,7 @@
+namespace PelriVel.Platform
+{
+    public interface IHeaderGenerator
+    {
+        (string, string)[] GenerateHeaders(string contentType = "application/json");
+    }
+}

@@ -1,0 +1,7 @@
+namespace PelriVel.Platform
+{
+    public interface IPlatformSettingsParser
+    {
+        DeviceSettings Parse(PlatformDeviceSettings settings);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace PelriVel.Services
+{
+    public interface IInitializable
+    {
+        Task Initialize();
+    }
+}

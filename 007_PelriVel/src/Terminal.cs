@@ -1,0 +1,44 @@
+using System.Diagnostics;
+using System.Threading.Tasks;
+
+namespace PelriVel
+{
+    public class Terminal : ITerminal
+    {
+        public ExecuteResult Execute(string command)
+        {
+            using(var process = CreateBashProcess(command))
+            {
+                process.Start();
+                // Output is read to the end before waiting, so a full pipe cannot block the child.
+                var result = process.StandardOutput.ReadToEnd().Trim();
+                process.WaitForExit();
+                return new ExecuteResult(result, process.ExitCode);
+            }
+        }
+
+        public async Task<ExecuteResult> ExecuteAsync(string command)
+        {
+            using (var process = CreateBashProcess(command))
+            {
+                process.Start();
+                var result = await process.StandardOutput.ReadToEndAsync().ConfigureAwait(false);
+                process.WaitForExit();
+                return new ExecuteResult(result.Trim(), process.ExitCode);
+            }
+        }
+
+        private static Process CreateBashProcess(string command, bool enableRaisingEvents = false) => new Process
+        {
+            StartInfo = new ProcessStartInfo
+            {
+                FileName = "/bin/bash",
+                Arguments = $"-c '{command}'",
+                RedirectStandardOutput = true,
+                UseShellExecute = false,
+                CreateNoWindow = true
+            },
+            EnableRaisingEvents = enableRaisingEvents
+        };
+    }
+}

@@ -1,0 +1,10 @@
+namespace PelriVel.Webpage
+{
+    public interface IRsaKeyGenerator
+    {
+        /// <summary>
+        /// Key size in bits.
+        /// </summary>
+        void GenerateKeys(int keySize);
+    }
+}

@@ -1,0 +1,10 @@
+namespace PelriVel.Webpage
+{
+    public interface IWallSyncStatusProvider
+    {
+        /// <summary>
+        /// Whether the wall is in sync.
+        /// </summary>
+        bool IsWallSynced();
+    }
+}

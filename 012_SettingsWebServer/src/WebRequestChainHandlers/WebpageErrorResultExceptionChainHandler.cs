@@ -1,0 +1,31 @@
+using System.Net;
+using PelriVel;
+using PelriVel.Webpage;
+
+namespace SettingsWebServer.WebRequestChainHandlers
+{
+    public sealed class WebpageErrorResultExceptionChainHandler : BaseWebpageErrorChainHandler<ErrorResultException>
+    {
+        public WebpageErrorResultExceptionChainHandler(EncodeResponseChainHandler encodeResponseChainHandler) : base(
+            encodeResponseChainHandler, false)
+        {
+        }
+
+        public override string GetErrorMessage(ErrorResultException exception) =>
+            $"Error code: {exception.Error.Code}, message: {exception.Error.Message}";
+
+        public override HttpStatusCode GetStatusCode(ErrorResultException exception)
+        {
+            var statusCode = exception.Error.Code == 1003 ?
+                (HttpStatusCode)199 : HttpStatusCode.InternalServerError;
+
+            return statusCode;
+        }
+
+        public override ProblemType GetProblemType(ErrorResultException exception)
+        {
+            var problemType = exception.Error.Code == 1003 ? ProblemType.AuthError : ProblemType.InternalError;
+            return problemType;
+        }
+    }
+}
