@@ -29,7 +29,7 @@ namespace TcpEx
         /// <inheritdoc />
         public async Task<byte[]> ReadAsync(NetworkStreamEx networkStream)
     {
-            var readBytes = await networkStream.ReadAsync(_prefixReadBuffer, 0, _prefixReadBuffer.Length).ConfigureAwait(false);
+            var readBytes = await networkStream.BaseStream.ReadExactBytesCountAsync(_prefixReadBuffer).ConfigureAwait(false);
             if (readBytes == 0)
             {
                 return null;
