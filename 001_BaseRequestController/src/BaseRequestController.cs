@@ -111,7 +111,7 @@ namespace BaseRequestController
         public async Task<HttpStatusCode> SetDiagnosticScreenActive(bool isActive, IEnumerable<string> deviceSerialNumbers = null)
         {
             var result = await MediaPlayer.ToggleDiagnosticScreen(isActive, deviceSerialNumbers).ConfigureAwait(false);
-            if (result == CoreCmdResult.Success)
+            if (result == CoreCmdResult.Ok)
             {
                 return HttpStatusCode.OK;
             }
@@ -162,19 +162,19 @@ namespace BaseRequestController
                 // long, then non-ASCII, then password rules, then EAP options.
                 if (string.IsNullOrEmpty(ssid))
                 {
-                    return AddNetworkResult.Error(GetMessage(AddNetworkStatus.SSIDNameIsMissing));
+                    return AddNetworkResult.Error(GetMessage(AddNetworkStatus.EmptyName));
                 }
                 // A name longer than 32 characters is rejected. Because only ASCII passes the next
                 // check, this also caps it at 32 bytes.
                 if (ssid.Length > 32)
                 {
-                    return AddNetworkResult.Error(GetMessage(AddNetworkStatus.SSIDNameIsTooLong));
+                    return AddNetworkResult.Error(GetMessage(AddNetworkStatus.TooLongName));
                 }
                 // Every character must be in the 0–127 range.
                 bool nameHasNotOnlyLatin = ssid.Any(c => c > 127);
                 if (nameHasNotOnlyLatin)
                 {
-                    return AddNetworkResult.Error(GetMessage(AddNetworkStatus.SSIDNameContainsNotOnlyLatin));
+                    return AddNetworkResult.Error(GetMessage(AddNetworkStatus.IncorrectName));
                 }
                 // Every secured type needs a password, EAP included. Format is checked only for
                 // WPA and WEP.
@@ -182,34 +182,34 @@ namespace BaseRequestController
                 {
                     if (string.IsNullOrEmpty(password))
                     {
-                        return AddNetworkResult.Error(GetMessage(AddNetworkStatus.SSIDPasswordIsMissing));
+                        return AddNetworkResult.Error(GetMessage(AddNetworkStatus.EmptyPassword));
                     }
-                    else if (security == WifiSecurityType.WPA &&
+                    else if (security == WifiSecurityType.Wpa2 &&
                              !Wpa2NetworkConfig.IsCorrectPassword(password))
                     {
-                        return AddNetworkResult.Error(GetMessage(AddNetworkStatus.SSIDPassword_WPANotCorrect));
+                        return AddNetworkResult.Error(GetMessage(AddNetworkStatus.TooShortWpa2Password));
                     }
-                    else if (security == WifiSecurityType.WEP &&
+                    else if (security == WifiSecurityType.Wep &&
                              !WepNetworkConfig.IsCorrectPassword(password))
                     {
-                        return AddNetworkResult.Error(GetMessage(AddNetworkStatus.SSIDPassword_WEPNotCorrect));
+                        return AddNetworkResult.Error(GetMessage(AddNetworkStatus.IncorrectWepPassword));
                     }
                 }
-                if (security == WifiSecurityType.EAP && eapOptions == null)
+                if (security == WifiSecurityType.Eap && eapOptions == null)
                 {
-                    return AddNetworkResult.Error(GetMessage(AddNetworkStatus.NoEapOptions));
+                    return AddNetworkResult.Error(GetMessage(AddNetworkStatus.IncorrectEapSettings));
                 }
                 // Looked up before adding, because after AddNetwork the network would always be
-                // found. A new network gets message part 1, and re-adding an existing one gets
-                // part 2.
+                // found. A new network gets the AddNetwork message, and re-adding an existing one
+                // gets UpdateNetwork.
                 var shouldSendMessageSuccessAdd = WifiManager.GetSavedNetwork(ssid) == null;
                 var newNetwork = NetworkConfig.Create(ssid, password, security, hidden, eapOptions);
                 WifiManager.AddNetwork(newNetwork);
                 if (shouldSendMessageSuccessAdd)
                 {
-                    return AddNetworkResult.Success(GetMessage(AddNetworkStatus.SuccessAddMessagePart1), ssid);
+                    return AddNetworkResult.Success(GetMessage(AddNetworkStatus.AddNetwork), ssid);
                 }
-                return AddNetworkResult.Success(GetMessage(AddNetworkStatus.SuccessAddMessagePart2), ssid);
+                return AddNetworkResult.Success(GetMessage(AddNetworkStatus.UpdateNetwork), ssid);
             }
             catch (Exception ex)
             {

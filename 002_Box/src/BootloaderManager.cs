@@ -146,20 +146,20 @@ namespace Box
             {
                 StartBootloadStatus startStatus = await CoreService.WriteBootloader(path, deviceSerialNumber).ConfigureAwait(false);
 
-                // A busy core is recorded as AlreadyStarted with zero progress, and the task is
+                // A busy core is recorded as CoreBusy with zero progress, and the task is
                 // not retried.
-                if (startStatus == StartBootloadStatus.AlreadyStarted)
+                if (startStatus == StartBootloadStatus.Busy)
                 {
                     Logger.Info("Can't write bootloader because core is busy");
-                    UpdateStatus(deviceSerialNumber, new WriteBootloaderStatus(BootloaderStatus.AlreadyStarted, 0));
-                    return BootloaderStatus.AlreadyStarted;
+                    UpdateStatus(deviceSerialNumber, new WriteBootloaderStatus(BootloaderStatus.CoreBusy, 0));
+                    return BootloaderStatus.CoreBusy;
                 }
 
                 if (startStatus == StartBootloadStatus.Error)
                 {
                     Logger.Info("Write bootloader error");
-                    UpdateStatus(deviceSerialNumber, new WriteBootloaderStatus(BootloaderStatus.Error, 0));
-                    return BootloaderStatus.Error;
+                    UpdateStatus(deviceSerialNumber, new WriteBootloaderStatus(BootloaderStatus.UnknownError, 0));
+                    return BootloaderStatus.UnknownError;
                 }
 
                 await Task.Delay(RequestInterval).ConfigureAwait(false);
@@ -168,14 +168,14 @@ namespace Box
                 // A missing status ends this device's write without recording a result.
                 if (status == null)
                 {
-                    return BootloaderStatus.Error;
+                    return BootloaderStatus.UnknownError;
                 }
 
                 UpdateStatus(deviceSerialNumber, status);
 
-                // Polls until the core reports a state other than IsStarted. Each round measures
+                // Polls until the core reports a state other than Running. Each round measures
                 // the progress gained over one interval.
-                while (status.Status == BootloaderStatus.IsStarted)
+                while (status.Status == BootloaderStatus.Running)
                 {
                     DateTime startTime = DateTime.UtcNow;
                     float startProgress = status.Progress;
@@ -185,7 +185,7 @@ namespace Box
 
                     if (status == null)
                     {
-                        return BootloaderStatus.Error;
+                        return BootloaderStatus.UnknownError;
                     }
 
                     TimeSpan deltaTime = DateTime.UtcNow - startTime;
@@ -201,8 +201,8 @@ namespace Box
                 Logger.Info(ex, "Write bootloader error");
                 // An exception is stored with progress 1, unlike the start failures above, which
                 // are stored with 0.
-                UpdateStatus(deviceSerialNumber, new WriteBootloaderStatus(BootloaderStatus.Error, 1));
-                return BootloaderStatus.Error;
+                UpdateStatus(deviceSerialNumber, new WriteBootloaderStatus(BootloaderStatus.UnknownError, 1));
+                return BootloaderStatus.UnknownError;
             }
         }
 

@@ -56,16 +56,16 @@ namespace Box
 
                 // A remote-activated device with the same email is not activated again. It plays
                 // the success media but reports Bad.
-                if ((DeviceInfoProvider.GetActivationStatus() == DeviceActivationStatus.Remote) && (_localConfig.Email == config.Email))
+                if ((DeviceInfoProvider.GetActivationStatus() == DeviceActivationStatus.Ok) && (_localConfig.Email == config.Email))
                 {
                     Logger.Info("Skip wall activation, because device is already activated with the same email");
-                    MediaPlayer.PlayServiceMedia(CoreServiceMediaType.DeviceOnlineSuccess, SuccessMediaKind.Activation);
+                    MediaPlayer.PlayServiceMedia(CoreServiceMediaType.Success, SuccessMediaKind.Activation);
                     return new ActivationResponse(ActivationResult.Bad, "Device is already activated with the same email");
                 }
 
                 Logger.Info("Start wall activation");
 
-                MediaPlayer.PlayServiceMedia(CoreServiceMediaType.DeviceOnlineWait, WaitMediaKind.Activation);
+                MediaPlayer.PlayServiceMedia(CoreServiceMediaType.WaitingScreen, WaitMediaKind.Activation);
                 // Saves the Wi-Fi configuration first, so the finally block can restore it on
                 // every path, including success.
                 WifiManager.BackupConfig(TempWifiConfigPath);
@@ -79,7 +79,7 @@ namespace Box
                     Logger.Info("Try to activate without connection to masterbox hotspot");
                     var res = await DeviceActivator.ActivateDevice(config.Email, platformConnectTimeout).ConfigureAwait(false);
 
-                    if (res.Result == ActivationResult.Good)
+                    if (res.Result == ActivationResult.Ok)
                     {
                         Logger.Info($"Wall activation result: {res.Result}");
                         return res;
@@ -98,7 +98,7 @@ namespace Box
             catch (Exception ex)
             {
                 Logger.Error($"Wall activation error: {ex.Message} {ex.StackTrace}");
-                MediaPlayer.PlayServiceMedia(CoreServiceMediaType.ActDeviceOnlineError, ErrorMediaKind.Activation);
+                MediaPlayer.PlayServiceMedia(CoreServiceMediaType.UnknownError, ErrorMediaKind.Activation);
                 return new ActivationResponse(ActivationResult.DbFailed, ex.Message);
             }
             finally

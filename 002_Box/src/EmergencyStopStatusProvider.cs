@@ -1,6 +1,5 @@
 using PelriVel;
 using PelriVel.Box;
-using PelriVel.Weighing;
 
 namespace Box
 {

@@ -6,7 +6,7 @@ namespace Box
 {
     public class FakeLedService : ILedService, IInitializable
     {
-        public LedState LedState => LedState.On;
+        public LedState LedState => LedState.Default;
 
         public Task Initialize() => Task.CompletedTask;
 

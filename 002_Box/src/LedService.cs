@@ -30,9 +30,9 @@ namespace Box
         public IConnectionStateService ConnectionStateService { get;  }
         public IPlatformService PlatformService { get; }
 
-        public LedState LedState { get; private set; } = LedState.Normal;
+        public LedState LedState { get; private set; } = LedState.Default;
 
-        private NetworkConnectionState _previousState = NetworkConnectionState.Connected;
+        private NetworkConnectionState _previousState = NetworkConnectionState.Ok;
 
         public LedService(Led hotspotLed, Led internetLed, Led platformLed, Led errorLed, IWifiManager wifiManager, IWallManager wallManager, IPlatformService platformService, IDeviceModeManager deviceModeManager, IConnectionStateService connectionStateService, LedServiceConfig config)
             : base(nameof(LedService), config.IterationInterval)
@@ -63,12 +63,12 @@ namespace Box
         {
             // Returning here keeps the periodic pass from overwriting the animation frames; the
             // animation calls this method itself when it finishes.
-            if (LedState is LedState.ResetAnimationPlaying or LedState.DanceAnimationPlaying)
+            if (LedState is LedState.Reset or LedState.Dance)
             {
                 return;
             }
 
-            if (LedState == LedState.Normal)
+            if (LedState == LedState.Default)
             {
                 WallStatus? wallStatus = WallManager.CachedWallStatus;
 
@@ -78,7 +78,7 @@ namespace Box
                 VisualizeHotspot(WifiManager.Mode, !WifiManager.IsChangingMode);
                 await VisualizeNetwork().ConfigureAwait(false);
             }
-            else if (LedState == LedState.IrPairing)
+            else if (LedState == LedState.IrControlPairing)
             {
                 // IR pairing is shown by a pulsing error light with the other lights off.
                 ErrorLed.SetMode(LedMode.Pulse);
@@ -107,7 +107,7 @@ namespace Box
             {
                 HotspotLed.SetMode(LedMode.Pulse);
             }
-            else if (mode == WifiMode.Adhoc)
+            else if (mode == WifiMode.Hotspot)
             {
                 HotspotLed.SetMode(LedMode.On);
             }
@@ -121,14 +121,14 @@ namespace Box
 
         public void StartIrControlPairingMode()
         {
-            LedState = LedState.IrPairing;
+            LedState = LedState.IrControlPairing;
             // Applies the pairing pattern at once instead of waiting for the next periodic pass.
             Task.Run(RunMethod);
         }
 
         public void StopIrControlPairingMode()
         {
-            LedState = LedState.Normal;
+            LedState = LedState.Default;
             Task.Run(RunMethod);
         }
 
@@ -144,7 +144,7 @@ namespace Box
 
             try
             {
-                LedState = LedState.ResetAnimationPlaying;
+                LedState = LedState.Reset;
                 SetModeForAllLeds(LedMode.On);
                 await Task.Delay(TimeSpan.FromSeconds(1)).ConfigureAwait(false);
                 SetModeForAllLeds(LedMode.Off);
@@ -204,7 +204,7 @@ namespace Box
 
             try
             {
-                LedState = LedState.DanceAnimationPlaying;
+                LedState = LedState.Dance;
 
                 foreach (var step in steps)
                 {
@@ -229,8 +229,8 @@ namespace Box
             // connection state says; for example, a response 39 s old takes this path.
             if (lastResponseInfo != null && lastResponseInfo.PlatformAccessible && Utilities.UtcTime - lastResponseInfo.Time < platformAccessibleTimeout)
             {
-                _previousState = NetworkConnectionState.Connected;
-                Visualize(NetworkConnectionState.Connected, true);
+                _previousState = NetworkConnectionState.Ok;
+                Visualize(NetworkConnectionState.Ok, true);
                 return;
             }
 
@@ -243,9 +243,9 @@ namespace Box
 
             NetworkConnectionState state = ConnectionStateService.CachedConnectionState;
 
-            if (state == NetworkConnectionState.Connected)
+            if (state == NetworkConnectionState.Ok)
             {
-                Visualize(NetworkConnectionState.Connected, true);
+                Visualize(NetworkConnectionState.Ok, true);
             }
             else
             {
@@ -264,7 +264,7 @@ namespace Box
         /// </summary>
         private void VisualizeError(WallStatus? status, bool alarmStatus)
         {
-            if (LedState != LedState.Normal)
+            if (LedState != LedState.Default)
             {
                 return;
             }
@@ -292,22 +292,22 @@ namespace Box
 
             switch (state)
             {
-                case NetworkConnectionState.Connected:
+                case NetworkConnectionState.Ok:
                     InternetLed.SetMode(LedMode.Off);
                     PlatformLed.SetMode(LedMode.Off);
                     break;
 
-                case NetworkConnectionState.ConnectedSsid:
+                case NetworkConnectionState.NoInternet:
                     InternetLed.SetMode(isFinalMode);
                     PlatformLed.SetMode(LedMode.Off);
                     break;
 
-                case NetworkConnectionState.ConnectedInternet:
+                case NetworkConnectionState.NoNetwork:
                     InternetLed.SetMode(isFinalMode);
                     PlatformLed.SetMode(LedMode.Off);
                     break;
 
-                case NetworkConnectionState.ConnectedPlatform:
+                case NetworkConnectionState.NoPlatform:
                     InternetLed.SetMode(LedMode.Off);
                     PlatformLed.SetMode(isFinalMode);
                     break;

@@ -44,6 +44,10 @@ namespace Box
             }
         }
 
+        public DateTime GetLocalTime() => UtcDateTimeToLocal(Utilities.UtcTime.UtcDateTime);
+
+        public DateTime UtcDateTimeToLocal(DateTime utcDateTime) => TimeZoneInfo.ConvertTimeFromUtc(utcDateTime, LocalTimeZone.ValueOr(TimeZoneInfo.Utc));
+
         public string GetTimeZoneDisplayName(TimeZoneInfo timeZone)
         {
             string sign = timeZone.BaseUtcOffset < TimeSpan.Zero ? "-" : "+";
@@ -57,7 +61,7 @@ namespace Box
             CoreCmdResult coreResult = await CoreService.SetTimeZone(timeZone.Id).ConfigureAwait(false);
 
             // The cached zone and the event change only when the core command succeeds.
-            if (coreResult == CoreCmdResult.Success)
+            if (coreResult == CoreCmdResult.Ok)
             {
                 LocalTimeZone = Result.Ok(timeZone);
                 TimeZoneChanged?.Invoke(this, timeZone);

@@ -119,7 +119,7 @@ namespace Box
         private void SendEmergencyStopLogIfNeeded(WallStatus wallStatus)
         {
             // Only the set of serials matters here; the comparison below ignores order.
-            System.Collections.Immutable.ImmutableHashSet<string> currentEmergencyStoppedDevices = wallStatus.DeviceStatuses.Where((s) => s.PicErrors.Contains(CorePicStatusCode.EmergencyStop)).Select((s) => s.SerialNumber).OrderBy(s => s).ToImmutableHashSet();
+            System.Collections.Immutable.ImmutableHashSet<string> currentEmergencyStoppedDevices = wallStatus.DeviceStatuses.Where((s) => s.PicErrors.Contains(CorePicStatusCode.AlarmError)).Select((s) => s.SerialNumber).OrderBy(s => s).ToImmutableHashSet();
 
             // Repeating the same set of stopped devices logs nothing, so a stop is logged once per
             // change, not once per poll.
@@ -141,7 +141,7 @@ namespace Box
             PelriVel.Platform.EmergencyStopLog emergencyStopLog = new PelriVel.Platform.EmergencyStopLog(emergencyStoppedDeviceLog);
 
             string logData = Utilities.SerializeJson(emergencyStopLog);
-            this.LogManager.Add(Utilities.GetCoreLogMessage(CoreCmdCode.EmergencyStop, logData));
+            this.LogManager.Add(Utilities.GetCoreLogMessage(CoreCmdCode.ErrorAlarmStop, logData));
         }
 
         public async Task<CoreCmdResult> SetWallConfiguration(WallConfiguration newWallConfig)
@@ -149,11 +149,11 @@ namespace Box
             // An unchanged config returns success with no call to the core.
             if (object.Equals(this.WallConfig, newWallConfig))
             {
-                return CoreCmdResult.Success;
+                return CoreCmdResult.Ok;
             }
 
             CoreCmdResult result = await this.CoreService.SetWallConfiguration(newWallConfig).ConfigureAwait(false);
-            if (result == CoreCmdResult.Success)
+            if (result == CoreCmdResult.Ok)
             {
                 // The cached config changes only when the core accepts it, so a failed call leaves
                 // the old value.
@@ -205,7 +205,7 @@ namespace Box
             CoreCmdResult cmdResult = await this.CoreService.SetDevicePower(isPowerOn, deviceList.CoreDeviceList).ConfigureAwait(false);
             // Saved power state and the last power action change only on success; on failure the
             // exception below is thrown after nothing is saved.
-            if (cmdResult == CoreCmdResult.Success)
+            if (cmdResult == CoreCmdResult.Ok)
             {
                 _devicePowerState.SetDeviceState(isPowerOn, deviceList.SaveDeviceList);
                 LastPowerAction = new PowerAction(isPowerOn, Utilities.UtcTime);
@@ -216,7 +216,7 @@ namespace Box
 
         private void HandleCoreCmdResult(CoreCmdResult result)
         {
-            if (result != CoreCmdResult.Success)
+            if (result != CoreCmdResult.Ok)
             {
                 throw new CoreException($"Core command result: {result}");
             }
@@ -228,7 +228,7 @@ namespace Box
         /// </summary>
         private bool IsSoloWithSerialNumbers(IEnumerable<string> deviceSerialNumbers)
         {
-            if (this.DeviceType == DeviceType.Combine)
+            if (this.DeviceType == DeviceType.Box)
             {
                 return false;
             }

@@ -47,14 +47,14 @@ namespace CoreService
             if (!BrightnessLevels.Any(l => l.Value == value))
             {
                 Logger.Info("Set brightness error, brightness is not from brightness-level list");
-                return CoreCmdResult.ArgsError;
+                return CoreCmdResult.InvalidArgument;
             }
 
             Logger.Info($"Set brightness: {value}");
             var result = await CoreService.SetBrightness(value).ConfigureAwait(false);
             // Local state changes only after the core reports success, so a failed command leaves
             // the previous brightness or colour settings in place.
-            if (result == CoreCmdResult.Success)
+            if (result == CoreCmdResult.Ok)
             {
                 Brightness = value;
                 ColorSettings = null;
@@ -65,7 +65,7 @@ namespace CoreService
         public async Task<CoreCmdResult> SetColorSettings(ColorSettings settings)
         {
             var result = await CoreService.SetColorSettings(settings).ConfigureAwait(false);
-            if (result == CoreCmdResult.Success)
+            if (result == CoreCmdResult.Ok)
             {
                 ColorSettings = settings;
                 Brightness = BrightnessDisabledValue;

@@ -49,25 +49,25 @@ namespace CoreService
 
         void OnClientDisconnected(object sender, ITcpClient<byte[]> e)
         {
-            CoreEvent?.Invoke(this, GetEventArgs(CoreEventType.Disconnect, null));
+            CoreEvent?.Invoke(this, GetEventArgs(CoreEventType.ClientDisconnected, null));
         }
 
         void OnClientConnected(object sender, ITcpClient<byte[]> tcpClient)
         {
             Client = new CoreClient(tcpClient);
-            CoreEvent?.Invoke(this, GetEventArgs(CoreEventType.Connect, null));
+            CoreEvent?.Invoke(this, GetEventArgs(CoreEventType.ClientConnected, null));
         }
 
         void OnReadMessage(object sender, byte[] bytes)
         {
             // Analytic reports are found by a raw text match on the type field rather than by
             // parsing, and they bypass message logging and routing entirely.
-            string analyticsKey = $"\"type\":\"{CmdType.Analytic}\"";
+            string analyticsKey = $"\"type\":\"{CmdType.mediaViewV2}\"";
             string jsonString = Encoding.UTF8.GetString(bytes);
             if (jsonString.Contains(analyticsKey))
             {
                 var analyticReport = JsonConvert.DeserializeObject<CoreAnalyticReport>(jsonString);
-                CoreEvent?.Invoke(this, GetEventArgs(CoreEventType.AnalyticReport, null, analyticReport));
+                CoreEvent?.Invoke(this, GetEventArgs(CoreEventType.Analytic, null, analyticReport));
                 return;
             }
             if (_config.LogCoreMessages)
@@ -90,7 +90,7 @@ namespace CoreService
                 {
                     Logger.Debug("Core read {0}: {1}", message.Type, code);
                 }
-                else if (code == CoreCmdCode.GetGameName)
+                else if (code == CoreCmdCode.SendPlayerCommand)
                 {
                     Logger.Debug("Core read {0}: {1} {2}, value: {3}", message.Type, code, message.Text, message.Value);
                 }
@@ -122,7 +122,7 @@ namespace CoreService
         /// </summary>
         static void UpdateLegacyLogUpdateMessage(ref CoreMessage message)
         {
-            if (message.Code != CoreCmdCode.Log)
+            if (message.Code != CoreCmdCode.FailLog)
                 return;
             if (message.Value != "0")
                 return;
@@ -132,57 +132,57 @@ namespace CoreService
         }
 
         /// <summary>
-        /// Spin, spin-result and free-game routes sit before the facade route because it matches
-        /// every request, every fail and most responses. A Start response falls past it to
-        /// GameStarted; the catch-all must stay last.
+        /// The FPGA, memory and mode routes sit before the error and log routes because those
+        /// match every error and every log or warning. The core's own cmd notices come next; a
+        /// player-command reply falls past them, and the catch-all reply route must stay last.
         /// </summary>
         Dictionary<Predicate<CoreMessage>, Action<CoreMessage>> GetRoutes()
         {
             return new Dictionary<Predicate<CoreMessage>, Action<CoreMessage>>
             {
                 {
-                    SpinRequestMessage,
-                    GetHandler(CoreEventType.SpinRequest, CoreEventType.GameProcessing)
+                    m => m.Code == CoreCmdCode.ErrorFirmwareUpdate,
+                    GetHandler(CoreEventType.FirmwareUpdateError, CoreEventType.HardwareError, CoreEventType.Log)
                 },
                 {
-                    m => m.Code == CoreCmdCode.SpinResultWithoutAnimationData || m.Code == CoreCmdCode.SpinResultWithAnimationData,
-                    GetHandler(CoreEventType.SpinResult)
+                    HardwareErrorMessage,
+                    GetHandler(CoreEventType.HardwareError, CoreEventType.Log)
                 },
                 {
-                    m => m.Code == CoreCmdCode.FreeGameStart,
-                    GetHandler(CoreEventType.GlobalFreeGameStarted, CoreEventType.GameProcessing)
+                    m => m.Code == CoreCmdCode.CriticalMemoryUsage,
+                    GetHandler(CoreEventType.CriticalMemoryUsage, CoreEventType.Log)
                 },
                 {
-                    HandleFacadeMessage,
-                    GetHandler(CoreEventType.GameProcessing)
+                    m => m.Code == CoreCmdCode.OperationModeUpdated,
+                    GetHandler(CoreEventType.SetDeviceMode, CoreEventType.Log)
                 },
                 {
-                    m => m.Type == CmdType.Response && m.Code == CoreCmdCode.Start,
-                    GetHandler(CoreEventType.GameStarted)
+                    LogMessage,
+                    GetHandler(CoreEventType.Log)
                 },
                 {
-                	m => m.Code == CoreCmdCode.UnidentifiedError,
-                	GetHandler(CoreEventType.UnidentifiedError)
+                    m => m.Code == CoreCmdCode.WifiHost || m.Code == CoreCmdCode.DisableWifiHost,
+                    GetHandler(CoreEventType.SetWifiMode)
                 },
                 {
-                	m => m.Code == CoreCmdCode.UnrecoverableError,
-                	GetHandler(CoreEventType.UnrecoverableError)
+                	m => m.Code == CoreCmdCode.WallActivateDevice,
+                	GetHandler(CoreEventType.StartWallActivation)
                 },
                 {
-                	m => m.Code == CoreCmdCode.UnsolvedError,
-                	GetHandler(CoreEventType.UnsolvedError)
+                	m => m.Code == CoreCmdCode.SyncNetworksDevice,
+                	GetHandler(CoreEventType.SyncNetworks)
                 },
                 {
-                	m => m.Code == CoreCmdCode.GetIdleCapacity,
-                    GetHandler(CoreEventType.SetNne)
+                	m => m.Code == CoreCmdCode.EraseWallDevicesContentEvent,
+                    GetHandler(CoreEventType.ClearUserContent)
                 },
                 {
-                    m => m.Code == CoreCmdCode.GetGameName,
+                    m => m.Code == CoreCmdCode.SendPlayerCommand,
                     m =>
                     {
                         try
                         {
-                            // The game-name response is keyed by the player command code parsed
+                            // The player-command response is keyed by the player command code parsed
                             // from Text, not by the core code; a name missing from NameCodeMap
                             // throws and is only logged.
                             var code = GetCommandCode(m);
@@ -247,8 +247,8 @@ namespace CoreService
         }
 
         /// <summary>
-        /// Each listed event is raised in order with the same message, for example SpinRequest then
-        /// GameProcessing.
+        /// Each listed event is raised in order with the same message, for example HardwareError then
+        /// Log.
         /// </summary>
         Action<CoreMessage> GetHandler(params CoreEventType[] eventTypes)
         {
@@ -267,21 +267,14 @@ namespace CoreService
             return PlayerCommand.NameCodeMap[name];
         }
 
-        internal static bool HandleFacadeMessage(CoreMessage message)
+        internal static bool LogMessage(CoreMessage message)
         {
-            // A Start response is excluded so that it reaches the GameStarted route.
-            var facadeResponseMessage = message.Type == CmdType.Response && message.Code != CoreCmdCode.Start;
-            return message.Type == CmdType.Request || message.Type == CmdType.Fail || facadeResponseMessage;
+            return message.Type == CmdType.log || message.Type == CmdType.warning;
         }
 
-        internal static bool SpinRequestMessage(CoreMessage message)
+        internal static bool HardwareErrorMessage(CoreMessage message)
         {
-            return message.Type == CmdType.Request &&
-                   (message.Code == CoreCmdCode.NewGame ||
-                    message.Code == CoreCmdCode.Continue ||
-                    message.Code == CoreCmdCode.FreeGame ||
-                    message.Code == CoreCmdCode.Gamble ||
-                    message.Code == CoreCmdCode.AutoStart);
+            return message.Type == CmdType.error;
         }
     }
 }

@@ -37,7 +37,7 @@ namespace CoreService
 
 		private void OnCoreEvent(object sender, CoreEventArgs e)
 		{
-			if (e.EventType == CoreEventType.CoreConnect)
+			if (e.EventType == CoreEventType.ClientConnected)
 			{
 				Logger.Info("Core client connected");
 				IsCoreConnected = true;
@@ -48,7 +48,7 @@ namespace CoreService
 					_clientConnectCompletionSource.SetResult(null);
 				}
 			}
-			else if (e.EventType == CoreEventType.CoreDisconnect)
+			else if (e.EventType == CoreEventType.ClientDisconnected)
 			{
 				Logger.Info("Core client disconnect");
 				IsCoreConnected = false;
@@ -67,7 +67,7 @@ namespace CoreService
 		private async Task WaitForCoreConnection()
 		{
 			Server.Start();
-			// Order matters: first wait for the CoreConnect event, then poll with a real request,
+			// Order matters: first wait for the ClientConnected event, then poll with a real request,
 			// because PerformRequest throws until IsCoreConnected is true. The loop retries every
 			// 500 ms with no upper limit, so initialization and start never complete while the
 			// core does not answer.
@@ -91,36 +91,36 @@ namespace CoreService
 		protected override void OnStop()
 		{
 			Server.Stop();
-			// A fresh completion source makes the next OnStart wait for a new CoreConnect instead
+			// A fresh completion source makes the next OnStart wait for a new ClientConnected instead
 			// of passing straight through on the old completed task.
 			_clientConnectCompletionSource = new TaskCompletionSource<object>();
 		}
 
 		public void NotifySuccessActivation()
 		{
-			SendMessage(CoreCmdCode.ActivateAppRedLed);
+			SendMessage(CoreCmdCode.RegistrationSuccess);
 		}
 
 		public void PlayServiceMedia(CoreServiceMediaType serviceMediaType, IMediaKind mediaKind = null)
 		{
 			// Without a media kind the value field is sent empty.
 			string kindCode = mediaKind?.Code.ToString() ?? "";
-			SendMessage(serviceMediaType, kindCode);
+			SendMessage((CoreCmdCode)serviceMediaType, kindCode);
 		}
 
 		public void StopWifiHostMode()
 		{
-			SendMessage(CoreCmdCode.WifiHostStop);
+			SendMessage(CoreCmdCode.DisableWifiHost);
 		}
 
 		public void Shutdown()
 		{
-			SendMessage(CoreCmdCode.ShutdownBox);
+			SendMessage(CoreCmdCode.Shutdown);
 		}
 
 		public void SetScreenPower(bool isScreenOn, string deviceSerialNumber = "")
 		{
-			CoreCmdCode powerCoreCmd = isScreenOn ? CoreCmdCode.TurnOnTablet : CoreCmdCode.TurnOffTablet;
+			CoreCmdCode powerCoreCmd = isScreenOn ? CoreCmdCode.ScreenOn : CoreCmdCode.ScreenOff;
 			SendMessage(powerCoreCmd, deviceSerialNumber);
 		}
 
@@ -128,7 +128,7 @@ namespace CoreService
 		{
 			try
 			{
-				CoreCmdCode cmd = isPowerOn ? CoreCmdCode.SetMonitorsPower : CoreCmdCode.SetMonitorsStandby;
+				CoreCmdCode cmd = isPowerOn ? CoreCmdCode.TurnDeviceOn : CoreCmdCode.TurnDeviceOff;
 				CoreMessage response = await PerformRequest(cmd, value: JoinSerialNumbers(deviceSerialNumbers))
 					.ConfigureAwait(false);
 				return CoreUtils.ParseCmdResult(response.Value);
@@ -144,7 +144,7 @@ namespace CoreService
 		{
 			try
 			{
-				CoreCmdCode cmd = isEngineOn ? CoreCmdCode.SetEngineOn : CoreCmdCode.SetEngineOff;
+				CoreCmdCode cmd = isEngineOn ? CoreCmdCode.TurnEngineOn : CoreCmdCode.TurnEngineOff;
 				CoreMessage response = await PerformRequest(cmd, value: JoinSerialNumbers(deviceSerialNumbers)).ConfigureAwait(false);
 				return CoreUtils.ParseCmdResult(response.Value);
 			}
@@ -158,13 +158,13 @@ namespace CoreService
 		public void SoftwareLoaded(string softwareVersion)
 		{
 			SendMessage(CoreCmdCode.SoftwareLoaded,
-				CmdType.Ping,
+				CmdType.cmd,
 				softwareVersion);
 		}
 
 		public void ResetActivation()
 		{
-			SendMessage(CoreCmdCode.WifiAddNetwork);
+			SendMessage(CoreCmdCode.ResetActivation);
 		}
 
 		public void Reboot()
@@ -214,7 +214,7 @@ namespace CoreService
 			// Fire-and-forget: the reply and any exception of the request are never observed, so
 			// failures, including a disconnected core, are silent to the caller.
 			string message = $"{angle};{JoinSerialNumbers(deviceSerialNumbers)}";
-			Task.Run(() => PerformRequest(CoreCmdCode.ScreenRotate, value: message));
+			Task.Run(() => PerformRequest(CoreCmdCode.RotateScreen, value: message));
 		}
 
 		public async Task<CoreCmdResult> ToggleDiagnosticScreen(bool isActive, IEnumerable<string> deviceSerialNumbers = null)
@@ -223,7 +223,7 @@ namespace CoreService
 			string message = $"{value};{JoinSerialNumbers(deviceSerialNumbers)}";
 			try
 			{
-				CoreMessage response = await PerformRequest(CoreCmdCode.ToggleDiagnosticScreen, value: message).ConfigureAwait(false);
+				CoreMessage response = await PerformRequest(CoreCmdCode.ToogleDiagnosticScreen, value: message).ConfigureAwait(false);
 				return CoreUtils.ParseCmdResult(response.Value);
 			}
 			catch (Exception e)
@@ -249,7 +249,7 @@ namespace CoreService
 
 		public void SetClientId(string id)
 		{
-			SendMessage(CoreCmdCode.SetAppId, CmdType.Ping, id);
+			SendMessage(CoreCmdCode.SetClientId, CmdType.cmd, id);
 		}
 
 		public async Task<CoreCmdResult> SetColorSettings(ColorSettings colorSettings)
@@ -257,7 +257,7 @@ namespace CoreService
 			try
 			{
 				string value = $"{colorSettings.R};{colorSettings.G};{colorSettings.B}";
-				CoreMessage response = await PerformRequest(CoreCmdCode.SetColorSettings, value: value).ConfigureAwait(false);
+				CoreMessage response = await PerformRequest(CoreCmdCode.SetColor, value: value).ConfigureAwait(false);
 				return CoreUtils.ParseCmdResult(response.Value);
 			}
 			catch (Exception e)
@@ -271,7 +271,7 @@ namespace CoreService
 		{
 			try
 			{
-				CoreMessage response = await PerformRequest(CoreCmdCode.GetColorSettings).ConfigureAwait(false);
+				CoreMessage response = await PerformRequest(CoreCmdCode.GetColor).ConfigureAwait(false);
 				string[] parts = response.Value.Split(';');
 				// byte.Parse rejects values outside 0 to 255, which sends the method to the catch
 				// and a null result.
@@ -287,17 +287,17 @@ namespace CoreService
 			}
 		}
 
-		private Task<CoreMessage> PerformRequest(CoreCmdCode cmdCode, CmdType cmdType = CmdType.Ping, string value = "")
+		private Task<CoreMessage> PerformRequest(CoreCmdCode cmdCode, CmdType cmdType = CmdType.cmd, string value = "")
 		{
 			// The reply is matched by the numeric value of the command code itself, so the reply
 			// to this request must carry the same code.
 			return PerformRequest(cmdCode, (int)cmdCode, cmdType, value);
 		}
 
-		private async Task<CoreMessage> PerformRequest(CoreCmdCode cmdCode, int responseHandlerCode, CmdType cmdType = CmdType.Ping, string value = "")
+		private async Task<CoreMessage> PerformRequest(CoreCmdCode cmdCode, int responseHandlerCode, CmdType cmdType = CmdType.cmd, string value = "")
 		{
-			// Every request fails fast with CoreException while no CoreConnect event has been seen
-			// since the last CoreDisconnect; callers wrapping this in try/catch turn that into
+			// Every request fails fast with CoreException while no ClientConnected event has been seen
+			// since the last ClientDisconnected; callers wrapping this in try/catch turn that into
 			// their default result.
 			if (!IsCoreConnected)
 			{
@@ -329,7 +329,7 @@ namespace CoreService
 
 		private void SendMessage(CoreCmdCode code, string value = "")
 		{
-			SendMessage(code, CmdType.Ping, value);
+			SendMessage(code, CmdType.cmd, value);
 		}
 
 		private void SendMessage(CoreCmdCode code, CmdType type, string value = "")
@@ -394,8 +394,8 @@ namespace CoreService
 				string playlistName = values[0].Trim();
 				string mediaName = values[1].Trim();
 				// Any third field other than the Media code is treated as Playlist.
-				PlayingEntityType entityType = int.Parse(values[2]) == (int)PlayingEntityType.Media
-					? PlayingEntityType.Media
+				PlayingEntityType entityType = int.Parse(values[2]) == (int)PlayingEntityType.Video
+					? PlayingEntityType.Video
 					: PlayingEntityType.Playlist;
 				return new CorePlayingEntity(entityType, playlistName, mediaName);
 			}
@@ -410,7 +410,7 @@ namespace CoreService
 		{
 			try
 			{
-				CoreMessage response = await PerformRequest(CoreCmdCode.GetExtendedPlaylist).ConfigureAwait(false);
+				CoreMessage response = await PerformRequest(CoreCmdCode.GetAnalytics).ConfigureAwait(false);
 				// An empty reply or the literal "ERROR" gives null, as does any parse failure.
 				if (string.IsNullOrEmpty(response.Value) || response.Value == "ERROR")
 				{
@@ -419,8 +419,8 @@ namespace CoreService
 				string[] values = response.Value.Split(';');
 				string playlistName = values[0].Trim();
 				string mediaName = values[1].Trim();
-				PlayingEntityType entityType = int.Parse(values[2]) == (int)PlayingEntityType.Media
-					? PlayingEntityType.Media
+				PlayingEntityType entityType = int.Parse(values[2]) == (int)PlayingEntityType.Video
+					? PlayingEntityType.Video
 					: PlayingEntityType.Playlist;
 				int playlistPosition = int.Parse(values[3]);
 				// The fifth field is a numeric timestamp converted by CoreUtils; the reply must
@@ -439,7 +439,7 @@ namespace CoreService
 		{
 			try
 			{
-				CoreMessage response = await PerformRequest(CoreCmdCode.GetActivated).ConfigureAwait(false);
+				CoreMessage response = await PerformRequest(CoreCmdCode.GetActivation).ConfigureAwait(false);
 				bool isActivated = bool.Parse(response.Value);
 				return isActivated;
 			}
@@ -454,7 +454,7 @@ namespace CoreService
 		{
 			try
 			{
-				CoreMessage response = await PerformRequest(CoreCmdCode.GetCpuTemperature).ConfigureAwait(false);
+				CoreMessage response = await PerformRequest(CoreCmdCode.GetTemperature).ConfigureAwait(false);
 				int temperature = int.Parse(response.Value);
 				return temperature;
 			}
@@ -469,7 +469,7 @@ namespace CoreService
 		{
 			try
 			{
-				CoreMessage response = await PerformRequest(CoreCmdCode.GetEngineRpm).ConfigureAwait(false);
+				CoreMessage response = await PerformRequest(CoreCmdCode.GetEngineSpeed).ConfigureAwait(false);
 				float speed = float.Parse(response.Value);
 				return speed;
 			}
@@ -503,7 +503,7 @@ namespace CoreService
 			string message = $"{playlistPath};{GetDelayTimeString(time)};{playlistIndex + 1};{JoinSerialNumbers(deviceSerialNumbers)}";
 			try
 			{
-				CoreMessage response = await PerformRequest(CoreCmdCode.NewPlaybackPlaylist, value: message).ConfigureAwait(false);
+				CoreMessage response = await PerformRequest(CoreCmdCode.SetAppPlaylist, value: message).ConfigureAwait(false);
 				return CoreUtils.ParseCmdResult(response.Value);
 			}
 			catch (Exception e)
@@ -531,11 +531,11 @@ namespace CoreService
 		{
 			string message = $"{command.Value};{GetDelayTimeString(time)};{JoinSerialNumbers(deviceSerialNumbers)}";
 			// Player commands are matched to replies by the per-command code from NameCodeMap, not
-			// by the PlayerCmd code, so different player commands can each wait for their own
+			// by the SendPlayerCommand code, so different player commands can each wait for their own
 			// reply. A command name missing from the map throws KeyNotFoundException here, before
 			// anything is sent.
 			int responseCommand = PlayerCommand.NameCodeMap[command.Name];
-			return PerformRequest(CoreCmdCode.PlayerCmd, responseCommand, value: message);
+			return PerformRequest(CoreCmdCode.SendPlayerCommand, responseCommand, value: message);
 		}
 
 		public static string GetDelayTimeString(DateTimeOffset? time)
@@ -571,7 +571,7 @@ namespace CoreService
 		{
 			try
 			{
-				CoreMessage response = await PerformRequest(CoreCmdCode.GetWallConfigurations).ConfigureAwait(false);
+				CoreMessage response = await PerformRequest(CoreCmdCode.GetWallStatus).ConfigureAwait(false);
 				var configuration = JsonConvert.DeserializeObject<CoreWallStatus>(response.Value);
 				return configuration.ToWallStatus();
 			}
@@ -588,7 +588,7 @@ namespace CoreService
 			{
 				var coreWallConfig = CoreWallStatus.FromWallConfiguration(configuration);
 				string json = JsonConvert.SerializeObject(coreWallConfig);
-				CoreMessage response = await PerformRequest(CoreCmdCode.SetWallConfigurations, value: json).ConfigureAwait(false);
+				CoreMessage response = await PerformRequest(CoreCmdCode.SetWallConfiguration, value: json).ConfigureAwait(false);
 				return CoreUtils.ParseCmdResult(response.Value);
 			}
 			catch (Exception e)
@@ -630,7 +630,7 @@ namespace CoreService
 				switch (response.Value)
 				{
 					case "OK":
-						return StartBootloadStatus.Success;
+						return StartBootloadStatus.Ok;
 					case "BUSY":
 						return StartBootloadStatus.Busy;
 					case "ERROR":
@@ -652,7 +652,7 @@ namespace CoreService
 		{
 			try
 			{
-				CoreMessage response = await PerformRequest(CoreCmdCode.WriteBootloaderStatus).ConfigureAwait(false);
+				CoreMessage response = await PerformRequest(CoreCmdCode.GetBootloaderStatus).ConfigureAwait(false);
 				string[] parts = response.Value.Split(';');
 				int status = int.Parse(parts[0].Trim());
 				// Progress arrives as an integer percentage and is scaled to a fraction, e.g. 75
@@ -673,7 +673,7 @@ namespace CoreService
 		{
 			try
 			{
-				CoreMessage response = await PerformRequest(CoreCmdCode.IsLocalNtpClientEnabled).ConfigureAwait(false);
+				CoreMessage response = await PerformRequest(CoreCmdCode.GetLocalNtpClient).ConfigureAwait(false);
 				return bool.Parse(response.Value);
 			}
 			catch (Exception e)
@@ -687,7 +687,7 @@ namespace CoreService
 		{
 			// Unlike the other setters, this one does not catch: a disconnected core or a failed
 			// request faults the returned task.
-			return PerformRequest(CoreCmdCode.SetLocalNtpClientEnabled, value: isEnabled.ToString());
+			return PerformRequest(CoreCmdCode.SetLocalNtpClient, value: isEnabled.ToString());
 		}
 
 		public async Task<CoreCmdResult> SetOperationMode(DeviceMode mode)
@@ -716,8 +716,8 @@ namespace CoreService
 			catch (Exception e)
 			{
 				Logger.Debug("Core get operation mode error: {0}", e.Message);
-				// Any failure, including a disconnected core, reports Normal mode.
-				return DeviceMode.Normal;
+				// Any failure, including a disconnected core, reports Crm mode.
+				return DeviceMode.Crm;
 			}
 		}
 
@@ -726,7 +726,7 @@ namespace CoreService
 			try
 			{
 				string value = Utilities.SerializeJson(config);
-				CoreMessage response = await PerformRequest(CoreCmdCode.StartDevicesActivation, value: value).ConfigureAwait(false);
+				CoreMessage response = await PerformRequest(CoreCmdCode.WallActivateBox, value: value).ConfigureAwait(false);
 				return CoreUtils.ParseCmdResult(response.Value);
 			}
 			catch (Exception e)
@@ -741,7 +741,7 @@ namespace CoreService
 			try
 			{
 				string value = JsonConvert.SerializeObject(message);
-				CoreMessage response = await PerformRequest(CoreCmdCode.SyncBoxNetworks, value: value).ConfigureAwait(false);
+				CoreMessage response = await PerformRequest(CoreCmdCode.SyncNetworksBox, value: value).ConfigureAwait(false);
 				return CoreUtils.ParseCmdResult(response.Value);
 			}
 			catch (Exception e)
@@ -806,7 +806,7 @@ namespace CoreService
 		{
 			try
 			{
-				CoreMessage response = await PerformRequest(CoreCmdCode.GetEmergencyStop).ConfigureAwait(false);
+				CoreMessage response = await PerformRequest(CoreCmdCode.GetAlarmStatus).ConfigureAwait(false);
 				return bool.Parse(response.Value);
 			}
 			catch (Exception e)
@@ -820,7 +820,7 @@ namespace CoreService
 		{
 			try
 			{
-				CoreMessage response = await PerformRequest(CoreCmdCode.AddMediaToCoreDb,
+				CoreMessage response = await PerformRequest(CoreCmdCode.AddMediaToCoreDatabase,
 					value: mediaCoreName).ConfigureAwait(false);
 				return CoreUtils.ParseCmdResult(response.Value);
 			}
@@ -833,14 +833,14 @@ namespace CoreService
 
 		public void SetCrmPlaylist()
 		{
-			SendMessage(CoreCmdCode.SetCrmPlaylist);
+			SendMessage(CoreCmdCode.SetPlaylist);
 		}
 
 		public async Task<FirmwareSettings> GetFirmwareSettings()
 		{
 			try
 			{
-				CoreMessage response = await PerformRequest(CoreCmdCode.GetFirmwareSettigns).ConfigureAwait(false);
+				CoreMessage response = await PerformRequest(CoreCmdCode.GetFirmwareSettings).ConfigureAwait(false);
 				var settings = Utilities.DeserializeJson<FirmwareSettings>(response.Value);
 				return settings;
 			}
@@ -884,7 +884,7 @@ namespace CoreService
 			try
 			{
 				string message = JoinSerialNumbers(deviceSerialNumbers);
-				CoreMessage response = await PerformRequest(CoreCmdCode.ForgetWallDevices, value: message).ConfigureAwait(false);
+				CoreMessage response = await PerformRequest(CoreCmdCode.EraseWallDevicesContent, value: message).ConfigureAwait(false);
 				return CoreUtils.ParseCmdResult(response.Value);
 			}
 			catch (Exception e)
@@ -898,7 +898,7 @@ namespace CoreService
 		{
 			try
 			{
-				CoreMessage response = await PerformRequest(CoreCmdCode.GetEmergencyStopEnabled).ConfigureAwait(false);
+				CoreMessage response = await PerformRequest(CoreCmdCode.GetEmergencyStop).ConfigureAwait(false);
 				return bool.Parse(response.Value);
 			}
 			catch (Exception e)
@@ -914,7 +914,7 @@ namespace CoreService
 		{
 			try
 			{
-				CoreMessage response = await PerformRequest(CoreCmdCode.SetEmergencyStopEnabled,value: $"{enabled};{JoinSerialNumbers(deviceSerialNumbers)}").ConfigureAwait(false);
+				CoreMessage response = await PerformRequest(CoreCmdCode.SetEmergencyStop,value: $"{enabled};{JoinSerialNumbers(deviceSerialNumbers)}").ConfigureAwait(false);
 				return CoreUtils.ParseCmdResult(response.Value);
 			}
 			catch (Exception e)
@@ -956,7 +956,7 @@ namespace CoreService
 		{
 			try
 			{
-				CoreMessage response = await PerformRequest(CoreCmdCode.GetDateAndNtpEnabled).ConfigureAwait(false);
+				CoreMessage response = await PerformRequest(CoreCmdCode.SyncTime).ConfigureAwait(false);
 				string[] parts = response.Value.Split(';');
 				// The first field is a status and the second depends on it: Error means the second
 				// is a bool for local NTP, Ok means it is a date. Any other status gives (null,
@@ -1002,11 +1002,11 @@ namespace CoreService
 			switch (type)
 			{
 				case LicenseType.Sync:
-					return CoreCmdCode.SetSyncLicense;
+					return CoreCmdCode.EndLicenseSync;
 				case LicenseType.Demo:
-					return CoreCmdCode.SetDemoLicense;
+					return CoreCmdCode.EndLicenseDemo;
 				case LicenseType.Time:
-					return CoreCmdCode.SetTimeLicense;
+					return CoreCmdCode.EndLicenseTime;
 				default:
 					throw new ArgumentOutOfRangeException($"Unknown {nameof(LicenseType)} value: {type}");
 			}
@@ -1022,11 +1022,11 @@ namespace CoreService
 			switch (type)
 			{
 				case LicenseType.Sync:
-					return CoreCmdCode.GetSyncLicenseEnd;
+					return CoreCmdCode.GetLicenseSyncEnd;
 				case LicenseType.Demo:
-					return CoreCmdCode.GetDemoLicenseEnd;
+					return CoreCmdCode.GetLicenseDemoEnd;
 				case LicenseType.Time:
-					return CoreCmdCode.GetTimeLicenseEnd;
+					return CoreCmdCode.GetLicenseTimeEnd;
 				default:
 					throw new ArgumentOutOfRangeException($"Unknown {nameof(LicenseType)} value: {type}");
 			}

@@ -29,7 +29,7 @@ namespace CoreService
 
 		private void OnSetDeviceMode(object sender, CoreEventArgs e)
 		{
-			if (e.EventType != CoreEventType.ConfigurationChanged)
+			if (e.EventType != CoreEventType.SetDeviceMode)
 			{
 				return;
 			}
@@ -56,13 +56,13 @@ namespace CoreService
 		{
 			// A wall parent always forwards the request even when the mode matches, presumably so
 			// it reaches child devices; other devices skip the call.
-			if (DeviceMode == mode && DeviceTypeProvider.DeviceType != DeviceType.WallParent)
+			if (DeviceMode == mode && DeviceTypeProvider.DeviceType != DeviceType.Box)
 			{
-				return CoreCmdResult.Success;
+				return CoreCmdResult.Ok;
 			}
 
 			var result = await CoreService.SetOperationMode(mode).ConfigureAwait(false);
-			if (result == CoreCmdResult.Success)
+			if (result == CoreCmdResult.Ok)
 			{
 				UpdateDeviceMode(mode);
 			}

@@ -36,7 +36,7 @@ namespace CoreService
 		public async Task Initialize()
 		{
 			// A wall parent has no single engine, so its target speed stays null.
-			if (DeviceTypeProvider.DeviceType != DeviceType.WallParent)
+			if (DeviceTypeProvider.DeviceType != DeviceType.Box)
 			{
 				TargetEngineSpeed = await CoreService.GetUserEngineSpeed().ConfigureAwait(false);
 			}
@@ -51,7 +51,7 @@ namespace CoreService
 				return CoreCmdResult.InvalidArgument;
 			}
 			var result = await CoreService.SetUserEngineSpeed(engineSpeedRpm).ConfigureAwait(false);
-			if (result == CoreCmdResult.Success)
+			if (result == CoreCmdResult.Ok)
 			{
 				// The target is only updated after the core confirms, so a failed call leaves the
 				// previous value.
@@ -63,7 +63,7 @@ namespace CoreService
 		public async Task<float?> GetEngineSpeed()
 		{
 			// A wall parent reports no measured speed.
-			if (DeviceTypeProvider.DeviceType == DeviceType.WallParent)
+			if (DeviceTypeProvider.DeviceType == DeviceType.Box)
 			{
 				return null;
 			}

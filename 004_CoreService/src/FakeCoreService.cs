@@ -29,6 +29,10 @@ namespace CoreService
 
 		private bool _isLocalNtpClientEnabled = false;
 
+		private ColorSettings _colorSettings;
+
+		private bool _isEmergencyStopEnabled = true;
+
 		/// <summary>
 		/// TimeSpan.MaxValue is passed as the service interval; RunMethod does nothing here.
 		/// </summary>
@@ -45,7 +49,7 @@ namespace CoreService
 			{
 				{LicenseType.Demo, license },
 				{LicenseType.Sync, license },
-				{LicenseType.Subscription, license }
+				{LicenseType.Time, license }
 			};
 			if (isWallMode)
 			{
@@ -58,13 +62,13 @@ namespace CoreService
 
 		/// <summary>
 		/// Connection state follows whether the service is running, and OnStart announces it with a
-		/// CoreConnectionChanged event.
+		/// ClientConnected event.
 		/// </summary>
 		public bool IsCoreConnected => IsRunning;
 
 		protected override Task OnStart()
 		{
-			CoreEvent?.Invoke(this, new CoreEventArgs(CoreEventType.CoreConnectionChanged));
+			CoreEvent?.Invoke(this, new CoreEventArgs(CoreEventType.ClientConnected, null, null));
 			return Task.CompletedTask;
 		}
 
@@ -84,9 +88,9 @@ namespace CoreService
 		{
 		}
 
-		public Task<CoreCmdResult> SetDevicePower(bool isPowerOn, IEnumerable<string> deviceSerialNumbers = null) => Task.FromResult(CoreCmdResult.Success);
+		public Task<CoreCmdResult> SetDevicePower(bool isPowerOn, IEnumerable<string> deviceSerialNumbers = null) => Task.FromResult(CoreCmdResult.Ok);
 
-		public Task<CoreCmdResult> SetEnginePower(bool isEngineOn, IEnumerable<string> deviceSerialNumbers = null) => Task.FromResult(CoreCmdResult.Success);
+		public Task<CoreCmdResult> SetEnginePower(bool isEngineOn, IEnumerable<string> deviceSerialNumbers = null) => Task.FromResult(CoreCmdResult.Ok);
 
 		public void ResetActivation()
 		{
@@ -107,7 +111,7 @@ namespace CoreService
 
 		public Task<CoreCmdResult> ToggleDiagnosticScreen(bool isActive, IEnumerable<string> deviceSerialNumbers = null)
 		{
-			return Task.FromResult(CoreCmdResult.Success);
+			return Task.FromResult(CoreCmdResult.Ok);
 		}
 
 		public void SetMode(DeviceMode mode)
@@ -148,7 +152,7 @@ namespace CoreService
 		{
 			_playingEntityType = PlayingEntityType.Playlist;
 			_playingEntityName = playlistPath;
-			return Task.FromResult(CoreCmdResult.Success);
+			return Task.FromResult(CoreCmdResult.Ok);
 		}
 
 		public Task<CoreCmdResult> SendPlayerCommand(PlayerCommand command,
@@ -158,7 +162,7 @@ namespace CoreService
 			// space-separated word, so names containing spaces are cut short.
 			if (command.Value.StartsWith(PlayerCommand.PlaySingleMedia("").Value, StringComparison.Ordinal))
 			{
-				_playingEntityType = PlayingEntityType.Media;
+				_playingEntityType = PlayingEntityType.Video;
 				_playingEntityName = command.Value.Split(' ').Last();
 			}
 
@@ -169,7 +173,7 @@ namespace CoreService
 				_volume = int.Parse(command.Value.Split(' ').Last());
 			}
 
-			return Task.FromResult(CoreCmdResult.Success);
+			return Task.FromResult(CoreCmdResult.Ok);
 		}
 
 		public Task<int> GetVolume() => Task.FromResult(_volume);
@@ -177,7 +181,7 @@ namespace CoreService
 		public Task<CoreCmdResult> SetWallConfiguration(WallConfiguration configuration)
 		{
 			_wallConfiguration = configuration;
-			return Task.FromResult(CoreCmdResult.Success);
+			return Task.FromResult(CoreCmdResult.Ok);
 		}
 
 		public Task<TimeSpan> GetMediaPlaybackTime() => Task.FromResult(TimeSpan.Zero);
@@ -197,16 +201,16 @@ namespace CoreService
 		public Task<WallStatus> GetWallStatus() => Task.FromResult(
 			new WallStatus(_wallConfiguration, Array.Empty<WallChildDeviceStatus>()));
 
-		public Task<StartBootloadStatus> WriteBootloader(string path, string deviceSerialNumber) => Task.FromResult(StartBootloadStatus.Running);
+		public Task<StartBootloadStatus> WriteBootloader(string path, string deviceSerialNumber) => Task.FromResult(StartBootloadStatus.Ok);
 
 		public Task<WriteBootloaderStatus> GetBootloaderStatus() => Task.FromResult(
-			new WriteBootloaderStatus(BootloaderStatus.Idle, 0));
+			new WriteBootloaderStatus(BootloaderStatus.Ok, 0));
 
 		public void PlayServiceMedia(CoreServiceMediaType serviceMediaType, IMediaKind mediaKind = null)
 		{
 		}
 
-		public Task<CoreCmdResult> StartWallActivation(WallActivationConfig config) => Task.FromResult(CoreCmdResult.Success);
+		public Task<CoreCmdResult> StartWallActivation(WallActivationConfig config) => Task.FromResult(CoreCmdResult.Ok);
 
 		public Task<bool> IsLocalNtpClientEnabled()
 		{
@@ -224,12 +228,12 @@ namespace CoreService
 			// This shares _mode with SetMode and GetMode, so either setter changes what both
 			// getters return.
 			_mode = mode;
-			return Task.FromResult(CoreCmdResult.Success);
+			return Task.FromResult(CoreCmdResult.Ok);
 		}
 
 		public Task<DeviceMode> GetOperationMode() => Task.FromResult(_mode);
 
-		public Task<CoreCmdResult> SyncBoxNetworks(SyncNetworksMessage message) => Task.FromResult(CoreCmdResult.Success);
+		public Task<CoreCmdResult> SyncBoxNetworks(SyncNetworksMessage message) => Task.FromResult(CoreCmdResult.Ok);
 
 		protected override Task RunMethod() => Task.CompletedTask;
 
@@ -239,22 +243,22 @@ namespace CoreService
 			IEnumerable<string> deviceSerialNumbers = null)
 		{
 			_engineSpeed = engineSpeedRpm;
-			return Task.FromResult(CoreCmdResult.Success);
+			return Task.FromResult(CoreCmdResult.Ok);
 		}
 
 		public Task<CoreCmdResult> SetLicenses(DateTimeOffset date, DeviceLicense timeLicense, DeviceLicense syncLicense, DeviceLicense demoLicense)
 		{
-			// The time licence is stored under Subscription; the date argument is not used.
-			SetLicense(LicenseType.Subscription, timeLicense);
+			// The date argument is not used.
+			SetLicense(LicenseType.Time, timeLicense);
 			SetLicense(LicenseType.Sync, syncLicense);
 			SetLicense(LicenseType.Demo, demoLicense);
 
-			return Task.FromResult(CoreCmdResult.Success);
+			return Task.FromResult(CoreCmdResult.Ok);
 		}
 
 		public Task<bool> GetEmergencyStopStatus() => Task.FromResult(false);
 
-		public Task<CoreCmdResult> AddMediaToCoreDatabase(string mediaCoreName) => Task.FromResult(CoreCmdResult.Success);
+		public Task<CoreCmdResult> AddMediaToCoreDatabase(string mediaCoreName) => Task.FromResult(CoreCmdResult.Ok);
 
 		public void SetCrmPlaylist()
 		{
@@ -266,7 +270,7 @@ namespace CoreService
 		{
 			// These three speeds become the RPM list that EngineSpeedController checks against;
 			// the starting speed of 700 is not one of them.
-			var settings = new FirmwareSettings(DeviceModel.BoxMxTouch, new CoreBrightnessValue[0], new[] { 670, 750, 900 });
+			var settings = new FirmwareSettings(DeviceModel.Masterbox, new CoreBrightnessValue[0], new[] { 670, 750, 900 });
 
 			return Task.FromResult(settings);
 		}
@@ -275,7 +279,7 @@ namespace CoreService
 		public Task<CoreCmdResult> SetBrightness(int value)
 		{
 			_brightness = value;
-			return Task.FromResult(CoreCmdResult.Success);
+			return Task.FromResult(CoreCmdResult.Ok);
 		}
 
 		public async Task<string> GetTimeZone()
@@ -287,12 +291,37 @@ namespace CoreService
 		public Task<CoreCmdResult> SetTimeZone(string timeZone)
 		{
 			_currentTimeZone = timeZone;
-			return Task.FromResult(CoreCmdResult.Success);
+			return Task.FromResult(CoreCmdResult.Ok);
 		}
 
-		public async Task<(DateTime? LastSyncDateUtc, bool? IsUsingBackupNetwork)> GetLastSyncDate()
+		public async Task<(DateTime? lastSyncTime, bool? isSynced)> GetLastSyncDate()
 		{
 			return (DateTime.UtcNow, false);
+		}
+
+		public Task<CoreCmdResult> SetColorSettings(ColorSettings colorSettings)
+		{
+			_colorSettings = colorSettings;
+			return Task.FromResult(CoreCmdResult.Ok);
+		}
+
+		public Task<ColorSettings> GetColorSettings() => Task.FromResult(_colorSettings);
+
+		public Task<CoreCmdResult> EraseWallDevicesContent(IEnumerable<string> deviceSerialNumbers) => Task.FromResult(CoreCmdResult.Ok);
+
+		public Task<bool> IsEmergencyStopEnabled() => Task.FromResult(_isEmergencyStopEnabled);
+
+		public Task<CoreCmdResult> SetEmergencyStopEnabled(bool enabled, IEnumerable<string> deviceSerialNumbers = null)
+		{
+			_isEmergencyStopEnabled = enabled;
+			return Task.FromResult(CoreCmdResult.Ok);
+		}
+
+		public Task<CoreCmdResult> PlayMediaOnce(string mediaCoreName, DateTimeOffset? time = null)
+		{
+			_playingEntityType = PlayingEntityType.Video;
+			_playingEntityName = mediaCoreName;
+			return Task.FromResult(CoreCmdResult.Ok);
 		}
 
 		public Task<ExtendedCorePlayingEntity> GetExtendedPlayingEntity()

@@ -39,7 +39,7 @@ namespace CoreService
         {
             // Only a Core device is asked directly; every other device type reads the file at
             // MasterboxFirmwareSettingsPath.
-            if (Config.DeviceType == DeviceType.Core)
+            if (Config.DeviceType == DeviceType.Solo)
             {
                 var settings = await CoreService.GetFirmwareSettings().ConfigureAwait(false);
                 return settings ?? FirmwareSettings.EmptySettings;

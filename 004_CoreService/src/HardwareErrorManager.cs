@@ -30,7 +30,7 @@ namespace CoreService
 
         private void OnCoreEvent(object sender, CoreEventArgs e)
         {
-            if (e.EventType != CoreEventType.Error)
+            if (e.EventType != CoreEventType.HardwareError)
             {
                 return;
             }
@@ -40,7 +40,7 @@ namespace CoreService
 
         public void HandleError(CoreMessage error)
         {
-            var errorCode = error.Code;
+            var errorCode = (CoreHardwareErrorCode)error.Code;
             Logger.Warn($"Set hardware error: {errorCode}");
 
             lock (_lockObject)

@@ -89,7 +89,7 @@ namespace CoreService
             // Skips the device call only when all three licenses are invalid or already held; if
             // any one needs setting, all three are sent together.
             if (!ShouldSetLicense(LicenseType.Time, timeLicense) &&
-                !ShouldSetLicense(LicenseType.TrueSync, syncLicense) &&
+                !ShouldSetLicense(LicenseType.Sync, syncLicense) &&
                 !ShouldSetLicense(LicenseType.Demo, demoLicense))
             {
                 return CoreCmdResult.Ok;
@@ -108,7 +108,7 @@ namespace CoreService
             if (result == CoreCmdResult.Ok)
             {
                 SetLocalLicense(LicenseType.Time, timeLicense);
-                SetLocalLicense(LicenseType.TrueSync, syncLicense);
+                SetLocalLicense(LicenseType.Sync, syncLicense);
                 SetLocalLicense(LicenseType.Demo, demoLicense);
             }
 

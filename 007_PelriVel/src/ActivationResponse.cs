@@ -1,4 +1,6 @@
 using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
 
 using Equals.Fody;
 
@@ -19,6 +21,46 @@ namespace PelriVel
         {
             Result = result;
             ErrorMessage = errorMessage;
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        static bool EqualsInternal(ActivationResponse left, ActivationResponse right)
+        {
+            if (left.Result != right.Result) return false;
+            if (!Equals(left.ErrorMessage, right.ErrorMessage)) return false;
+            return true;
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public bool Equals(ActivationResponse other)
+        {
+            if (ReferenceEquals(null, other)) return false;
+            if (ReferenceEquals(this, other)) return true;
+            return EqualsInternal(this, other);
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public override bool Equals(object obj)
+        {
+            if (ReferenceEquals(null, obj)) return false;
+            if (ReferenceEquals(this, obj)) return true;
+            return obj.GetType() == GetType() && EqualsInternal(this, (ActivationResponse)obj);
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                var hash = 0;
+                hash = (hash * 397) ^ this.Result.GetHashCode();
+                hash = (hash * 397) ^ (ErrorMessage?.GetHashCode() ?? 0);
+                return hash;
+            }
         }
     }
 }

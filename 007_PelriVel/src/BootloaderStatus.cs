@@ -19,6 +19,8 @@ namespace PelriVel
         /// Equals 103, so a busy core reports its own result code offset by 100 rather than a
         /// separate status.
         /// </summary>
-        CoreBusy = 100 + (int)CoreCmdResult.Busy
+        CoreBusy = 100 + (int)CoreCmdResult.Busy,
+        OkAfterFirmwareUpdate,
+        Cancelled
     }
 }

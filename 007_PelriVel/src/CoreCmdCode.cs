@@ -9,6 +9,11 @@ namespace PelriVel
     public enum CoreCmdCode
     {
         /// <summary>
+        /// A code the core does not define; such log messages are not sent to the platform.
+        /// </summary>
+        [Description(CoreUtils.UnknownCommandText)]
+        Unknown = 0,
+        /// <summary>
         /// The Description text is the wire name, so changing it breaks matching with the core even
         /// when the number stays.
         /// </summary>

@@ -16,5 +16,9 @@ namespace PelriVel
         /// status too.
         /// </summary>
         Busy = 3,
+        /// <summary>
+        /// The argument was refused before the command reached the core.
+        /// </summary>
+        InvalidArgument = 4,
     }
 }

@@ -3,8 +3,8 @@ namespace PelriVel
     public static class CoreCmdResultExtensions
     {
         /// <summary>
-        /// Busy, Error and ErrorMode all share CommandFailure; only unrecognised values get
-        /// UnknownCoreMessage.
+        /// Busy, Error and ErrorMode all share CoreError; only unrecognised values get
+        /// UnknownError.
         /// </summary>
         public static Result ToResult(this CoreCmdResult result)
         {
@@ -13,13 +13,13 @@ namespace PelriVel
                 case CoreCmdResult.Ok:
                     return Result.Ok();
                 case CoreCmdResult.Busy:
-                    return Result.Fail((int) ErrorCode.CommandFailure, "Core is busy");
+                    return Result.Fail(ApiErrors.CoreError, "Core is busy");
                 case CoreCmdResult.Error:
-                    return Result.Fail((int) ErrorCode.CommandFailure, "Core response is error");
+                    return Result.Fail(ApiErrors.CoreError, "Core response is error");
                 case CoreCmdResult.ErrorMode:
-                    return Result.Fail((int) ErrorCode.CommandFailure, "Core is in error mode");
+                    return Result.Fail(ApiErrors.CoreError, "Core is in error mode");
                 default:
-                    return Result.Fail((int) ErrorCode.UnknownCoreMessage, $"Unknown core response: {result}");
+                    return Result.Fail(ApiErrors.UnknownError, $"Unknown core response: {result}");
             }
         }
     }

@@ -1,4 +1,6 @@
 using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
 using System.Linq;
 
 using Equals.Fody;
@@ -89,5 +91,53 @@ namespace PelriVel
         /// through Parse.
         /// </summary>
         public override string ToString() => $"{CoreName};{((int) Length.TotalSeconds)};{SizeKb * 1024};{Signed};{Codec}";
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        static bool EqualsInternal(CoreMediaInfo left, CoreMediaInfo right)
+        {
+            if (!Equals(left.CoreName, right.CoreName)) return false;
+            if (!Equals(left.Length, right.Length)) return false;
+            if (!Equals(left.SizeKb, right.SizeKb)) return false;
+            if (!Equals(left.Hash, right.Hash)) return false;
+            if (!Equals(left.Signed, right.Signed)) return false;
+            if (!Equals(left.Codec, right.Codec)) return false;
+            return true;
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public bool Equals(CoreMediaInfo other)
+        {
+            if (ReferenceEquals(null, other)) return false;
+            if (ReferenceEquals(this, other)) return true;
+            return EqualsInternal(this, other);
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public override bool Equals(object obj)
+        {
+            if (ReferenceEquals(null, obj)) return false;
+            if (ReferenceEquals(this, obj)) return true;
+            return obj.GetType() == GetType() && EqualsInternal(this, (CoreMediaInfo)obj);
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                var hash = 0;
+                hash = (hash * 397) ^ (CoreName?.GetHashCode() ?? 0);
+                hash = (hash * 397) ^ this.Length.GetHashCode();
+                hash = (hash * 397) ^ this.SizeKb.GetHashCode();
+                hash = (hash * 397) ^ (Hash?.GetHashCode() ?? 0);
+                hash = (hash * 397) ^ this.Signed.GetHashCode();
+                hash = (hash * 397) ^ (Codec?.GetHashCode() ?? 0);
+                return hash;
+            }
+        }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
 using System.Linq;
 
 using Equals.Fody;
@@ -82,6 +84,48 @@ namespace PelriVel
                 var hidden = false;
 
                 return (securityType, hidden);
+            }
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        static bool EqualsInternal(CoreNetworkConfig left, CoreNetworkConfig right)
+        {
+            if (!Equals(left.Ssid, right.Ssid)) return false;
+            if (!Equals(left.Password, right.Password)) return false;
+            if (!Equals(left.WifiType, right.WifiType)) return false;
+            return true;
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public bool Equals(CoreNetworkConfig other)
+        {
+            if (ReferenceEquals(null, other)) return false;
+            if (ReferenceEquals(this, other)) return true;
+            return EqualsInternal(this, other);
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public override bool Equals(object obj)
+        {
+            if (ReferenceEquals(null, obj)) return false;
+            if (ReferenceEquals(this, obj)) return true;
+            return obj.GetType() == GetType() && EqualsInternal(this, (CoreNetworkConfig)obj);
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                var hash = 0;
+                hash = (hash * 397) ^ (Ssid?.GetHashCode() ?? 0);
+                hash = (hash * 397) ^ (Password?.GetHashCode() ?? 0);
+                hash = (hash * 397) ^ (WifiType?.GetHashCode() ?? 0);
+                return hash;
             }
         }
     }

@@ -15,5 +15,9 @@ namespace PelriVel
         UnknownError = 4038,
         Logo = 4053,
         Success = 4055,
+        /// <summary>
+        /// The core's TOOGLE_DIAGNOSTIC_SCREEN command.
+        /// </summary>
+        DiagnosticScreen = 4021,
     }
 }

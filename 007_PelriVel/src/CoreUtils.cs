@@ -63,7 +63,7 @@ namespace PelriVel
             }
         }
 
-        public static string GetCmdText(CoreCmdCode code)
+        public static string GetCmdText(this CoreCmdCode code)
         {
             if (_cmdTexts.TryGetValue(code, out var text))
             {

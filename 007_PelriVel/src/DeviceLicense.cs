@@ -1,5 +1,7 @@
 using Newtonsoft.Json;
 using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
 
 namespace PelriVel
 {
@@ -47,6 +49,44 @@ namespace PelriVel
             // Converted once at construction, so for the sentinels this holds whatever the
             // timestamp conversion makes of 0 or -1.
             ExpirationTime = CoreUtils.GetTimeFromTimestamp(Code);
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        static bool EqualsInternal(DeviceLicense left, DeviceLicense right)
+        {
+            if (!Equals(left.Code, right.Code)) return false;
+            return true;
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public bool Equals(DeviceLicense other)
+        {
+            if (ReferenceEquals(null, other)) return false;
+            if (ReferenceEquals(this, other)) return true;
+            return EqualsInternal(this, other);
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public override bool Equals(object obj)
+        {
+            if (ReferenceEquals(null, obj)) return false;
+            if (ReferenceEquals(this, obj)) return true;
+            return obj.GetType() == GetType() && EqualsInternal(this, (DeviceLicense)obj);
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                var hash = 0;
+                hash = (hash * 397) ^ this.Code.GetHashCode();
+                return hash;
+            }
         }
     }
 }

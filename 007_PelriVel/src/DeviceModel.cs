@@ -18,6 +18,10 @@ namespace PelriVel
         MS_L,
         [EnumMember(Value = "MS-L-UB")]
         MS_L_UB,
-        Masterbox
+        Masterbox,
+        Video,
+        Digital,
+        Pro3,
+        Pro4
     }
 }

@@ -1,5 +1,4 @@
-using CrmUpdateAssistant.Common;
-using DeviceType = CrmUpdateAssistant.Common.DeviceType;
+using DeviceType = PelriVel.DeviceType;
 
 namespace PelriVel
 {

@@ -13,6 +13,10 @@ namespace PelriVel
         Box,
         SmartBox1,
         SmartBox6,
-        SmartBox12
+        SmartBox12,
+        A1Cm4,
+        BrowserPlayer,
+        Pad,
+        Player
     }
 }

@@ -52,7 +52,7 @@ namespace PelriVel {
 
         public static List<PlatformLogRecord> ConvertToPlatformLogs(IEnumerable<IndexedCoreMessage> messages) {
             // Messages with an Unknown code are dropped and the rest converted in order.
-            return messages.Where(m => m.Message.Code != CoreMessageCode.Unknown).Select(PlatformLogRecord.FromCoreMessage).ToList();
+            return messages.Where(m => m.Message.Code != CoreCmdCode.Unknown).Select(PlatformLogRecord.FromCoreMessage).ToList();
         }
 
         private static readonly JsonSerializerSettings _jsonSettings = new JsonSerializerSettings() {

@@ -1,5 +1,8 @@
 using Newtonsoft.Json;
 using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
+using System.Linq;
 using System.Collections.Generic;
 
 namespace PelriVel
@@ -49,5 +52,53 @@ namespace PelriVel
             CoreHardwareErrorCode.ErrorRayBreaked => true,
             _ => false
         };
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        static bool EqualsInternal(RayError left, RayError right)
+        {
+            if (left.Code != right.Code) return false;
+            if (left.RayIndices == null
+                    ? right.RayIndices != null
+                    : right.RayIndices == null || !left.RayIndices.SequenceEqual(right.RayIndices)) return false;
+            return true;
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public bool Equals(RayError other)
+        {
+            if (ReferenceEquals(null, other)) return false;
+            if (ReferenceEquals(this, other)) return true;
+            return EqualsInternal(this, other);
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public override bool Equals(object obj)
+        {
+            if (ReferenceEquals(null, obj)) return false;
+            if (ReferenceEquals(this, obj)) return true;
+            return obj.GetType() == GetType() && EqualsInternal(this, (RayError)obj);
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                var hash = 0;
+                hash = (hash * 397) ^ this.Code.GetHashCode();
+                if (RayIndices != null)
+                {
+                    foreach (var item in RayIndices)
+                    {
+                        hash = (hash * 397) ^ item.GetHashCode();
+                    }
+                }
+                return hash;
+            }
+        }
     }
 }

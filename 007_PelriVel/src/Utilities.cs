@@ -80,7 +80,7 @@ namespace PelriVel
         /// <summary>
         /// Конвертирует строку json в объект
         /// </summary>
-        public static T DeserializeJson<T>(string json)
+        public static T DeserializeJson<T>(this string json)
         {
             return JsonConvert.DeserializeObject<T>(json, _jsonSettings);
         }
@@ -274,7 +274,7 @@ namespace PelriVel
             }
         }
 
-        public static byte[] GetByteHash(string hash)
+        public static byte[] GetByteHash(this string hash)
         {
             if (string.IsNullOrEmpty(hash))
             {
@@ -350,12 +350,12 @@ namespace PelriVel
             }
         }
 
-        public static bool IsHashOk(byte[] data, byte[] hash)
+        public static bool IsHashOk(this byte[] data, byte[] hash)
         {
             return ComputeMd5Hash(data).SequenceEqual(hash);
         }
 
-        public static string GetHexHash(IReadOnlyList<byte> hash)
+        public static string GetHexHash(this IReadOnlyList<byte> hash)
         {
             if (hash == null)
             {
@@ -485,7 +485,7 @@ namespace PelriVel
 
         #region Misc
 
-        public static string GetMessage(Exception exception)
+        public static string GetMessage(this Exception exception)
         {
             if (exception is AggregateException aggregateException)
             {
@@ -599,7 +599,7 @@ namespace PelriVel
         }
 
 
-        public static CoreMessage GetPackageInstallLog<T>(IEnumerable<T> packages, string status = "AI") where T : IPackageInfo
+        public static CoreMessage GetPackageInstallLog<T>(this IEnumerable<T> packages, string status = "AI") where T : IPackageInfo
         {
 
             // Each package adds "status;name;version", and the entries are joined with ";" into

@@ -1,4 +1,6 @@
 using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
 
 using Equals.Fody;
 
@@ -21,6 +23,48 @@ namespace PelriVel
             Email = email;
             Ssid = ssid;
             Password = password;
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        static bool EqualsInternal(WallActivationConfig left, WallActivationConfig right)
+        {
+            if (!Equals(left.Email, right.Email)) return false;
+            if (!Equals(left.Ssid, right.Ssid)) return false;
+            if (!Equals(left.Password, right.Password)) return false;
+            return true;
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public bool Equals(WallActivationConfig other)
+        {
+            if (ReferenceEquals(null, other)) return false;
+            if (ReferenceEquals(this, other)) return true;
+            return EqualsInternal(this, other);
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public override bool Equals(object obj)
+        {
+            if (ReferenceEquals(null, obj)) return false;
+            if (ReferenceEquals(this, obj)) return true;
+            return obj.GetType() == GetType() && EqualsInternal(this, (WallActivationConfig)obj);
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                var hash = 0;
+                hash = (hash * 397) ^ (Email?.GetHashCode() ?? 0);
+                hash = (hash * 397) ^ (Ssid?.GetHashCode() ?? 0);
+                hash = (hash * 397) ^ (Password?.GetHashCode() ?? 0);
+                return hash;
+            }
         }
     }
 }

@@ -1,5 +1,7 @@
 using Newtonsoft.Json;
 using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -286,6 +288,88 @@ namespace PelriVel
             }
 
             return newStatus;
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        static bool EqualsInternal(WallChildDeviceStatus left, WallChildDeviceStatus right)
+        {
+            if (!Equals(left.SerialNumber, right.SerialNumber)) return false;
+            if (!Equals(left.BootloaderVersion, right.BootloaderVersion)) return false;
+            if (!Equals(left.EngineSpeed, right.EngineSpeed)) return false;
+            if (!Equals(left.Temperature, right.Temperature)) return false;
+            if (left.EragonErrors == null
+                    ? right.EragonErrors != null
+                    : right.EragonErrors == null || !left.EragonErrors.SequenceEqual(right.EragonErrors)) return false;
+            if (left.PicErrors == null
+                    ? right.PicErrors != null
+                    : right.PicErrors == null || !left.PicErrors.SequenceEqual(right.PicErrors)) return false;
+            if (!Equals(left.IsComputerOk, right.IsComputerOk)) return false;
+            if (!Equals(left.IsStatorOk, right.IsStatorOk)) return false;
+            if (!Equals(left.IsEngineOk, right.IsEngineOk)) return false;
+            if (!Equals(left.IsPowerOk, right.IsPowerOk)) return false;
+            if (!Equals(left.IsSyncOk, right.IsSyncOk)) return false;
+            if (!Equals(left.IsSyncLicenseOk, right.IsSyncLicenseOk)) return false;
+            if (!Equals(left.IsDemoLicenseOk, right.IsDemoLicenseOk)) return false;
+            if (!Equals(left.IsSubscriptionLicenseOk, right.IsSubscriptionLicenseOk)) return false;
+            if (!Equals(left.DeviceMode, right.DeviceMode)) return false;
+            return true;
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public bool Equals(WallChildDeviceStatus other)
+        {
+            if (ReferenceEquals(null, other)) return false;
+            if (ReferenceEquals(this, other)) return true;
+            return EqualsInternal(this, other);
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public override bool Equals(object obj)
+        {
+            if (ReferenceEquals(null, obj)) return false;
+            if (ReferenceEquals(this, obj)) return true;
+            return obj.GetType() == GetType() && EqualsInternal(this, (WallChildDeviceStatus)obj);
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                var hash = 0;
+                hash = (hash * 397) ^ (SerialNumber?.GetHashCode() ?? 0);
+                hash = (hash * 397) ^ (BootloaderVersion?.GetHashCode() ?? 0);
+                hash = (hash * 397) ^ (EngineSpeed?.GetHashCode() ?? 0);
+                hash = (hash * 397) ^ (Temperature?.GetHashCode() ?? 0);
+                if (EragonErrors != null)
+                {
+                    foreach (var item in EragonErrors)
+                    {
+                        hash = (hash * 397) ^ item.GetHashCode();
+                    }
+                }
+                if (PicErrors != null)
+                {
+                    foreach (var item in PicErrors)
+                    {
+                        hash = (hash * 397) ^ item.GetHashCode();
+                    }
+                }
+                hash = (hash * 397) ^ this.IsComputerOk.GetHashCode();
+                hash = (hash * 397) ^ this.IsStatorOk.GetHashCode();
+                hash = (hash * 397) ^ this.IsEngineOk.GetHashCode();
+                hash = (hash * 397) ^ this.IsPowerOk.GetHashCode();
+                hash = (hash * 397) ^ this.IsSyncOk.GetHashCode();
+                hash = (hash * 397) ^ (IsSyncLicenseOk?.GetHashCode() ?? 0);
+                hash = (hash * 397) ^ (IsDemoLicenseOk?.GetHashCode() ?? 0);
+                hash = (hash * 397) ^ (IsSubscriptionLicenseOk?.GetHashCode() ?? 0);
+                hash = (hash * 397) ^ (DeviceMode?.GetHashCode() ?? 0);
+                return hash;
+            }
         }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
 using System.Collections.Generic;
 using System.Linq;
 using Equals;
@@ -6,7 +8,7 @@ using Equals;
 namespace PelriVel
 {
   [Equatable]
-  public partial class WallStatus
+  public partial class WallStatus : IEquatable<WallStatus>
   {
     public WallConfiguration WallConfig { get; }
 
@@ -47,6 +49,54 @@ namespace PelriVel
       }
 
       return new WallStatus(WallConfig, statuses);
+    }
+
+    [GeneratedCode("Equals.Fody", "4.0.1.0")]
+    [DebuggerNonUserCode]
+    static bool EqualsInternal(WallStatus left, WallStatus right)
+    {
+      if (!Equals(left.WallConfig, right.WallConfig)) return false;
+      if (left.DeviceStatuses == null
+          ? right.DeviceStatuses != null
+          : right.DeviceStatuses == null || !left.DeviceStatuses.SequenceEqual(right.DeviceStatuses)) return false;
+      return true;
+    }
+
+    [GeneratedCode("Equals.Fody", "4.0.1.0")]
+    [DebuggerNonUserCode]
+    public bool Equals(WallStatus other)
+    {
+      if (ReferenceEquals(null, other)) return false;
+      if (ReferenceEquals(this, other)) return true;
+      return EqualsInternal(this, other);
+    }
+
+    [GeneratedCode("Equals.Fody", "4.0.1.0")]
+    [DebuggerNonUserCode]
+    public override bool Equals(object obj)
+    {
+      if (ReferenceEquals(null, obj)) return false;
+      if (ReferenceEquals(this, obj)) return true;
+      return obj.GetType() == GetType() && EqualsInternal(this, (WallStatus)obj);
+    }
+
+    [GeneratedCode("Equals.Fody", "4.0.1.0")]
+    [DebuggerNonUserCode]
+    public override int GetHashCode()
+    {
+      unchecked
+      {
+        var hash = 0;
+        hash = (hash * 397) ^ (WallConfig?.GetHashCode() ?? 0);
+        if (DeviceStatuses != null)
+        {
+          foreach (var item in DeviceStatuses)
+          {
+            hash = (hash * 397) ^ (item?.GetHashCode() ?? 0);
+          }
+        }
+        return hash;
+      }
     }
   }
 }

@@ -54,7 +54,7 @@ namespace LogStorage
         {
             try
             {
-                if (ConnectionStateService.CachedConnectionState == ConnectionState.Connected)
+                if (ConnectionStateService.CachedConnectionState == NetworkConnectionState.Ok)
                 {
                     // Closing the open chunk first puts the records added so far into this upload.
                     // It does nothing when the chunk holds no records.
@@ -98,7 +98,7 @@ namespace LogStorage
         {
             try
             {
-                if (ConnectionStateService.CachedConnectionState == ConnectionState.Connected)
+                if (ConnectionStateService.CachedConnectionState == NetworkConnectionState.Ok)
                 {
                     AnalyticReportStorage.ArchiveCurentChunk();
 

@@ -1,3 +1,4 @@
+using Google.Protobuf;
 using PelriVel;
 using PelriVel.Services;
 using System;
@@ -98,6 +99,23 @@ namespace LogStorage
             }
         }
 
+        /// <summary>
+        /// Archives left by earlier runs are "&lt;index&gt;.zip" files in the directory. They are
+        /// taken lowest index (oldest) first, and numbering goes on after the highest one.
+        /// </summary>
+        private void GetCurrentFileIndex()
+        {
+            FileSystem.Directory.CreateDirectory(DirectoryPath);
+            var archives = FileSystem.Directory.GetFiles(DirectoryPath, $"*.{FileExtension}")
+                .Select(p => (Path: p, Index: int.TryParse(FileSystem.Path.GetFileNameWithoutExtension(p), out var index) ? index : -1))
+                .Where(a => a.Index >= 0)
+                .OrderBy(a => a.Index)
+                .ToList();
+
+            _archiveFiles = archives.Select(a => new ArchiveInfo(a.Path, FileSystem)).ToImmutableList();
+            _currentFileIndex = archives.Count > 0 ? archives[archives.Count - 1].Index + 1 : 0;
+        }
+
         private long ReadSequenceNumber()
         {
             // With no path, numbering starts at 0 every time and is never stored.
@@ -164,7 +182,7 @@ namespace LogStorage
 
             // A type byte comes before each length-delimited record so the reader can tell
             // declarations from messages.
-            _fileStream.WriteByte((byte) LogRecordType.TextId);
+            _fileStream.WriteByte((byte) LogRecordType.StringDeclaration);
             record.WriteDelimitedTo(_fileStream);
 
             return id;

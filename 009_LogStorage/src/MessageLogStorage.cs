@@ -1,3 +1,4 @@
+using Google.Protobuf;
 using PelriVel;
 using System.IO;
 using System.IO.Abstractions;

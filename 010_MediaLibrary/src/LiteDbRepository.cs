@@ -82,7 +82,7 @@ namespace MediaLibrary
         {
             lock (_lockObject)
             {
-                _repository.Delete<T>(m => id.Equals(m.Id));
+                _repository.DeleteMany<T>(m => id.Equals(m.Id));
             }
         }
 
@@ -136,7 +136,7 @@ namespace MediaLibrary
             lock (_lockObject)
             {
                 // Holding the lock keeps writers that share it out while the file is compacted.
-                _repository.Database.Shrink();
+                _repository.Database.Rebuild();
             }
         }
     }

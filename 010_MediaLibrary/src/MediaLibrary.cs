@@ -117,7 +117,7 @@ namespace MediaLibrary {
                     // referenced by a playlist: the record is kept with size set to zero rather
                     // than dropped.
                     if (info.Exists && !alreadyExist) {
-                        var updatedInfo = info.With(size: 0);
+                        var updatedInfo = info.With(newSizeKb: 0);
                         MediaInfoRepository.Add(updatedInfo);
                         AddMediaItemToNewMedia(newMedia, updatedInfo);
                     } else {
@@ -129,7 +129,7 @@ namespace MediaLibrary {
                                 if (string.IsNullOrEmpty(info.Codec) || info.Length == TimeSpan.Zero) {
                                     Logger.Debug("Update media codec and length: " + info.Path);
                                     (string itemCodec, TimeSpan length) = GetMediaInfo(info.Path);
-                                    var info2 = info.With(length: length, codec: itemCodec);
+                                    var info2 = info.With(newLength: length, newCodec: itemCodec);
                                     MediaInfoRepository.Add(info2);
                                     AddMediaItemToNewMedia(newMedia, info2);
                                     // Removing the path here keeps the file from also being added
@@ -396,7 +396,7 @@ namespace MediaLibrary {
             // The playing entity is read before anything is removed, so the check is made against
             // what was on screen before the delete.
             PlayingEntity playingEntity = await GetPlayingEntity().ConfigureAwait(false);
-            if (playingEntity.EntityType == PlayingEntityType.Single) {
+            if (playingEntity.EntityType == PlayingEntityType.Video) {
                 if (mediaItems.Any(item => item.Id == playingEntity.Id)) {
                     await ShowDefaultMediaOnDelete().ConfigureAwait(false);
                 }
@@ -432,9 +432,8 @@ namespace MediaLibrary {
         }
 
         private async Task ShowDefaultMediaOnDelete() {
-            // In program mode the player is told to play first, then switched to the default
-            // media.
-            if (MediaPlayer.PlayerMode == PlayerMode.Program) {
+            // A paused player is told to play first, then switched to the default media.
+            if (MediaPlayer.PlayerMode == PlayerMode.Pause) {
                 await MediaPlayer.SendPlayerCommand(PlayerCommand.Play).ConfigureAwait(false);
             }
             MediaPlayer.PlayDefaultServiceMedia();
@@ -575,7 +574,7 @@ namespace MediaLibrary {
         }
 
         private PlayingEntity ConvertPlayingEntity(CorePlayingEntity playingEntity) {
-            if (playingEntity.EntityType == PlayingEntityType.Single) {
+            if (playingEntity.EntityType == PlayingEntityType.Video) {
                 string mediaId = GetMediaIdFromCore(playingEntity);
                 return new PlayingEntity(playingEntity.EntityType, mediaId, MediaPlayer.CurrentMediaKind, mediaId);
             }
@@ -677,7 +676,7 @@ namespace MediaLibrary {
             if (media is null) throw new NullReferenceException(nameof(media));
             if (additionalInfo is null) throw new NullReferenceException(nameof(additionalInfo));
 
-            var updatedMedia = media.With(additionalInfo: additionalInfo);
+            var updatedMedia = media.With(newAdditionalInfo: additionalInfo);
             UpdateMediaItem(updatedMedia);
         }
 

@@ -23,7 +23,7 @@ namespace MediaLibrary
         /// Media that is playing, in the new playlist, or excluded by the clean option is passed to
         /// the cleaner as a blacklist of paths. Returns whatever the cleaner reports.
         /// </summary>
-        public async Task<bool> CleanUp(IPlaylist newPlaylist = null, int extraSpaceKb = 0, MediaLibraryCleanOption cleanOption = MediaLibraryCleanOption.CurrentPlaylistOnly)
+        public async Task<bool> CleanUp(IPlaylist newPlaylist = null, int extraSpaceKb = 0, MediaLibraryCleanOption cleanOption = MediaLibraryCleanOption.AllMedia)
         {
             Logger.Info($"Media library clean up, need extra {extraSpaceKb} Kb");
             var blacklist = await GetSpaceCleanerBlacklist(newPlaylist, cleanOption).ConfigureAwait(false);
@@ -35,7 +35,7 @@ namespace MediaLibrary
         /// Builds the same blacklist as CleanUp, so the check matches what a real clean-up would be
         /// allowed to delete.
         /// </summary>
-        public async Task<CleanupPossibilityResult> IsCleanUpPossible(IPlaylist newPlaylist = null, int extraSpaceKb = 0 , MediaLibraryCleanOption cleanOption = MediaLibraryCleanOption.CurrentPlaylistOnly)
+        public async Task<CleanupPossibilityResult> IsCleanUpPossible(IPlaylist newPlaylist = null, int extraSpaceKb = 0 , MediaLibraryCleanOption cleanOption = MediaLibraryCleanOption.AllMedia)
         {
             var blacklist = await GetSpaceCleanerBlacklist(newPlaylist, cleanOption).ConfigureAwait(false);
             var result = SpaceCleaner.IsCleanUpPossible(blacklist, extraSpaceKb);
@@ -85,14 +85,14 @@ namespace MediaLibrary
                 blacklistNames.AddRange(newPlaylistEntries);
             }
 
-            // UserMediaOnly protects all user media so only CRM media can be freed; CrmMediaOnly
-            // does the reverse. CurrentPlaylistOnly adds nothing here.
+            // OnlyCmsMedia protects all user media so only CRM media can be freed; OnlyPlayerMedia
+            // does the reverse. AllMedia adds nothing here.
             switch (cleanOption)
             {
-                case MediaLibraryCleanOption.UserMediaOnly:
+                case MediaLibraryCleanOption.OnlyCmsMedia:
                     blacklistNames.AddRange(MediaLibrary.Media.Where(m => m.IsUserMedia).Select(m => m.CoreName));
                     break;
-                case MediaLibraryCleanOption.CrmMediaOnly:
+                case MediaLibraryCleanOption.OnlyPlayerMedia:
                     blacklistNames.AddRange(MediaLibrary.Media.Where(m => !m.IsUserMedia).Select(m => m.CoreName));
                     break;
             }

@@ -51,7 +51,7 @@ namespace MediaLibrary
             IFastPlaybackService fastPlaybackService, IDeviceTypeProvider deviceTypeProvider)
         {
             _diagnosticScreenState = new DiagnosticScreenState();
-            CurrentMediaKind = MediaKind.Playback;
+            CurrentMediaKind = MediaKind.User;
             FastPlaybackService = fastPlaybackService;
             DeviceTypeProvider = deviceTypeProvider;
             WifiModeProvider = wifiModeProvider;
@@ -115,12 +115,12 @@ namespace MediaLibrary
             }
 
             // resume player if it was paused to unblock media playback on screen
-            if (PlayerMode == PlayerMode.Paused)
+            if (PlayerMode == PlayerMode.Pause)
             {
                 await SendPlayerCommand(PlayerCommand.Play).ConfigureAwait(false);
             }
 
-            CurrentMediaKind = MediaKind.Playback;
+            CurrentMediaKind = MediaKind.User;
 
             // Play-once goes straight to the core and leaves PlayerMode unchanged; the looping
             // path sets Playing through SendPlayerCommand.
@@ -162,19 +162,19 @@ namespace MediaLibrary
             _diagnosticScreenState.ToggleDiagnosticScreen(false, deviceList.SaveDeviceList);
 
             // resume player if it was paused to unblock media playback on screen
-            if (PlayerMode == PlayerMode.Paused)
+            if (PlayerMode == PlayerMode.Pause)
             {
                 await SendPlayerCommand(PlayerCommand.Play, null, deviceSerialNumbers).ConfigureAwait(false);
             }
 
-            PlayerMode = PlayerMode.Playing;
+            PlayerMode = PlayerMode.Play;
             // Starting a playlist turns repeat off, so repeat never carries over to a new
             // playlist.
             if (IsPlaybackRepeatActive)
             {
                 TogglePlaybackRepeat(false);
             }
-            CurrentMediaKind = MediaKind.Playback;
+            CurrentMediaKind = MediaKind.User;
             var coreResult = await CoreService.SetPlaylist(playlist.Info.CoreName, time, index, deviceList.CoreDeviceList).ConfigureAwait(false);
             return coreResult.ToResult();
         }
@@ -194,26 +194,26 @@ namespace MediaLibrary
             }
 
             //  Unpausing before the commands
-            if ((command == PlayerCommand.NextVideo || command == PlayerCommand.PreviousVideo) && PlayerMode != PlayerMode.Playing)
+            if ((command == PlayerCommand.NextVideo || command == PlayerCommand.PreviousVideo) && PlayerMode != PlayerMode.Play)
             {
                 await SendPlayerCommand(PlayerCommand.Play, null, deviceSerialNumbers).ConfigureAwait(false);
             }
             // Update Player Mode
             if (command.Name == PlayerCommand.PlaySingleMedia("").Name)
             {
-                PlayerMode = PlayerMode.Playing;
+                PlayerMode = PlayerMode.Play;
             }
             else if (command == PlayerCommand.Play)
             {
-                PlayerMode = PlayerMode.Playing;
+                PlayerMode = PlayerMode.Play;
             }
             else if (command == PlayerCommand.Pause)
             {
-                PlayerMode = PlayerMode.Paused;
+                PlayerMode = PlayerMode.Pause;
             }
             else if (command == PlayerCommand.Stop)
             {
-                PlayerMode = PlayerMode.Stopped;
+                PlayerMode = PlayerMode.Stop;
             }
 
             // PlayerMode is updated before the core replies, so it changes even if the core
@@ -239,11 +239,11 @@ namespace MediaLibrary
             var deviceList = WallManager.ProcessDeviceList(deviceSerialNumbers);
             if (deviceList == null)
             {
-                return CoreCmdResult.ParamsError;
+                return CoreCmdResult.InvalidArgument;
             }
 
             // resume player if it was paused to unblock media playback on screen
-            if (PlayerMode == PlayerMode.Paused)
+            if (PlayerMode == PlayerMode.Pause)
             {
                 await SendPlayerCommand(PlayerCommand.Play, null, deviceSerialNumbers).ConfigureAwait(false);
             }
@@ -251,7 +251,7 @@ namespace MediaLibrary
             // On a solo device asking for the current state returns success without calling the
             // core; walls always forward it.
             if (DeviceTypeProvider.DeviceType == DeviceType.Solo && _diagnosticScreenState.IsDiagnosticScreenActive == isActive)
-                return CoreCmdResult.Success;
+                return CoreCmdResult.Ok;
 
             _diagnosticScreenState.ToggleDiagnosticScreen(isActive, deviceList.SaveDeviceList);
             var result = await CoreService.ToggleDiagnosticScreen(isActive, deviceList.CoreDeviceList).ConfigureAwait(false);
@@ -261,7 +261,7 @@ namespace MediaLibrary
             {
                 if (isActive)
                 {
-                    CurrentMediaKind = MediaKind.DiagnosticScreen;
+                    CurrentMediaKind = MediaKind.Diagnostic;
                 }
                 else
                 {
@@ -270,11 +270,11 @@ namespace MediaLibrary
                     var playingEntity = await CoreService.GetPlayingEntity().ConfigureAwait(false);
                     if (playingEntity.EntityType == PlayingEntityType.Playlist)
                     {
-                        CurrentMediaKind = MediaKind.Playback;
+                        CurrentMediaKind = MediaKind.User;
                     }
                     else
                     {
-                        CurrentMediaKind = MediaKind.ServiceMedia;
+                        CurrentMediaKind = MediaKind.Service;
                     }
                 }                
             }
@@ -293,14 +293,14 @@ namespace MediaLibrary
         }
 
         /// <summary>
-        /// Success, WaitConnection and Error require a media kind of their matching type and throw
+        /// Success, WaitingScreen and UnknownError require a media kind of their matching type and throw
         /// otherwise; other service media types accept any value, including null.
         /// </summary>
         private void ValidateMediaKind(CoreServiceMediaType serviceMediaType, IMediaKind mediaKind)
         {
             if (serviceMediaType == CoreServiceMediaType.Success ||
-                serviceMediaType == CoreServiceMediaType.WaitConnection || 
-                serviceMediaType == CoreServiceMediaType.Error)
+                serviceMediaType == CoreServiceMediaType.WaitingScreen || 
+                serviceMediaType == CoreServiceMediaType.UnknownError)
             {
                 if (mediaKind == null)
                 {
@@ -314,14 +314,14 @@ namespace MediaLibrary
                     throw new ArgumentException($"Play service media error: Media kind should has {typeof(SuccessMediaKind)} type");
                 }
             }
-            if (serviceMediaType == CoreServiceMediaType.WaitConnection)
+            if (serviceMediaType == CoreServiceMediaType.WaitingScreen)
             {
                 if (!(mediaKind is WaitMediaKind))
                 {
                     throw new ArgumentException($"Play service media error: Media kind should has {typeof(WaitMediaKind)} type");
                 }
             }
-            if (serviceMediaType == CoreServiceMediaType.Error)
+            if (serviceMediaType == CoreServiceMediaType.UnknownError)
             {
                 if (!(mediaKind is ErrorMediaKind))
                 {
@@ -333,7 +333,7 @@ namespace MediaLibrary
         public void PlayServiceMedia(CoreServiceMediaType serviceMediaType, [CanBeNull]IMediaKind mediaKind = null)
         {
             ValidateMediaKind(serviceMediaType, mediaKind);
-            CurrentMediaKind = MediaKind.ServiceMedia;
+            CurrentMediaKind = MediaKind.Service;
             // Service media hides the diagnostic screen on all devices.
             _diagnosticScreenState.ToggleDiagnosticScreen(false, Constants.BroadcastDeviceList);
             CoreService.PlayServiceMedia(serviceMediaType, mediaKind);
@@ -344,8 +344,8 @@ namespace MediaLibrary
             // Any Wi-Fi mode other than access point or station throws.
             switch (WifiModeProvider.Mode)
             {
-                case WifiMode.AccessPoint:
-                    PlayServiceMedia(CoreServiceMediaType.AccessPoint);
+                case WifiMode.Hotspot:
+                    PlayServiceMedia(CoreServiceMediaType.WifiHost);
                     break;
                 case WifiMode.Station:
                     PlayServiceMedia(CoreServiceMediaType.DiagnosticScreen);
@@ -371,7 +371,7 @@ namespace MediaLibrary
         /// </summary>
         public void PlayCrmPlaylist()
         {
-            CurrentMediaKind = MediaKind.Playback;
+            CurrentMediaKind = MediaKind.User;
             CoreService.SetCrmPlaylist();
             _diagnosticScreenState.ToggleDiagnosticScreen(false, Constants.BroadcastDeviceList);
         }

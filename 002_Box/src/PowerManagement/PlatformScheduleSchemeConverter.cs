@@ -19,7 +19,7 @@ namespace Box.PowerManagement
                         PowerMode.Manual,
                         null,
                         GetManualPowerAction(scheduleScheme),
-                        ScheduleTimeZone.Platform);
+                        ScheduleTimeZone.UTC);
                 }
                 else
                 {
@@ -38,7 +38,7 @@ namespace Box.PowerManagement
             }
 
             PowerAction platformManualPowerAction = GetManualPowerAction(scheduleScheme);
-            return new ScheduleScheme(PowerMode.Schedule, convertedDaySchedules, platformManualPowerAction, ScheduleTimeZone.Platform);
+            return new ScheduleScheme(PowerMode.Schedule, convertedDaySchedules, platformManualPowerAction, ScheduleTimeZone.UTC);
         }
 
         private List<ScheduleSchemeAction> ConvertDaySchedule(IEnumerable<DeviceWorkInterval> workIntervals)

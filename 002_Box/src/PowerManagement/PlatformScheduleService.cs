@@ -36,7 +36,7 @@ namespace Box.PowerManagement
         protected override async Task RunMethod()
         {
             // Platform schedules are read only in normal device mode.
-            if (this.DeviceModeManager.DeviceMode != DeviceMode.Normal)
+            if (this.DeviceModeManager.DeviceMode != DeviceMode.Crm)
             {
                 return;
             }

@@ -93,9 +93,9 @@ namespace Box.PowerManagement
 					await PowerManager.SetDevicePower(currentAction.Power).ConfigureAwait(false);
 			}
 
-			// Only AutoPower keeps switching at planned times; other modes stop after applying the
+			// Only Schedule mode keeps switching at planned times; other modes stop after applying the
 			// current action.
-			if (scheduleScheme.PowerMode != PowerMode.AutoPower)
+			if (scheduleScheme.PowerMode != PowerMode.Schedule)
 				return;
 			while (!token.IsCancellationRequested)
 			{
@@ -134,14 +134,14 @@ namespace Box.PowerManagement
 		public void ReloadScheduleScheme()
 		{
 			var scheduleScheme = ScheduleRepository.GetScheduleScheme();
-			// In PowerOn mode the current planned action is not reapplied.
-			HandleScheduleScheme(scheduleScheme, false, scheduleScheme.PowerMode != PowerMode.PowerOn);
+			// In Schedule mode the current planned action is not reapplied.
+			HandleScheduleScheme(scheduleScheme, false, scheduleScheme.PowerMode != PowerMode.Schedule);
 		}
 
 		private void OnScheduleSchemeChanged(object sender, ScheduleScheme scheduleScheme)
 		{
 			// Unlike a reload, a changed scheme applies its manual action when there is no plan.
-			HandleScheduleScheme(scheduleScheme, true, scheduleScheme.PowerMode != PowerMode.PowerOn);
+			HandleScheduleScheme(scheduleScheme, true, scheduleScheme.PowerMode != PowerMode.Schedule);
 		}
 
 		public void Dispose()

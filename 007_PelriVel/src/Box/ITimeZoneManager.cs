@@ -27,6 +27,13 @@ namespace PelriVel.Box
 
         string GetTimeZoneDisplayName(TimeZoneInfo timeZone);
 
+        DateTime GetLocalTime();
+
+        /// <summary>
+        /// Converts to the local zone, or to UTC while the local zone is unknown.
+        /// </summary>
+        DateTime UtcDateTimeToLocal(DateTime utcDateTime);
+
         event EventHandler<TimeZoneInfo> TimeZoneChanged;
     }
 }

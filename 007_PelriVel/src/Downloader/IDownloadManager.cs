@@ -25,6 +25,12 @@ namespace PelriVel.Downloader
             Stream output,
             bool leaveOutputOpen = true);
         
+        /// <summary>
+        /// Downloads into the named file, through tempFilePath (or a file in TempDownloadFolderPath
+        /// when null) until the download completes.
+        /// </summary>
+        IDownloadTask Download(DownloadTaskConfig config, string outputFilename, string tempFilePath = null);
+
         IDownloadTask FindTask(string uri);
     }
 }

@@ -7,7 +7,11 @@ namespace PelriVel.Downloader
     {
         Ok,
         Error,
-        Canceled
+        Canceled,
+        /// <summary>
+        /// An exception nobody caught stopped the download.
+        /// </summary>
+        UncaughtDownloadError
     }
 
     public interface IRequest

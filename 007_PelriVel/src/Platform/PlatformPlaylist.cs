@@ -1,4 +1,7 @@
 using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
+using System.Linq;
 using System.Collections.Generic;
 using Equals;
 using Newtonsoft.Json.Linq;
@@ -9,7 +12,7 @@ namespace PelriVel.Platform
     /// Equality covers Items, Synchronized and Key.
     /// </summary>
     [Equatable]
-    public class PlatformPlaylist
+    public class PlatformPlaylist : IEquatable<PlatformPlaylist>
     {
         public static readonly PlatformPlaylist Empty = new PlatformPlaylist(Array.Empty<PlatformPlaylistItem>(), null, "");
 
@@ -32,7 +35,7 @@ namespace PelriVel.Platform
         /// </summary>
         public bool IsCrmPlaylist() => string.IsNullOrEmpty(Key);
 
-        public bool IsLanneNoPlaylist() => !IsCrmPlaylist();
+        public bool IsWallCloudPlaylist() => !IsCrmPlaylist();
 
         public static PlatformPlaylist Parse(string json)
         {
@@ -42,6 +45,56 @@ namespace PelriVel.Platform
             var synchronized = o["synchronized"]?.ToObject<bool?>();
             var key = o["key"]?.ToString();
             return new PlatformPlaylist(message, synchronized, key);
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        static bool EqualsInternal(PlatformPlaylist left, PlatformPlaylist right)
+        {
+            if (left.Items == null
+                    ? right.Items != null
+                    : right.Items == null || !left.Items.SequenceEqual(right.Items)) return false;
+            if (!Equals(left.Synchronized, right.Synchronized)) return false;
+            if (!Equals(left.Key, right.Key)) return false;
+            return true;
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public bool Equals(PlatformPlaylist other)
+        {
+            if (ReferenceEquals(null, other)) return false;
+            if (ReferenceEquals(this, other)) return true;
+            return EqualsInternal(this, other);
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public override bool Equals(object obj)
+        {
+            if (ReferenceEquals(null, obj)) return false;
+            if (ReferenceEquals(this, obj)) return true;
+            return obj.GetType() == GetType() && EqualsInternal(this, (PlatformPlaylist)obj);
+        }
+
+        [GeneratedCode("Equals.Fody", "4.0.1.0")]
+        [DebuggerNonUserCode]
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                var hash = 0;
+                if (Items != null)
+                {
+                    foreach (var item in Items)
+                    {
+                        hash = (hash * 397) ^ (item?.GetHashCode() ?? 0);
+                    }
+                }
+                hash = (hash * 397) ^ (Synchronized?.GetHashCode() ?? 0);
+                hash = (hash * 397) ^ (Key?.GetHashCode() ?? 0);
+                return hash;
+            }
         }
     }
 }

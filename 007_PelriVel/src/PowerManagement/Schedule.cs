@@ -50,7 +50,7 @@ namespace PelriVel.PowerManagement
         /// Returns the action in effect at the time and the one after it; either is null before the
         /// first or after the last action.
         /// </summary>
-        public (PowerAction previousAction, PowerAction nextAction) GetActions(DateTimeOffset time)
+        public (PowerAction lastAction, PowerAction nextAction) GetActions(DateTimeOffset time)
         {
             if (_actions.Count == 0)
             {

@@ -11,6 +11,8 @@ namespace PelriVel.SingleApp
         /// <summary>
         /// Kept apart from Error so that running out of space can be told apart.
         /// </summary>
-        NotEnoughSpace
+        NotEnoughSpace,
+
+        AlreadyExists
     }
 }

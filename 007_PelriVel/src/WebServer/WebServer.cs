@@ -145,7 +145,6 @@ namespace PelriVel.WebServer
                 }
 
                 await innerResponse.Content.CopyToAsync(response.OutputStream).ConfigureAwait(false);
-                response.Close();
             }
         }
 

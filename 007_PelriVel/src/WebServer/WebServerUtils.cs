@@ -79,7 +79,7 @@ namespace PelriVel.WebServer
             return ResultToWebResponse(result);
         }
         
-        public static async Task<WebResponse> CoreCmdResultToWebResponse(Task<CoreCmdResult> resultTask)
+        public static async Task<WebResponse> CoreCmdResultToWebResponse(this Task<CoreCmdResult> resultTask)
         {
             if (resultTask == null)
             {

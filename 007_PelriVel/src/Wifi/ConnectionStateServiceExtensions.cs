@@ -1,5 +1,4 @@
 using System;
-using System.Common;
 using System.Threading.Tasks;
 
 namespace PelriVel.Wifi

@@ -20,6 +20,11 @@ namespace DorreNex.Tests.TcpEx
             var received = new TaskCompletionSource<string>();
             server.ConnectEvent += (s, client) => client.MessageReadEvent += async (c, m) =>
             {
+                if (m == null)
+                {
+                    return;
+                }
+
                 received.TrySetResult(Encoding.UTF8.GetString(m));
                 await client.WriteAsync(Encoding.UTF8.GetBytes("{\"answer\":\"}\"}"));
             };

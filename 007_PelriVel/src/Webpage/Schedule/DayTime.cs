@@ -44,7 +44,7 @@ namespace PelriVel.Webpage.Schedule
             var date = new DateTime().Add(timeSpan);
             var timeParams = date.ToString("hh mm tt", CultureInfo.InvariantCulture).Split(' ');
             return new DayTime(timeParams[0], timeParams[1],
-                timeParams[2] == "AM" ? DayPeriod.Am : DayPeriod.Pm);
+                timeParams[2] == "AM" ? DayPeriod.AM : DayPeriod.PM);
         }
 
         public TimeSpan ToTimeSpan()

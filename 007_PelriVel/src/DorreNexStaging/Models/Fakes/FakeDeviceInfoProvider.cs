@@ -3,7 +3,6 @@ using PelriVel;
 using PelriVel.Platform;
 using PelriVel.Services;
 using PelriVel.Wifi;
-using DorreNexStaging.Services;
 
 namespace DorreNexStaging.Models.Fakes
 {

@@ -1,4 +1,4 @@
-using DorreNexStaging.Services;
+using PelriVel;
 
 namespace DorreNexStaging.Models.Fakes
 {

@@ -1,0 +1,6 @@
+namespace PelriVel
+{
+    public interface IMediaImageRepository : IInfoRepository<MediaImage>
+    {
+    }
+}

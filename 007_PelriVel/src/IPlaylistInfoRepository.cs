@@ -1,0 +1,6 @@
+namespace PelriVel
+{
+    public interface IPlaylistInfoRepository : IInfoRepository<PlaylistInfo>
+    {
+    }
+}
