@@ -33,7 +33,9 @@ namespace PelriVel
             StartInfo = new ProcessStartInfo
             {
                 FileName = "/bin/bash",
-                Arguments = $"-c '{command}'",
+                // Given as separate arguments: .NET does not read single quotes in an argument
+                // string as a shell (or Mono) does.
+                ArgumentList = { "-c", command },
                 RedirectStandardOutput = true,
                 UseShellExecute = false,
                 CreateNoWindow = true

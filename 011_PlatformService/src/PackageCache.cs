@@ -1,5 +1,6 @@
 using PelriVel;
 using PelriVel.Downloader;
+using Downloader;
 using System;
 using System.IO;
 using System.IO.Abstractions;
@@ -52,7 +53,7 @@ namespace PlatformService
                 Remove(info.Name);
             }
 
-            SafeMove(FileSystem, path, destPath);
+            Utilities.SafeMove(FileSystem, path, destPath);
         }
 
         public void Clear()
@@ -60,7 +61,7 @@ namespace PlatformService
             var files = FileSystem.Directory.EnumerateFiles(CacheFolder);
             foreach (var file in files)
             {
-                SafeDelete(FileSystem, file);
+                Utilities.SafeDelete(FileSystem, file);
             }
         }
 
@@ -78,7 +79,7 @@ namespace PlatformService
                 // deletes a file created 8 days ago and keeps one created 6 days ago.
                 if (creationTime > UtcTime || utcNow - (DateTimeOffset)creationTime > CleanTimeout)
                 {
-                    SafeDelete(FileSystem, file);
+                    Utilities.SafeDelete(FileSystem, file);
                 }
             }
         }
@@ -116,7 +117,7 @@ namespace PlatformService
             var cachedInfo = Get(packageName);
             if (cachedInfo != null)
             {
-                SafeDelete(FileSystem, cachedInfo.Path);
+                Utilities.SafeDelete(FileSystem, cachedInfo.Path);
             }
         }
 

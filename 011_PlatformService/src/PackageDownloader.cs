@@ -47,7 +47,7 @@ namespace PlatformService
             }
             catch (Exception ex)
             {
-                string error = "Unknown package downloading error: " + GetMessage(ex);
+                string error = "Unknown package downloading error: " + Utilities.GetMessage(ex);
                 Logger.Error(error);
                 return Result.Fail((int)ResponseResult.UncaughtDownloadError, error);
             }
@@ -82,13 +82,13 @@ namespace PlatformService
                     try
                     {
                         var fileSystem = Cache.FileSystem;
-                        SafeMove(fileSystem, cachedPackage.Path, path);
+                        Utilities.SafeMove(fileSystem, cachedPackage.Path, path);
                         Logger.Info($"Package {package.Name} {package.Version} successfully moved from cache");
                         continue;
                     }
                     catch (Exception ex)
                     {
-                        Logger.Info($"Error while moving package from cache: {GetMessage(ex)}");
+                        Logger.Info($"Error while moving package from cache: {Utilities.GetMessage(ex)}");
                         // A failed move skips the package without downloading it, so it may be
                         // missing from DownloadFolder.
                         continue;
@@ -107,7 +107,7 @@ namespace PlatformService
                     if (result.Result != ResponseResult.Ok)
                     {
                         var error = $"Couldn't download package '{package.Name} {package.Version}': {result.Result}" +
-                                    (!string.IsNullOrEmpty(result.Error) ? " - " + result.Error : "");
+                                    (!string.IsNullOrEmpty(result.Message) ? " - " + result.Message : "");
 
                         Logger.Warn(error);
                         // The first failed download aborts the rest of the list and skips cache
@@ -151,7 +151,7 @@ namespace PlatformService
                 }
                 catch (Exception ex)
                 {
-                    Logger.Warn($"Error while moving package {package.Name} to cache: {GetMessage(ex)}");
+                    Logger.Warn($"Error while moving package {package.Name} to cache: {Utilities.GetMessage(ex)}");
                 }
             }
 

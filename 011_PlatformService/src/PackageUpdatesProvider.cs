@@ -38,7 +38,7 @@ namespace PlatformService
                 Logger.Error("Could not find welneren-meta version!");
             }
             // The firmware version may be null when the firmware package is not installed.
-            var requestArgs = new GetUpdatesRequest(firmwarePackageVersion: firmwareVersion, metaPackageVersion: metaVersion ?? "");
+            var requestArgs = new GetUpdatesRequest(firmwareVersion: firmwareVersion, metaPackageVersion: metaVersion ?? "");
             return PlatformService.GetPackageUpdates(requestArgs);
         }
     }

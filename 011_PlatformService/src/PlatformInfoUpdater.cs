@@ -49,7 +49,7 @@ namespace PlatformService
         {
             // Uses the cached connection state, so no network probe is made and the call returns
             // false straight away when offline.
-            if (ConnectionStateService.CachedConnectionState != WifiConnectionState.Connected)
+            if (ConnectionStateService.CachedConnectionState != NetworkConnectionState.Ok)
             {
                 Logger.Debug("Can't update platform info without internet connection");
                 return false;
@@ -84,7 +84,7 @@ namespace PlatformService
         /// </summary>
         private async Task<bool> UpdateActivationInfo()
         {
-            if (DeviceInfoProvider.GetActivationStatus() != ActivationStatus.Activated)
+            if (DeviceInfoProvider.GetActivationStatus() != DeviceActivationStatus.Ok)
                 return false;
 
             var localConfig = LocalConfigProvider.Config;

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using PelriVel.Constants;
 using Newtonsoft.Json;
 
 namespace PlatformService

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using PelriVel;
-using PelriVel.Constants;
 using PelriVel.Platform;
 using HttpClientWrapper;
 
@@ -75,7 +74,7 @@ namespace PlatformService
                 if (platformPlaylist.Synchronized == true && !wallCloudPlaylistIsPlaying && wallSyncStatus)
                 {
                     if (DeviceTypeProvider.DeviceType == DeviceType.Player)
-                        await MediaPlayer.PlayPlaylist(updatedWallCloudPlaylist).ConfigureAwait(false);
+                        await MediaPlayer.PlayPlaylist(updatedWallCloudPlaylist, 0).ConfigureAwait(false);
 
                     // Older wall playlists are removed only after the new one has been started,
                     // keeping user playlists and the CRM playlist.
@@ -87,9 +86,9 @@ namespace PlatformService
 
             // Media sizes are divided by 1024 with integer division, e.g. 3000 + 2000 bytes gives
             // 4 (presumably KB), before being passed to the cleaner.
-            var totalPlaylistSize = mediaToDownload.Sum(e => e.Media.Size) / 1024;
+            var totalPlaylistSize = (int)(mediaToDownload.Sum(e => e.Media.Size) / 1024);
             var enoughSpace = await MediaLibrarySpaceCleaner
-                .CleanUp(playlist, totalPlaylistSize, MediaLibraryCleanOption.All)
+                .CleanUp(playlist, totalPlaylistSize, MediaLibraryCleanOption.AllMedia)
                 .ConfigureAwait(false);
 
             var downloadList = GetDownloadList(mediaToDownload);
@@ -112,7 +111,7 @@ namespace PlatformService
                 MediaLibrary.AddCrmPlaylist(playlist);
 
                 // Playback is not switched while an account-kind entity is playing.
-                if (currentPlayingEntity.MediaKind != MediaKind.account)
+                if (currentPlayingEntity.MediaKind != MediaKind.User)
                     MediaPlayer.PlayCrmPlaylist();
             }
         }
@@ -156,9 +155,9 @@ namespace PlatformService
             mediaToDownload.Sort(sortBySize);
 
             return mediaToDownload.Select(m => new DownloadMediaItem(
-                    removeId: m.MediaId,
+                    mediaId: m.MediaId,
                     name: m.Media.Name,
-                    corename: PlaylistParser.GetCoreName(m),
+                    coreName: PlaylistParser.GetCoreName(m),
                     hash: m.Media.Hash))
                 .ToList();
         }

@@ -54,21 +54,21 @@ namespace Wifi
         {
             Logger.Info("Erase content");
 
-            if (DeviceTypeProvider.DeviceType == DeviceType.Wall && deviceSerialNumbers != null && deviceSerialNumbers.Any())
+            if (DeviceTypeProvider.DeviceType == DeviceType.Box && deviceSerialNumbers != null && deviceSerialNumbers.Any())
             {
                 var coreResult = await CoreService.EraseWallDevicesContent(deviceSerialNumbers).ConfigureAwait(false);
                 // A failed core erase returns before local media is cleared, so nothing is erased
                 // locally.
                 if (coreResult != CoreCmdResult.Ok)
                 {
-                    MediaPlayer.PlayServiceMedia(CoreServiceMediaType.WrongErase, ErrorMediaKind.Default);
+                    MediaPlayer.PlayServiceMedia(CoreServiceMediaType.UnknownError, ErrorMediaKind.Default);
                     return coreResult.ToResult();
                 }
             }
 
             MediaLibrary.ClearAll();
 
-            MediaPlayer.PlayServiceMedia(CoreServiceMediaType.SuccessErase, SuccessMediaKind.Default);
+            MediaPlayer.PlayServiceMedia(CoreServiceMediaType.Success, SuccessMediaKind.Default);
 
             return Result.Ok();
         }
@@ -82,13 +82,13 @@ namespace Wifi
             Logger.Info("Reset device");
 
             await LedService.PlayResetAnimation().ConfigureAwait(false);
-            await DeviceModeManager.SetDeviceMode(DeviceMode.NotInitialized).ConfigureAwait(false);
+            await DeviceModeManager.SetDeviceMode(DeviceMode.Registration).ConfigureAwait(false);
             // The cast throws InvalidCastException if the repository does not implement
             // IResetable.
             await ((IResetable) ScheduleRepository).ResetDevice().ConfigureAwait(false);
             // Both license types are set to expired so neither main nor trial remains usable.
-            LicenseManager.SetLicense(LicenseType.Main, DeviceLicense.ExpiredLicense);
-            LicenseManager.SetLicense(LicenseType.Trial, DeviceLicense.ExpiredLicense);
+            LicenseManager.SetLicense(LicenseType.Time, DeviceLicense.ExpiredLicense);
+            LicenseManager.SetLicense(LicenseType.Demo, DeviceLicense.ExpiredLicense);
             MediaLibrary.ClearAll();
             WifiManager.SaveIpSettings(IpSettingsConfig.DhcpConfig);
             WifiManager.SaveProxySettings(null);

@@ -52,8 +52,8 @@ namespace Wifi
             // that happens to contain the name.
             int index = int.Parse(indexText);
             string stateText = parts.Last().Trim();
-            // Any state other than configured or configuring counts as NoCarrier.
-            var state = InterfaceState.NoCarrier;
+            // Any state other than configured or configuring counts as NotConfigured.
+            var state = InterfaceState.NotConfigured;
 
             switch (stateText)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net.NetworkInformation;
+using PelriVel;
 using PelriVel.Wifi;
 
 namespace Wifi

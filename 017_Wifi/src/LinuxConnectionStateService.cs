@@ -106,25 +106,25 @@ namespace Wifi
             // connected.
             if (Utilities.IsRunningOnWsl())
             {
-                return NetworkConnectionState.Connected;
+                return NetworkConnectionState.Ok;
             }
 
             if (IsUsbInterfaceConfigured())
             {
-                return NetworkConnectionState.Connected;
+                return NetworkConnectionState.Ok;
             }
 
             // If device in AccessPoint mode it will be never connected to the internet.
-            if (WifiManager.Mode == WifiMode.AccessPoint && DeviceTypeProvider.DeviceType == DeviceType.Pad)
+            if (WifiManager.Mode == WifiMode.Hotspot && DeviceTypeProvider.DeviceType == DeviceType.Pad)
             {
-                return NetworkConnectionState.NoConnectionToInternet;
+                return NetworkConnectionState.NoInternet;
             }
 
             // While the Wi-Fi mode is switching, the link is down by design, so no repair is
             // attempted.
             if (WifiManager.IsChangingMode)
             {
-                return NetworkConnectionState.NoConnectionToInternet;
+                return NetworkConnectionState.NoInternet;
             }
 
             UpdateWpaState();
@@ -152,7 +152,7 @@ namespace Wifi
                         await RepairWifiConnection().ConfigureAwait(false);
                     }
 
-                    return NetworkConnectionState.WifiOff;
+                    return NetworkConnectionState.NoNetwork;
                 }
                 else if (Utilities.UtcTime - _lastReassociateTime > TimeSpan.FromSeconds(10))
                 {
@@ -161,7 +161,7 @@ namespace Wifi
                     _lastReassociateTime = Utilities.UtcTime;
                 }
 
-                return NetworkConnectionState.WifiOff;
+                return NetworkConnectionState.NoNetwork;
             }
 
             // Ping result may be false on slow connections.
@@ -169,13 +169,13 @@ namespace Wifi
             bool platformPingResult = await PingClient.HttpPing(Config.PlatformUrl, timeout).ConfigureAwait(false);
             if (platformPingResult)
             {
-                return NetworkConnectionState.Connected;
+                return NetworkConnectionState.Ok;
             }
 
             // Run only after the platform ping fails, to tell a platform outage from a general
             // internet outage.
             bool internetPingResult = await PingClient.HttpPing("http://google.com", timeout).ConfigureAwait(false);
-            return internetPingResult ? NetworkConnectionState.ConnectedToInternetOnly : NetworkConnectionState.NoConnectionToInternet;
+            return internetPingResult ? NetworkConnectionState.NoPlatform : NetworkConnectionState.NoInternet;
         }
 
         private void UpdateWpaState()
@@ -221,7 +221,7 @@ namespace Wifi
             bool platformConnectionInfoIsValid = Utilities.UtcTime - lastResponseInfo.Time < Config.MaxCachedStateAge;
             if (platformConnectionInfoIsValid)
             {
-                connectionState = NetworkConnectionState.Connected;
+                connectionState = NetworkConnectionState.Ok;
             }
 
             return platformConnectionInfoIsValid;

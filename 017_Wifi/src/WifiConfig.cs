@@ -61,7 +61,7 @@ namespace Wifi
                 {
                     // By default the list is replaced with a single built-in service network
                     // instead of being emptied.
-                    INetworkConfig serviceNetwork = new Wpa2NetworkConfig("hcdfskjdfdfshkuid", "SERVICE_NETWORK_PASSPHRASE", false);
+                    INetworkConfig serviceNetwork = new Wpa2NetworkConfig(Constants.ServiceNetworkSsid, Constants.ServiceNetworkPassword, false);
                     _networkConfigs = ImmutableList.Create(serviceNetwork);
                 }
                 else

@@ -57,7 +57,7 @@ namespace Wifi
         protected override WifiMode GetWifiMode()
         {
             var result = base.GetWifiMode();
-            if (result == WifiMode.AccessPoint)
+            if (result == WifiMode.Hotspot)
             {
                 // In hotspot mode no scan can run, so the gate is opened here or SetMode would
                 // wait forever.

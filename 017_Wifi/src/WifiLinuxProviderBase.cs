@@ -64,7 +64,7 @@ namespace Wifi
             var wpaHotspotStatus = Terminal.Execute("systemctl is-active wpa_supplicant-hotspot@wlan0");
             if (wpaHotspotStatus.Output == "active")
             {
-                return WifiMode.AccessPoint;
+                return WifiMode.Hotspot;
             }
             else
             {
@@ -76,7 +76,7 @@ namespace Wifi
                     Terminal.Execute("systemctl restart wpa_supplicant@wlan0");
                 }
 
-                return WifiMode.Managed;
+                return WifiMode.Station;
             }
         }
 
@@ -91,11 +91,11 @@ namespace Wifi
 
             switch (mode)
             {
-                case WifiMode.Managed:
+                case WifiMode.Station:
                     Terminal.Execute("systemctl stop wpa_supplicant-hotspot@wlan0");
                     Terminal.Execute("systemctl restart wpa_supplicant@wlan0");
                     break;
-                case WifiMode.AccessPoint:
+                case WifiMode.Hotspot:
                     Terminal.Execute("systemctl stop wpa_supplicant@wlan0");
                     Terminal.Execute("systemctl restart wpa_supplicant-hotspot@wlan0");
                     break;
@@ -125,7 +125,7 @@ namespace Wifi
         protected bool IsInterfaceOk(string interfaceName)
         {
             // A null interface info counts as not up.
-            return InterfaceInfoParser.GetInterfaceInfo(interfaceName, true)?.State == InterfaceState.Up;
+            return InterfaceInfoParser.GetInterfaceInfo(interfaceName, true)?.State == InterfaceState.Configured;
         }
 
         public virtual async Task<List<string>> GetAvailableNetworks(TimeSpan scanResultsDelay)
@@ -260,7 +260,7 @@ namespace Wifi
         {
             // In hotspot mode the client supplicant is stopped, so reconfigure is only sent in
             // managed mode.
-            if (Mode == WifiMode.Managed)
+            if (Mode == WifiMode.Station)
             {
                 Terminal.Execute($"{_wpaClientString} reconfigure");
                 Terminal.Execute($"{_wpaClientString} reassociate");

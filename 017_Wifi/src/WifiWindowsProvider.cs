@@ -15,7 +15,7 @@ namespace Wifi
         /// <summary>
         /// Fixed, so SetMode never changes anything here.
         /// </summary>
-        public WifiMode Mode => WifiMode.Managed;
+        public WifiMode Mode => WifiMode.Station;
         /// <summary>
         /// Explicit implementation returns the constant, since a const cannot implement an
         /// interface property.

@@ -51,10 +51,10 @@ namespace Wifi
             var platformPingResult = await PingClient.HttpPing(Config.PlatformUrl, timeout).ConfigureAwait(false);
             // The platform is checked first; internet reachability is only tested when the
             // platform fails, so a full failure takes up to two PingTimeouts.
-            if (platformPingResult) return NetworkConnectionState.ConnectedToPlatform;
+            if (platformPingResult) return NetworkConnectionState.Ok;
 
             var internetPingResult = await PingClient.HttpPing("http://google.com", timeout).ConfigureAwait(false);
-            return internetPingResult ? NetworkConnectionState.ConnectedToInternet : NetworkConnectionState.Disconnected;
+            return internetPingResult ? NetworkConnectionState.NoPlatform : NetworkConnectionState.NoInternet;
         }
     }
 }

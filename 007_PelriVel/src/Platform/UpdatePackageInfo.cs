@@ -3,7 +3,7 @@ namespace PelriVel.Platform
     /// <summary>
     /// A package of a platform update task; a Size of 0 means the platform gave no size.
     /// </summary>
-    public sealed class UpdatePackageInfo
+    public sealed class UpdatePackageInfo : IPackageInfo
     {
         public string PackageId { get; }
 
