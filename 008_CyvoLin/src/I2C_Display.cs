@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Newtonsoft.Json;
+using I2C_LIB;
 using System.Timers;
 
 namespace CyvoLin

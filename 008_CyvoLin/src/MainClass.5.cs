@@ -7,7 +7,6 @@ using System.Drawing;
 using System.Data.SqlClient;
 
 using System.Xml.Serialization;
-using VLC;
 using System.Linq;
 
 namespace CyvoLin

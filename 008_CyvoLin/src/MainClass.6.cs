@@ -6,7 +6,6 @@ using System.Net.NetworkInformation;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using Clnt;
 using System.Diagnostics;
 
 namespace CyvoLin

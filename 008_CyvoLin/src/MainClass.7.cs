@@ -4,16 +4,9 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 
-using I2C_Lib;
-using sqlite3;
-using ClientLib.sqLite;
 
-using VLC_SharedMemory;
 using System.Threading.Tasks;
-using sqlite3_engine;
 
-using ClientLib;
-using ClientLib.Settings;
 
 namespace CyvoLin
 {
@@ -172,20 +165,20 @@ namespace CyvoLin
 			case 2203://GET_DEVICE_ERROR
 
 				var StrError = "";
-				foreach (int err in MessageErr)
+				foreach (int err in MessageErr.OfType<int>())
 				{
 					switch (err)
 					{
-						case (Int32)CoreErrors.ERROR_JTAG:
+						case (Int32)CODE_CRM.ERROR_JTAG:
 							StrError += ":ERROR_JTAG";
 							break;
-						case (Int32)CoreErrors.ERROR_UPDATE_FPGA:
+						case (Int32)CODE_CRM.ERROR_UPDATE_FPGA:
 							StrError += ":ERROR_UPDATE_FPGA";
 							break;
-						case (Int32)CoreErrors.ERROR_I2C:
+						case (Int32)CODE_CRM.ERROR_I2C:
 							StrError += ":ERROR_I2C";
 							break;
-						case (Int32)CoreErrors.ERROR_FPGA_KEY:
+						case (Int32)CODE_CRM.ERROR_FPGA_KEY:
 							StrError += ":ERROR_FPGA_KEY";
 							break;
 					}

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Timers;
 using System.Threading;
 using System.Threading.Tasks;
-using Connecting;
 using System.IO.Ports;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
@@ -15,7 +14,6 @@ using System.Drawing;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Security.Cryptography;
-using I2C_LIB;
 using RSAEncryptionLib;
 
 namespace CyvoLin

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Net.Sockets;
 using System.Text;
-using System.Net.Configuration;
 using System.IO;
 using System.IO.Ports;
 using System.Collections;

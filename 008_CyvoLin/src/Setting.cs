@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Runtime.Serialization.Json;
 using Mono.Data.Sqlite;
-using I2C_LIB;
 
 namespace CyvoLin
 {

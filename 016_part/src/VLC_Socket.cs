@@ -56,7 +56,7 @@ public class Socket_LIB
         }
     }
 
-    public bool Connect (string _fileName, bool _flagUnix)
+    public bool Connect (string _fileName, bool _flagUnix = false)
     {
         FileName=_fileName;
         FlagUnix=_flagUnix;
