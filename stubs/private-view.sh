@@ -2,7 +2,7 @@
 # Runs a command in a private view of the system (as root, in a private mount namespace), so the
 # Wi-Fi code's fixed system paths and tools reach stand-ins and this machine is never touched:
 # /etc/wpa_supplicant, /lib/systemd/network, /run/systemd/netif and /var/log are folders under SCRATCH,
-# /sbin/wpa_cli, systemctl and networkctl are the scripts in stubs/bin (their state goes to
+# /sbin/wpa_cli, systemctl, networkctl and timedatectl are the scripts in stubs/bin (their state goes to
 # SCRATCH/state). With --net it also runs in a private network namespace holding only lo and two
 # stand-in links eth0 and wlan0 (for a machine without Wi-Fi); everything the command talks to
 # must then be started inside the view too.
@@ -49,7 +49,7 @@ place "$scratch/network" /lib/systemd/network
 place "$scratch/netif" /run/systemd/netif
 place "$scratch/log" /var/log
 place "$bin/wpa_cli" /sbin/wpa_cli
-for tool in systemctl networkctl; do
+for tool in systemctl networkctl timedatectl; do
     place "$bin/$tool" "$(command -v $tool || echo /usr/bin/$tool)"
 done
 # DorreNex's package updater.

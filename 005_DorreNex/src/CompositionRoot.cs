@@ -29,6 +29,9 @@ using ArtNet.Crm;
 using Webpage = PelriVel.Webpage;
 using SingleApp = PelriVel.SingleApp;
 using Services = PelriVel.Services;
+using TimeProvider = PelriVel.TimeProvider;
+using DorreNexStaging.Models.Fakes;
+using SingleAppService.CustomCms;
 
 namespace DorreNex
 {
@@ -415,7 +418,7 @@ namespace DorreNex
             container.Register<IDeviceResetHandler, DeviceResetHandler>(Reuse.Singleton);
             container.Register<PelriVel.PowerManagement.IScheduleGenerator, ScheduleGenerator>(
                 Reuse.Singleton,
-                made: Parameters.Of.Type<IDevicePowerManager>(_ => container.Resolve<IDevicePowerManager>((int)DevicePowerManagerType.WallManager)));
+                made: Parameters.Of.Type<IDevicePowerManager>(_ => container.Resolve<IDevicePowerManager>(serviceKey: (int)DevicePowerManagerType.WallManager)));
 
             container.Register<IPlatformScheduleSchemeConverter, PlatformScheduleSchemeConverter>(Reuse.Singleton);
             container.Register<Webpage.Schedule.IWebpageScheduleSchemeConverter, WebpageScheduleSchemeConverter>(Reuse.Singleton);
@@ -583,7 +586,7 @@ namespace DorreNex
                 Reuse.Singleton,
                 made: Parameters.OverrideWith(
                     Parameters.Of.Type<string>(_ => config.DownloadManagerSettings.TempDownloadFolderPath),
-                    Parameters.Of.Type<MediaLibraryCleanOption>(_ => MediaLibraryCleanOption.All)));
+                    Parameters.Of.Type<MediaLibraryCleanOption>(_ => MediaLibraryCleanOption.AllMedia)));
         }  
 
         /// <summary>

@@ -72,7 +72,7 @@ namespace DorreNex
 			_isActivationRunning = true;
 
 			var startWifiMode = WifiManager.Mode;
-			var activationResult = ActivationResult.Success;
+			var activationResult = ActivationResult.Ok;
 			Action showResultOnDevice = null;
 			try
 			{
@@ -84,9 +84,9 @@ namespace DorreNex
 					return new ActivationResponse(ActivationResult.InvalidEmail, "Incorrect email address");
 				}
 
-				MediaPlayer.PlayServiceMedia(CoreServiceMediaType.Wait, WaitMediaKind.Activation);
+				MediaPlayer.PlayServiceMedia(CoreServiceMediaType.WaitingScreen, WaitMediaKind.Activation);
 
-				await SetWifiMode(WifiMode.MobileHotspot).ConfigureAwait(false);
+				await SetWifiMode(WifiMode.Hotspot).ConfigureAwait(false);
 				var result = await ActivateDeviceInner(email, platformConnectTimeout).ConfigureAwait(false);
 
 				activationResult = result.Result;
@@ -97,7 +97,7 @@ namespace DorreNex
 			catch (Exception e)
 			{
 				Logger.Info(e, "Activation error");
-				showResultOnDevice = ShowServiceMedia(CoreServiceMediaType.ActivationError, ErrorMediaKind.Activation);
+				showResultOnDevice = ShowServiceMedia(CoreServiceMediaType.UnknownError, ErrorMediaKind.Activation);
 				activationResult = ActivationResult.InternalError;
 				return new ActivationResponse(ActivationResult.InternalError, e.Message);
 			}
@@ -144,10 +144,31 @@ namespace DorreNex
 			return () => MediaPlayer.PlayServiceMedia(serviceMediaType, mediaKind);
 		}
 
+		/// <summary>
+		/// Success is shown and told to the core; a device limit and every other failure show their
+		/// activation error screens.
+		/// </summary>
+		private Action GetResultAction(ActivationResult activationResult)
+		{
+			switch (activationResult)
+			{
+				case ActivationResult.Ok:
+					return () =>
+					{
+						CoreService.NotifySuccessActivation();
+						MediaPlayer.PlayServiceMedia(CoreServiceMediaType.Success, SuccessMediaKind.Activation);
+					};
+				case ActivationResult.DeviceLimitExceeded:
+					return ShowServiceMedia(CoreServiceMediaType.UnknownError, ErrorMediaKind.ActivationLimit);
+				default:
+					return ShowServiceMedia(CoreServiceMediaType.UnknownError, ErrorMediaKind.Activation);
+			}
+		}
+
 		private async Task<ActivationResponse> ActivateDeviceInner(string email, TimeSpan platformConnectTimeout)
 		{
 			Logger.Info("Start device activation");
-			MediaPlayer.PlayServiceMedia(CoreServiceMediaType.Wait, WaitMediaKind.Activation);
+			MediaPlayer.PlayServiceMedia(CoreServiceMediaType.WaitingScreen, WaitMediaKind.Activation);
 
 			Logger.Info("Wait for platform connection");
 			var connectionState = await ConnectionStateService.WaitForPlatformConnection(platformConnectTimeout).ConfigureAwait(false);
@@ -160,13 +181,13 @@ namespace DorreNex
 			{
 				Logger.Info("Platform activation result is OK");
 				await UpdateDeviceInformation(email, result.Value).ConfigureAwait(false);
-				return new ActivationResponse(ActivationResult.Success, "");
+				return new ActivationResponse(ActivationResult.Ok, "");
 			}
 
 			Logger.Info($"Platform activation error: {result.Status}, message: {result.Value?.ErrorMessage ?? ""}");
 			switch (connectionState)
 			{
-				case NetworkConnectionState.Success:
+				case NetworkConnectionState.Ok:
 					return GetRequestErrorResponse(result);
 				default:
 					return GetConnectionErrorResponse(connectionState);
@@ -202,17 +223,17 @@ namespace DorreNex
 		{
 			switch (connectionState)
 			{
-				case NetworkConnectionState.ConnectionNotFound:
+				case NetworkConnectionState.NoNetwork:
 					// The network is called "not connected" when a known SSID is in range, and
 					// "not found" when none is.
 					return GetKnownAvailableNetworks().Any()
 						? GetResponse(ActivationResult.NetworkNotConnected)
 						: GetResponse(ActivationResult.NetworkNotFound);
 
-				case NetworkConnectionState.PlatformUnavailable:
+				case NetworkConnectionState.NoPlatform:
 					return GetResponse(ActivationResult.PlatformNotConnected);
 
-				case NetworkConnectionState.InternetNotAvailable:
+				case NetworkConnectionState.NoInternet:
 					return GetResponse(ActivationResult.InternetNotAvailable);
 			}
 			// Success never reaches this method, because the caller sends it down the

@@ -84,13 +84,13 @@ namespace DorreNex
         }
 
         /// <summary>
-        /// Web devices always allow hidden networks; otherwise the major part of the release
+        /// Browser players always allow hidden networks; otherwise the major part of the release
         /// version must parse and be at least 6, e.g. "6.2.1" gives true, "5.9" or "beta" gives
         /// false.
         /// </summary>
         private bool GetHiddenNetworkAvailability(string releaseVersion)
         {
-            if (DeviceTypeProvider.DeviceType == DeviceType.Web)
+            if (DeviceTypeProvider.DeviceType == DeviceType.BrowserPlayer)
             {
                 return true;
             }
@@ -145,9 +145,9 @@ namespace DorreNex
                 HardwareErrorManager.RayErrors,
                 SerialNumber,
                 LocalConfig.DeviceId,
-                LicenseManager.GetLicense(LicenseType.CoreModule),
-                LicenseManager.GetLicense(LicenseType.Camera),
-                LicenseManager.GetLicense(LicenseType.Ray),
+                LicenseManager.GetLicense(LicenseType.Demo),
+                LicenseManager.GetLicense(LicenseType.Sync),
+                LicenseManager.GetLicense(LicenseType.Time),
                 ((IWifiModeProvider)WifiManager).Mode,
                 DeviceModeManager.DeviceMode,
                 MediaPlayer.Volume,
@@ -181,7 +181,7 @@ namespace DorreNex
 
         public DeviceActivationStatus GetActivationStatus()
         {
-            return _isActivated ? DeviceActivationStatus.Activated : DeviceActivationStatus.NotActivated;
+            return _isActivated ? DeviceActivationStatus.Ok : DeviceActivationStatus.Error;
         }
     }
 

@@ -21,6 +21,7 @@ using PelriVel.SingleApp;
 using PelriVel.WebServer;
 using Box.PowerManagement;
 using SingleAppService;
+using ITimer = PelriVel.ITimer;
 
 namespace DorreNex
 {
@@ -244,7 +245,7 @@ namespace DorreNex
             if (e.ExceptionObject is Exception ex)
             {
                 var exceptionMessage = Utilities.GetMessage(ex) + "\n" + ex.StackTrace;
-                LogService?.Add(Utilities.GetCoreLogMessage(CoreCmdCode.CrmOnUnhandledExceptionOccurs, exceptionMessage));
+                LogService?.Add(Utilities.GetCoreLogMessage(CoreCmdCode.UnhandledError, exceptionMessage));
             }
         }
 
@@ -289,7 +290,7 @@ namespace DorreNex
             if (!CoreService.IsCoreConnected)
             {
                 Logger.Warn($"Error: no connection to core!");
-                LogService.Add(Utilities.GetCoreLogMessage(CoreCmdCode.CrmNoConnectionToTheServer, ""));
+                LogService.Add(Utilities.GetCoreLogMessage(CoreCmdCode.NoCoreConnection, ""));
             }
         }
 
@@ -371,25 +372,25 @@ namespace DorreNex
 
         private void OnCoreEvent(object sender, CoreEventArgs e)
         {
-            if (e.EventType == CoreEventType.LogWarning)
+            if (e.EventType == CoreEventType.Log)
             {
                 LogService.Add(e.Message);
             }
-            else if (e.EventType == CoreEventType.CrmReport)
+            else if (e.EventType == CoreEventType.Analytic)
             {
 
                 LogService.Add(e.Report);
             }
-            else if (e.EventType == CoreEventType.FpgaException)
+            else if (e.EventType == CoreEventType.FirmwareUpdateError)
             {
                 // Run on the thread pool so the event handler returns without waiting for the
                 // platform info update and the firmware reload.
                 Task.Run(ReloadFpgaFirmware);
             }
-            else if (e.EventType == CoreEventType.CrmWifiMode)
+            else if (e.EventType == CoreEventType.SetWifiMode)
             {
-                // Only the ActivateCrmWifiSink code selects Sink. Any other code selects Source.
-                var wifiMode = (int)e.Message.Code == (int)CoreCmdCode.ActivateCrmWifiSink ? WifiMode.Sink : WifiMode.Source;
+                // Only the DisableWifiHost code selects station mode (sink). Any other code selects hotspot mode (source).
+                var wifiMode = (int)e.Message.Code == (int)CoreCmdCode.DisableWifiHost ? WifiMode.Station : WifiMode.Hotspot;
                 SetWifiModeMessage(wifiMode);
             }
             else if (e.EventType == CoreEventType.CriticalMemoryUsage)
@@ -399,7 +400,7 @@ namespace DorreNex
                 // does.
                 MediaLibrarySpaceCleaner.CleanUp();
             }
-            else if (e.EventType == CoreEventType.ActivateWifiConfigs)
+            else if (e.EventType == CoreEventType.StartWallActivation)
             {
                 // The event payload is JSON in Message.Value.
                 var message =
@@ -412,9 +413,9 @@ namespace DorreNex
                     Utilities.DeserializeJson<SyncNetworksMessage>(e.Message.Value);
                 SyncNetworks(message);
             }
-            else if (e.EventType == CoreEventType.EmmcFormattingReady)
+            else if (e.EventType == CoreEventType.ClearUserContent)
             {
-                DeviceResetHandler.EraseContent();
+                DeviceResetHandler.EraseContent(null);
             }
         }
 
@@ -443,7 +444,7 @@ namespace DorreNex
 
             // The wait message is shown before the existing list is cleared. The success message
             // is shown only after the save.
-            MediaPlayer.PlayServiceMedia(CoreServiceMediaType.OvrMessage, WaitMediaKind.Default);
+            MediaPlayer.PlayServiceMedia(CoreServiceMediaType.WaitingScreen, WaitMediaKind.Default);
             // Clear(true) empties the list before the new entries are added, so old networks never
             // survive a sync.
             WifiManager.Config.Clear(true);
@@ -466,7 +467,7 @@ namespace DorreNex
             }
 
             WifiManager.SaveNetworkConfig();
-            MediaPlayer.PlayServiceMedia(CoreServiceMediaType.OvrSuccessMessage, SuccessMediaKind.NetworkSync);
+            MediaPlayer.PlayServiceMedia(CoreServiceMediaType.Success, SuccessMediaKind.NetworkSync);
         }
 
         /// <summary>
@@ -500,7 +501,7 @@ namespace DorreNex
         {
             try
             {
-                var crm4LogPath = _config.Crm4LogPath;
+                var crm4LogPath = _config.Selrinex4LogPath;
 
                 // A null path or a missing directory is skipped without error. Otherwise the
                 // directory is deleted recursively.

@@ -145,12 +145,12 @@ namespace DorreNex
 					DeviceTokenPath = Path.Combine(distroConfig.Settings.Path, distroConfig.Settings.PlatformToken);
 				}
 			}
-			if (!string.IsNullOrEmpty(distroConfig.Playlists?.PlaylistsSelrinex))
+			if (!string.IsNullOrEmpty(distroConfig.Playlists?.PlaylistsCrm))
 			{
 				// The playlist path is handed to the core, so on Windows the backslashes from
 				// Path.Combine are turned into forward slashes. For example, "pl\playlist.txt"
 				// becomes "pl/playlist.txt".
-				_selrinexPlaylistCoreName = Path.Combine(distroConfig.Playlists?.PlaylistsSelrinex, "playlist.txt");
+				_selrinexPlaylistCoreName = Path.Combine(distroConfig.Playlists?.PlaylistsCrm, "playlist.txt");
 				if (Environment.OSVersion.Platform == PlatformID.Win32NT)
 				{
 					_selrinexPlaylistCoreName = _selrinexPlaylistCoreName.Replace('\\', '/');
@@ -260,7 +260,7 @@ namespace DorreNex
 
 		private void FillUpMediaLibraryConfig()
 		{
-			MediaLibrarySettings.SelrinexPlaylistCoreName = _selrinexPlaylistCoreName;
+			MediaLibrarySettings.CrmPlaylistCoreName = _selrinexPlaylistCoreName;
 		}
 
 		private void FillUpWallManagerConfig()

@@ -2,9 +2,7 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using PelriVel;
-using PelriVel.AutoUpdate;
 using PelriVel.Downloader;
-using PelriVel.Json;
 using PelriVel.Platform;
 using Newtonsoft.Json;
 
@@ -56,7 +54,7 @@ namespace DorreNex
                 for (var i = 0; i < Config.ReloadMaxCount; i++)
                 {
                     result = await DownloadAndInstallFirmware().ConfigureAwait(false);
-                    if (result == ResponseResult.Success)
+                    if (result == ResponseResult.Ok)
                     {
                         return result;
                     }
@@ -98,7 +96,7 @@ namespace DorreNex
                 {
                     var result = await task.ResultTask.ConfigureAwait(false);
                     Utilities.LogIfNeeded("Download FPGA firmware", result);
-                    if (result.Result != ResponseResult.Success)
+                    if (result.Result != ResponseResult.Ok)
                     {
                         Logger.Info($"Fimware download error: {result.RedownloadCount}");
                         return result.Result;
@@ -109,7 +107,7 @@ namespace DorreNex
             {
                 // The error is reported to the log manager and then rethrown; ReloadFpgaFirmware
                 // catches it and returns Error.
-                var message = Utilities.GetCoreLogMessage(CoreCmdCode.PlatformUpdateStatus, ex.Message);
+                var message = Utilities.GetCoreLogMessage(CoreCmdCode.DownloadFpgaFirmwareError, ex.Message);
                 LogManager.Add(message);
                 throw;
             }
@@ -117,9 +115,9 @@ namespace DorreNex
             // Reached only after a successful download; install failures are mapped to Error
             // without retry info.
             var installResult = await PackageInstaller.Install(new [] { path }).ConfigureAwait(false);
-            if (installResult == PackageInstallResult.Success)
+            if (installResult == PackageInstallResult.Ok)
             {
-                return ResponseResult.Success;
+                return ResponseResult.Ok;
             }
 
             return ResponseResult.Error;

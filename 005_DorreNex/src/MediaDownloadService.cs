@@ -53,8 +53,8 @@ namespace DorreNex
         {
             // Skips the whole iteration when offline or in any mode other than Normal; no error is
             // shown in that case.
-            if (ConnectionStateService.CachedConnectionState != NetworkConnectionState.Online
-                || DeviceModeManager.DeviceMode != DeviceModeType.Normal)
+            if (ConnectionStateService.CachedConnectionState != NetworkConnectionState.Ok
+                || DeviceModeManager.DeviceMode != DeviceMode.Crm)
             {
                 return;
             }
@@ -95,9 +95,9 @@ namespace DorreNex
             {
                 Logger.Debug("Not enough free space to download new media from playlist");
 
-                var log = Utilities.GetCoreLogMessage(CoreCmdCode.ErrorDownModeFreeSpace);
+                var log = Utilities.GetCoreLogMessage(CoreCmdCode.MediaFreeSpaceError, "");
                 LogManager.Add(log);
-                MediaPlayer.PlayServiceMedia(CoreServiceMediaType.CrmErrorInfo, ErrorMediaKind.Memory);
+                MediaPlayer.PlayServiceMedia(CoreServiceMediaType.UnknownError, ErrorMediaKind.Memory);
             }
         }
 

@@ -1,5 +1,4 @@
 using PelriVel;
-using PelriVel.Json;
 using LiteDB;
 using MediaLibrary;
 using System;

@@ -34,7 +34,7 @@ namespace DorreNex
 
         public void Warn(string message, params object[] args)
         {
-            FireLogEvent(CrmLogType.Warning, message, args);
+            FireLogEvent(CrmLogType.Warn, message, args);
             NLog.Warn(message, args);
         }
 

@@ -89,7 +89,7 @@ namespace DorreNex
             var packagesArgument = string.Join(" ", pathList.Select(p => $"\"{EscapeArgument(p)}\""));
             var command = $"/usr/share/welneren/updater/net-updater -i {packagesArgument}";
             var installResult = await InnerInstall(command).ConfigureAwait(false);
-            if (installResult == PackageInstallResult.Success)
+            if (installResult == PackageInstallResult.Ok)
             {
                 // Follow-up actions only run after a successful install.
                 PostInstallCustomActions(pathList);
@@ -127,14 +127,14 @@ namespace DorreNex
 
         private async Task<PackageInstallResult> InnerInstall(string command)
         {
-            var installationResult = PackageInstallResult.Error;
+            var installationResult = PackageInstallResult.UnknownError;
             try
             {
                 Logger.Debug($"Install: {command}");
                 // The lock makes concurrent installs wait and run one after another.
                 using (await _asyncLock.LockAsync().ConfigureAwait(false))
                 {
-                    MediaPlayer.PlayServiceMedia(CoreServiceMediaType.SoftwareInstalling, WaitMediaKind.Update);
+                    MediaPlayer.PlayServiceMedia(CoreServiceMediaType.WaitingScreen, WaitMediaKind.Update);
                     IsInstallationRunning = true;
 
                     CreateFlag(command);
@@ -142,7 +142,7 @@ namespace DorreNex
                     // The script exit code is mapped directly onto PackageInstallResult values.
                     installationResult = (PackageInstallResult)scriptResult.ExitCode;
 
-                    if (installationResult != PackageInstallResult.Success)
+                    if (installationResult != PackageInstallResult.Ok)
                     {
                         Logger.Warn($"Installation script output: {scriptResult.Output}");
                     }
@@ -152,7 +152,7 @@ namespace DorreNex
             }
             finally
             {
-                // Result media plays even on exceptions, then with the Error default.
+                // Result media plays even on exceptions, then with the UnknownError default.
                 PlayInstallationResultMedia(installationResult);
 
                 // Провайдер обнаруживает обновление и начинает закачивание файлов обновления в бесконечном цикле.
@@ -166,13 +166,13 @@ namespace DorreNex
 
         private void PlayInstallationResultMedia(PackageInstallResult result)
         {
-            if (result == PackageInstallResult.Success)
+            if (result == PackageInstallResult.Ok)
             {
-                MediaPlayer.PlayServiceMedia(CoreServiceMediaType.SoftwareInstallSuccess, SuccessMediaKind.UpdateApp);
+                MediaPlayer.PlayServiceMedia(CoreServiceMediaType.Success, SuccessMediaKind.UpdateApp);
             }
             else
             {
-                MediaPlayer.PlayServiceMedia(CoreServiceMediaType.SoftwareInstallFail, ErrorMediaKind.UpdateApp);
+                MediaPlayer.PlayServiceMedia(CoreServiceMediaType.UnknownError, ErrorMediaKind.UpdateApp);
             }
         }
 

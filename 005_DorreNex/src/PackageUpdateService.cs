@@ -35,7 +35,7 @@ namespace DorreNex
             {
                 if (PackageInstaller.IsInstallationRunning)
                 {
-                    return UpdateStatus.Installing;
+                    return UpdateStatus.Updating;
                 }
                 
                 if (PackageDownloader.IsDownloadingPackages)
@@ -43,7 +43,7 @@ namespace DorreNex
                     return UpdateStatus.Downloading;
                 }
 
-                return UpdateStatus.None;
+                return UpdateStatus.NoUpdate;
             }
         }
 
@@ -109,7 +109,7 @@ namespace DorreNex
 
         public async Task RunIteration()
         {
-            if (ConnectionStateService.CachedConnectionState != NetworkConnectionState.Online)
+            if (ConnectionStateService.CachedConnectionState != NetworkConnectionState.Ok)
             {
                 return;
             }
@@ -164,7 +164,7 @@ namespace DorreNex
             if (!isEnoughSpace)
             {
                 Logger.Error("Not enough free space to download packages");
-                var log = Utilities.GetCoreLogMessage(CoreCmdCode.ErrorFreeSpaceUpdate);
+                var log = Utilities.GetCoreLogMessage(CoreCmdCode.UpdateFreeSpaceError, "");
                 LogManager.Add(log);
                 return;
             }
@@ -280,6 +280,16 @@ namespace DorreNex
             errorMessage = "Can't get package info: " + errorMessage;
             Logger.Info(errorMessage);
             throw new Exception(errorMessage);
+        }
+
+        /// <summary>
+        /// Media is cleaned up as far as needed to make room for all packages; false when it
+        /// can't be.
+        /// </summary>
+        private Task<bool> IsEnoughFreeSpace(IReadOnlyCollection<UpdateServicePackageInfo> packages)
+        {
+            var totalSizeKb = packages.Sum(p => p.Size) / 1024;
+            return MediaLibrarySpaceCleaner.CleanUp(null, totalSizeKb);
         }
 
         private Task<UpdateServicePackageInfo[]> GetPackageInfos(IReadOnlyCollection<UpdatePackageInfo> updates)

@@ -1310,7 +1310,7 @@ namespace CyvoLin
                 //timedatectl set-timezone Europe/Kiev
                 //status.ToString().Trim() если есть ошибки - возвращаем 
 
-                if (BIN_BASH_STDOUT("/usr/bin/timedatectl set-timezone " + StrTimeZone).ToString().Trim() == "")
+                if (BIN_BASH_STDOUT("/usr/bin/timedatectl set-timezone " + StrTimeZone + " 2>&1").ToString().Trim() == "")
                 {
                     return (true);
                 }

@@ -1620,11 +1620,13 @@ namespace CyvoLin
 										{
 											Console.WriteLine("Set SETTING_SPEED Error = not on the list");
 											SendCRM_ErrorWarning("cmd",4066,"SET_SETTING_SPEED","ERROR");
+											break;
 										}
 									}
 									else
 									{
 										SendCRM_ErrorWarning("cmd",4066,"SET_SETTING_SPEED","BUSY");
+										break;
 									}
 								}
 								SendCRM_ErrorWarning("cmd",4066,"SET_SETTING_SPEED","OK");
@@ -1785,6 +1787,7 @@ namespace CyvoLin
 								else
 								{
 									SendCRM_ErrorWarning("cmd",4074,"CLEAR_CONTENT_BOX","ERROR MODE");
+									break;
 								}
 								SendCRM_ErrorWarning("cmd",4074,"CLEAR_CONTENT_BOX","OK");
 							}

@@ -59,9 +59,9 @@ namespace SettingsWebServer
 
         private DeviceInfoTable GetActivationTable(DeviceActivationInfo activation)
         {
-            var isActivated = DeviceInfoProvider.GetActivationStatus() == DeviceActivationStatus.Activated;
+            var isActivated = DeviceInfoProvider.GetActivationStatus() == DeviceActivationStatus.Ok;
             var label = isActivated ? "Ok" : "not activated";
-            var type = isActivated ? InfoPageFieldType.Success : InfoPageFieldType.Alarm;
+            var type = isActivated ? InfoPageFieldType.Success : InfoPageFieldType.Warning;
             return new DeviceInfoTable("Activation", new[]
             {
                 DeviceInfoField.CreateField("Status", label, type),
@@ -101,7 +101,7 @@ namespace SettingsWebServer
             var freeSpaceMb = info.FreeSpaceKb / 1024;
             var temperature = await CoreService.GetTemperature().ConfigureAwait(false);
             var alarmStatus = await CoreService.GetEmergencyStopStatus().ConfigureAwait(false);
-            var freeSpaceFieldType = IsEnoughFreeSpace(freeSpaceMb) ? InfoPageFieldType.Normal : InfoPageFieldType.Alarm;
+            var freeSpaceFieldType = IsEnoughFreeSpace(freeSpaceMb) ? InfoPageFieldType.Info : InfoPageFieldType.Warning;
 
             var hardwareFields = new List<DeviceInfoField>
             {
@@ -112,7 +112,7 @@ namespace SettingsWebServer
                 DeviceInfoField.CreateInfoField("Temperature", $"{temperature} °C")
             };
 
-            if (DeviceTypeProvider.DeviceType == DeviceType.HpMaster)
+            if (DeviceTypeProvider.DeviceType == DeviceType.Solo)
             {
                 var engineSpeed = await CoreService.GetEngineSpeed().ConfigureAwait(false);
                 hardwareFields.Add(DeviceInfoField.CreateInfoField("Engine speed", $"{engineSpeed:F1} RPM"));
@@ -124,10 +124,10 @@ namespace SettingsWebServer
             if (alarmStatus)
             {
                 var key = "Emergency stop";
-                var message = DeviceTypeProvider.DeviceType == DeviceType.HpMaster
+                var message = DeviceTypeProvider.DeviceType == DeviceType.Solo
                     ? "Check the Device to find out reasons. After eliminating the reasons, reboot the Device."
                     : "Check Devices to find out reasons. After eliminating the reasons, reboot Devices.";
-                hardwareFields.Add(DeviceInfoField.CreateField(key, message, InfoPageFieldType.Alarm));
+                hardwareFields.Add(DeviceInfoField.CreateField(key, message, InfoPageFieldType.Warning));
             }
 
             return new DeviceInfoTable("Hardware information", hardwareFields);
@@ -195,16 +195,16 @@ namespace SettingsWebServer
 
             var fields = new List<WallDeviceInfoField>
             {
-                CreateWallField("RS-485", ChildDeviceStatorText(isStatorOk), GetTooltip(isStatorOk, ControlsPageDeviceFields.StatorWorking, errorKey: ControlsPageDeviceFields.NoStator), statorErrorFieldType),
-                CreateWallInfoField("Power", ChildDeviceStatusText(deviceStatus.IsPowerOk, isStatorOk), GetTooltip(deviceStatus.IsPowerOk, ControlsPageDeviceFields.LevelUCorrect, ControlsPageDeviceFields.LevelUIncorrect)),
-                CreateWallField("Motor", EngineStatusWrapper(deviceStatus), GetTooltip(engineErrorStatus, ControlsPageDeviceFields.MotorWorking, ControlsPageDeviceFields.MotorNotWorking), engineErrorFieldType),
-                CreateWallInfoField("Computer", ChildDeviceStatusText(deviceStatus.IsComputerOk, isStatorOk), GetTooltip(deviceStatus.IsComputerOk, ControlsPageDeviceFields.ComputerWorking, ControlsPageDeviceFields.ComputerNotWorking)),
-                CreateWallField("Device mode", DeviceModeText(deviceStatus.DeviceMode), GetTooltip(deviceModeErrorStatus, errorKey: ControlsPageDeviceFields.DeviceModeIncorrect), deviceModeErrorFieldType),
+                CreateWallField("RS-485", ChildDeviceStatorText(isStatorOk), GetTooltip(isStatorOk, ControlsPageDeviceFields.Rs485On, errorKey: ControlsPageDeviceFields.Rs485Off), statorErrorFieldType),
+                CreateWallInfoField("Power", ChildDeviceStatusText(deviceStatus.IsPowerOk, isStatorOk), GetTooltip(deviceStatus.IsPowerOk, ControlsPageDeviceFields.PowerOn, ControlsPageDeviceFields.PowerOff)),
+                CreateWallField("Motor", EngineStatusWrapper(deviceStatus), GetTooltip(engineErrorStatus, ControlsPageDeviceFields.MotorOn, ControlsPageDeviceFields.MotorOff), engineErrorFieldType),
+                CreateWallInfoField("Computer", ChildDeviceStatusText(deviceStatus.IsComputerOk, isStatorOk), GetTooltip(deviceStatus.IsComputerOk, ControlsPageDeviceFields.ComputerOn, ControlsPageDeviceFields.ComputerOff)),
+                CreateWallField("Device mode", DeviceModeText(deviceStatus.DeviceMode), GetTooltip(deviceModeErrorStatus, errorKey: ControlsPageDeviceFields.DeviceModeError), deviceModeErrorFieldType),
                 CreateWallInfoField("Demo", GetLicenseText(deviceStatus.IsDemoLicenseOk), ""),
                 CreateWallField("Permission sync", GetLicenseText(deviceStatus.IsSyncLicenseOk), "", GetUsualFieldType(!deviceStatus.HasSyncLicenseError())),
                 CreateWallField("Subscription", GetLicenseText(deviceStatus.IsSubscriptionLicenseOk), "", GetUsualFieldType(!deviceStatus.HasSubscriptionLicenseError())),
-                CreateWallField("Sync", ChildDeviceStatusText(deviceStatus.IsSyncOk, isStatorOk), GetTooltip(syncErrorStatus, errorKey: ControlsPageDeviceFields.SyncIncorrect), syncErrorFieldType),
-                CreateWallField("Hardware errors", errorMessage, GetTooltip(hardwareErrorStatus, errorKey: ControlsPageDeviceFields.HardwareErrors), hardwareErrorFieldType)
+                CreateWallField("Sync", ChildDeviceStatusText(deviceStatus.IsSyncOk, isStatorOk), GetTooltip(syncErrorStatus, errorKey: ControlsPageDeviceFields.Sync), syncErrorFieldType),
+                CreateWallField("Hardware errors", errorMessage, GetTooltip(hardwareErrorStatus, errorKey: ControlsPageDeviceFields.HardwareError), hardwareErrorFieldType)
             };
 
             if (deviceStatus.Temperature.HasValue)
@@ -231,7 +231,7 @@ namespace SettingsWebServer
 
         private static WallDeviceInfoField CreateWallInfoField(string header, string message, string tooltip)
         {
-            return new WallDeviceInfoField(header, message, tooltip, InfoPageFieldType.Normal);
+            return new WallDeviceInfoField(header, message, tooltip, InfoPageFieldType.Info);
         }
 
         private string DeviceModeText(DeviceMode? mode)
@@ -240,7 +240,7 @@ namespace SettingsWebServer
             {
                 return "-";
             }
-            if (mode == DeviceMode.CloudCMS)
+            if (mode == DeviceMode.Crm)
             {
                 return "Cloud CMS";
             }
@@ -305,7 +305,7 @@ namespace SettingsWebServer
                 : "";
         }
 
-        private InfoPageFieldType GetUsualFieldType(bool isFieldOk) => isFieldOk ? InfoPageFieldType.Normal : InfoPageFieldType.Alarm;
+        private InfoPageFieldType GetUsualFieldType(bool isFieldOk) => isFieldOk ? InfoPageFieldType.Info : InfoPageFieldType.Warning;
 
         private string GetLicenseExpirationText(DeviceLicense license)
         {
@@ -324,6 +324,6 @@ namespace SettingsWebServer
 
         private DeviceInfoField CreateLicenseField(string name, DeviceLicense license) => new DeviceInfoField(name, GetLicenseExpirationText(license), GetLicenseFieldType(license));
 
-        internal static InfoPageFieldType GetLicenseFieldType(DeviceLicense license) => license != null && !license.IsExpired ? InfoPageFieldType.Normal : InfoPageFieldType.Alarm;
+        internal static InfoPageFieldType GetLicenseFieldType(DeviceLicense license) => license != null && !license.IsExpired ? InfoPageFieldType.Info : InfoPageFieldType.Warning;
     }
 }

@@ -64,7 +64,7 @@ namespace SettingsWebServer
 
             var notification = string.Join("\n", GetErrorMessages());
             var daysSchedules = webpageScheme.DaySchedules;
-            var powerModeResponse = new PowerModeResponse(powerMode, daysSchedules, time, notification);
+            var powerModeResponse = new PowerModeResponse((WebmanagerPowerMode)powerMode, daysSchedules, time, notification);
             return WebServerUtils.SerializeJson(powerModeResponse);
         }
 
@@ -76,7 +76,7 @@ namespace SettingsWebServer
         {
             var newPowerMode = request.DeserializeBody<WebpageScheduleScheme>().PowerMode;
             var currentScheme = ScheduleRepository.GetScheduleScheme();
-            var newScheme = new ScheduleScheme(newPowerMode, currentScheme.DaySchedules);
+            var newScheme = new ScheduleScheme(newPowerMode, currentScheme.DaySchedules, currentScheme.ManualPowerAction, currentScheme.TimeZone);
             ScheduleRepository.SaveScheduleScheme(newScheme);
 
             var scheduleScheme = ScheduleRepository.GetScheduleScheme();

@@ -32,7 +32,7 @@ namespace SettingsWebServer
         {
             return deviceType switch
             {
-                PelriVel.DeviceType.Solo => deviceModel == PelriVel.DeviceModel.Ultrabright ? "Ultra Bright" : "Solo",
+                PelriVel.DeviceType.Solo => deviceModel == PelriVel.DeviceModel.MS_L_UB ? "Ultra Bright" : "Solo",
                 PelriVel.DeviceType.Box => "MasterBox",
                 _ => "Welneren Device",
             };
@@ -96,7 +96,7 @@ namespace SettingsWebServer
             switch (text)
             {
                 case Wpa2:
-                    type = PelriVel.Wifi.WifiSecurityType.Wpa2Personal;
+                    type = PelriVel.Wifi.WifiSecurityType.Wpa2;
                     break;
                 case None:
                     type = PelriVel.Wifi.WifiSecurityType.None;
@@ -105,7 +105,7 @@ namespace SettingsWebServer
                     type = PelriVel.Wifi.WifiSecurityType.Wep;
                     break;
                 case Eap:
-                    type = PelriVel.Wifi.WifiSecurityType.Enterprise;
+                    type = PelriVel.Wifi.WifiSecurityType.Eap;
                     break;
                 default:
                     PelriVel.Logger.Error("Unknown Wifi security type: " + text);
@@ -127,9 +127,9 @@ namespace SettingsWebServer
                     return None;
                 case PelriVel.Wifi.WifiSecurityType.Wep:
                     return Wep;
-                case PelriVel.Wifi.WifiSecurityType.Wpa2Personal:
+                case PelriVel.Wifi.WifiSecurityType.Wpa2:
                     return Wpa2;
-                case PelriVel.Wifi.WifiSecurityType.Enterprise:
+                case PelriVel.Wifi.WifiSecurityType.Eap:
                     return Eap;
             }
 
@@ -147,7 +147,7 @@ namespace SettingsWebServer
             PelriVel.Webpage.DeviceInfoField CreateErrorField(string name, PelriVel.CoreHardwareErrorCode code)
             {
                 var hasError = hardwareErrors.Contains(code);
-                var fieldType = hasError ? PelriVel.Webpage.InfoPageFieldType.ErrorValue : PelriVel.Webpage.InfoPageFieldType.StandardValue;
+                var fieldType = hasError ? PelriVel.Webpage.InfoPageFieldType.Error : PelriVel.Webpage.InfoPageFieldType.Info;
                 return new PelriVel.Webpage.DeviceInfoField(name, FormatErrorStatus(hasError), fieldType);
             }
 
@@ -155,18 +155,18 @@ namespace SettingsWebServer
             // RayError, so a code present in only one list shows mixed state.
             PelriVel.Webpage.DeviceInfoField CreateRayErrorField(string name, PelriVel.CoreHardwareErrorCode code)
             {
-                var fieldType = hardwareErrors.Contains(code) ? PelriVel.Webpage.InfoPageFieldType.ErrorValue : PelriVel.Webpage.InfoPageFieldType.StandardValue;
+                var fieldType = hardwareErrors.Contains(code) ? PelriVel.Webpage.InfoPageFieldType.Error : PelriVel.Webpage.InfoPageFieldType.Info;
                 var rayError = rayErrors.FirstOrDefault(r => r.Code == code);
                 return new PelriVel.Webpage.DeviceInfoField(name, FormatRayErrorStatus(rayError), fieldType);
             }
 
             return new[]
             {
-                CreateErrorField("JTAG", PelriVel.CoreHardwareErrorCode.RayJtagScanFailure),
-                CreateErrorField("I2C", PelriVel.CoreHardwareErrorCode.RayI2cIdReadFailure),
-                CreateRayErrorField("3V", PelriVel.CoreHardwareErrorCode.Ray3VoltPowerFailure),
-                CreateRayErrorField("5V", PelriVel.CoreHardwareErrorCode.Ray5VoltPowerFailure),
-                CreateRayErrorField("Rays", PelriVel.CoreHardwareErrorCode.RayEnableFailure),
+                CreateErrorField("JTAG", PelriVel.CoreHardwareErrorCode.ErrorJtag),
+                CreateErrorField("I2C", PelriVel.CoreHardwareErrorCode.ErrorI2C),
+                CreateRayErrorField("3V", PelriVel.CoreHardwareErrorCode.Error3vDropped),
+                CreateRayErrorField("5V", PelriVel.CoreHardwareErrorCode.Error5vDropped),
+                CreateRayErrorField("Rays", PelriVel.CoreHardwareErrorCode.ErrorRayBreaked),
             };
         }
 
@@ -176,14 +176,14 @@ namespace SettingsWebServer
         /// </summary>
         public static PelriVel.Webpage.WebpageDeviceMode GetWebpageDeviceMode(PelriVel.DeviceMode deviceMode)
         {
-            if (deviceMode == PelriVel.DeviceMode.Normal || deviceMode == PelriVel.DeviceMode.Khronos)
+            if (deviceMode == PelriVel.DeviceMode.Crm || deviceMode == PelriVel.DeviceMode.Player)
             {
                 return (PelriVel.Webpage.WebpageDeviceMode)deviceMode;
             }
             else
             {
                 PelriVel.Logger.Debug($"Unsupported device mode: {deviceMode}");
-                return PelriVel.Webpage.WebpageDeviceMode.Normal;
+                return PelriVel.Webpage.WebpageDeviceMode.Crm;
             }
         }
 
@@ -195,7 +195,7 @@ namespace SettingsWebServer
         public static void DecodeRequest(PelriVel.WebServer.WebRequest request)
         {
             var token = request.SessionToken;
-            var decoded = token.SessionCryptoEngine.Decrypt(request.Content.AsString());
+            var decoded = token.SessionCryptoEngine.Decrypt(PelriVel.Utilities.AsString(request.Content));
             request.Content = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(decoded));
         }
 

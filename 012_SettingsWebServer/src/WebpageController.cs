@@ -242,7 +242,7 @@ namespace SettingsWebServer
 
         public async Task<WebResponse> GetActivationState(WebRequest request)
         {
-            bool isActivated = DeviceInfoProvider.GetActivationStatus() == DeviceActivationStatus.Activated;
+            bool isActivated = DeviceInfoProvider.GetActivationStatus() == DeviceActivationStatus.Ok;
             WebpageActivationStateResponse response = new WebpageActivationStateResponse(isActivated);
             return Utilities.SerializeJson(response);
         }
@@ -463,7 +463,7 @@ namespace SettingsWebServer
         public async Task<WebResponse> SetDeviceMode(WebRequest request)
         {
             var response = request.GetJsonField<WebpageDeviceMode>("deviceMode");
-            var result = await DeviceModeManager.SetDeviceMode(response).ConfigureAwait(false);
+            var result = await DeviceModeManager.SetDeviceMode((DeviceMode)response).ConfigureAwait(false);
             return WebServerUtils.CoreCmdResultToWebResponse(result);
         }
 
@@ -499,7 +499,7 @@ namespace SettingsWebServer
         public async Task<WebResponse> SetLocalNtpClientEnabled(WebRequest request)
         {
             bool isEnabled = request.GetJsonField<bool>("ntp");
-            if (DeviceInfoProvider.GetActivationStatus() == DeviceActivationStatus.Activated)
+            if (DeviceInfoProvider.GetActivationStatus() == DeviceActivationStatus.Ok)
             {
                 CoreService.SetLocalNtpClientEnabled(isEnabled);
             }

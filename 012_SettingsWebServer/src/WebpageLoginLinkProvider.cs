@@ -19,7 +19,7 @@ namespace SettingsWebServer
 
         public string GetLoginSuccessLink()
         {
-            return DeviceTypeProvider.DeviceType == DeviceType.MasterBox
+            return DeviceTypeProvider.DeviceType == DeviceType.Box
                 ? ViewRoutes.Index.BoxRoute
                 : ViewRoutes.Index.SoloRoute;
         }

@@ -8,6 +8,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
+using WebRequest = PelriVel.WebServer.WebRequest;
+using WebResponse = PelriVel.WebServer.WebResponse;
 
 namespace SettingsWebServer
 {
@@ -99,14 +101,14 @@ namespace SettingsWebServer
             // Each device row shows its bootloader version only while the stator is ok, otherwise
             // an empty string.
             List<WebpageDeviceStatus> deviceStatus = wallStatus.DeviceStatuses.Select(s => new WebpageDeviceStatus(
-                deviceName: s.SerialNumber,
-                version: s.IsStatorOk ? s.BootloaderVersion : "",
-                bootloadProgress: GetBootloadProgress(s.SerialNumber),
+                serialNumber: s.SerialNumber,
+                bootloaderVersion: s.IsStatorOk ? s.BootloaderVersion : "",
+                updateProgress: GetBootloadProgress(s.SerialNumber),
                 bootloadStatus: GetBootloadStatus(s.SerialNumber),
                 deviceStatus: GetDeviceStatus(s),
-                bootloadStatusMessage: GetBootloadStatusMessage(s.SerialNumber),
-                isDiagnosticsScreenActive: MediaPlayer.IsChildDiagnosticScreenActive(s.SerialNumber),
-                infoTable: InfoTableProvider.GetChildDeviceInfoTable(s)
+                statusMessage: GetBootloadStatusMessage(s.SerialNumber),
+                isDiagnosticScreenOn: MediaPlayer.IsChildDiagnosticScreenActive(s.SerialNumber),
+                deviceInfoFields: InfoTableProvider.GetChildDeviceInfoTable(s)
                 )).ToList();
 
             // Fractional seconds are cut off, so 90.9 seconds is sent as 90.
@@ -134,24 +136,24 @@ namespace SettingsWebServer
         {
             if (deviceStatus.IsInBootMode())
             {
-                return ChildDeviceStatus.InBoot;
+                return ChildDeviceStatus.Error;
             }
             else if (!deviceStatus.IsStatorOk)
             {
-                return ChildDeviceStatus.StatorNotConnected;
+                return ChildDeviceStatus.NoConnection;
             }
             else if (!deviceStatus.IsPowerOk)
             {
-                return ChildDeviceStatus.PowerOff;
+                return ChildDeviceStatus.DeviceTurnedOff;
             }
             else if (deviceStatus.AreAnyErrors() ||
                 deviceStatus.DeviceMode != DeviceModeManager.DeviceMode)
             {
                 // Errors and a mode mismatch are shown with the same status as boot mode.
-                return ChildDeviceStatus.InBoot;
+                return ChildDeviceStatus.Error;
             }
 
-            return ChildDeviceStatus.Ok;
+            return ChildDeviceStatus.DeviceTurnedOn;
         }
 
         /// <summary>
@@ -178,33 +180,33 @@ namespace SettingsWebServer
             // The running task wins over any stored result for the same device.
             if (isActive)
             {
-                return WebpageDeviceBootloadStatus.Running;
+                return WebpageDeviceBootloadStatus.Updating;
             }
 
             if (!BootloaderManager.Results.TryGetValue(deviceSerialNumber, out WriteBootloaderStatus result))
             {
-                return queued ? WebpageDeviceBootloadStatus.Queued : WebpageDeviceBootloadStatus.NotAsked;
+                return queued ? WebpageDeviceBootloadStatus.Queue : WebpageDeviceBootloadStatus.Default;
             }
 
             // A result from before the last firmware update counts as expired instead of finished.
             if (result.Status == BootloaderStatus.OkAfterFirmwareUpdate)
             {
-                return WebpageDeviceBootloadStatus.Expired;
+                return WebpageDeviceBootloadStatus.Default;
             }
 
             // A cancelled write is still reported as running.
             if (result.Status == BootloaderStatus.Cancelled)
             {
-                return WebpageDeviceBootloadStatus.Running;
+                return WebpageDeviceBootloadStatus.Updating;
             }
 
             // A finished result with a new write pending for the device shows as queued.
             if (queued)
             {
-                return WebpageDeviceBootloadStatus.Queued;
+                return WebpageDeviceBootloadStatus.Queue;
             }
 
-            return WebpageDeviceBootloadStatus.Finished;
+            return WebpageDeviceBootloadStatus.Success;
         }
 
         private string GetBootloadStatusMessage(string deviceSerialNumber)
@@ -213,11 +215,11 @@ namespace SettingsWebServer
             // text.
             WebpageDeviceBootloadStatus status = GetBootloadStatus(deviceSerialNumber);
 
-            if (status == WebpageDeviceBootloadStatus.Queued)
+            if (status == WebpageDeviceBootloadStatus.Queue)
             {
                 return "In queue";
             }
-            else if (status == WebpageDeviceBootloadStatus.Finished &&
+            else if (status == WebpageDeviceBootloadStatus.Success &&
                 BootloaderManager.Results.TryGetValue(deviceSerialNumber, out WriteBootloaderStatus bootloadStatus))
             {
                 return MessageManager.GetMessage("BootloaderStatus", bootloadStatus.Status);
@@ -255,7 +257,7 @@ namespace SettingsWebServer
             CoreCmdResult response =
                 await MediaPlayer.ToggleDiagnosticScreen(isEnabled, Constants.BroadcastDeviceList).ConfigureAwait(false);
 
-            if (response != CoreCmdResult.Success)
+            if (response != CoreCmdResult.Ok)
             {
                 return HttpStatusCode.InternalServerError;
             }

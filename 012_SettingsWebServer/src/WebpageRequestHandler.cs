@@ -129,11 +129,11 @@ namespace SettingsWebServer
                 };
 
             RequestHandler = new WebRequestHandler(
-                tag: "Webpage",
+                serverName: "Webpage",
                 routes: routes,
-                beforeWebRequestProcessedChainHandlers: beforeHandlers,
-                afterWebRequestProcessedChainHandlers: afterHandlers,
-                webRequestProcessingErrorChainHandlers: errorHandlers
+                beforeRequestProcessedHandlers: beforeHandlers,
+                afterRequestProcessedHandlers: afterHandlers,
+                requestProcessingErrorHandlers: errorHandlers
             )
             {
                 RouteNotFoundFunction = HandleNotFoundRouteRequest
@@ -222,6 +222,12 @@ namespace SettingsWebServer
             }
 
             WebResponse response = await StaticContentHandler.HandleRequest(request).ConfigureAwait(false);
+            if (response.StatusCode == System.Net.HttpStatusCode.NotFound)
+            {
+                request.Route = ViewRoutes.PageNotFound;
+                response = await StaticContentHandler.HandleRequest(request).ConfigureAwait(false);
+                response.StatusCode = System.Net.HttpStatusCode.NotFound;
+            }
             // Every static reply renews the session cookie for another full auth token lifetime.
             string cookie = request.SessionToken.GenerateCookieHeader(AuthTokenLifetime);
             response.Headers.Add("Set-Cookie", cookie);

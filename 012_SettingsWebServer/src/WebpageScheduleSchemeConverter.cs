@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using PelriVel.PowerManagement;
 using PelriVel.Webpage.Schedule;
+using DayOfWeek = System.DayOfWeek;
 
 namespace SettingsWebServer
 {
@@ -29,7 +30,7 @@ namespace SettingsWebServer
             // the previous one.
             foreach (var daySchedule in scheduleScheme.DaySchedules)
             {
-                daySchedules[daySchedule.DayOfWeek] = ConvertDaySchedule(daySchedule);
+                daySchedules[(DayOfWeek)daySchedule.DayOfWeek] = ConvertDaySchedule(daySchedule);
             }
 
             // Must run after every day is converted, because it edits the lists of two adjacent
@@ -42,7 +43,8 @@ namespace SettingsWebServer
             return new ScheduleScheme(
                 scheduleScheme.PowerMode,
                 scheme,
-                null);
+                null,
+                ScheduleTimeZone.Local);
         }
 
         // ScheduleScheme does not have a day. So if we have two day schedules:
@@ -141,7 +143,7 @@ namespace SettingsWebServer
                     {
                         workIntervals.Add(new WorkInterval(
                             DayTime.FromTimeSpan(action.Time),
-                            new DayTime("12", "00", DayPeriod.Am)));
+                            new DayTime("12", "00", DayPeriod.AM)));
                     }
 
                     // normal actions
@@ -164,7 +166,7 @@ namespace SettingsWebServer
                     }
                 }
 
-                daySchedules.Add(new DaySchedule(dayOfWeek, workIntervals));
+                daySchedules.Add(new DaySchedule((PelriVel.Webpage.Schedule.DayOfWeek)dayOfWeek, workIntervals));
             }
 
             return new WebpageScheduleScheme(scheduleScheme.PowerMode, daySchedules);

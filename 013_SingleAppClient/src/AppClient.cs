@@ -9,6 +9,7 @@ using System.Web;
 using PelriVel;
 using PelriVel.SingleApp;
 using PelriVel.Wifi;
+using CustomCms = PelriVel.CustomCms;
 
 namespace SingleAppClient
 {
@@ -312,10 +313,9 @@ namespace SingleAppClient
         {
             return response switch
             {
-                DataUploadResult.OkEndOfData => HttpStatusCode.OK,
-                DataUploadResult.Failed => HttpStatusCode.InternalServerError,
+                DataUploadResult.Ok => HttpStatusCode.OK,
+                DataUploadResult.Error => HttpStatusCode.InternalServerError,
                 DataUploadResult.AlreadyExists => HttpStatusCode.Conflict,
-                DataUploadResult.FileIdIsNull => HttpStatusCode.InternalServerError,
                 _ => throw new ArgumentException($"Unknown {nameof(DataUploadResult)} value: {response}"),
             };
         }

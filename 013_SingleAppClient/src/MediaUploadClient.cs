@@ -68,7 +68,7 @@ namespace SingleAppClient
         return;
       }
 
-      if (message.Header.Code == DataUploadCmdCode.FinishMedia)
+      if (message.Header.Code == DataUploadCmdCode.ReportFinish)
       {
         var response = JsonConvert.DeserializeObject<FinishMediaMessage>(message.Header.Value);
         if (response.Filename == _filename)
@@ -135,7 +135,7 @@ namespace SingleAppClient
 
       var messageValue = new StartUploadMediaMessage(_filename, args.Id, _data.Length, Utils.GetHash(_data, 0, _data.Length), _token, args.AdditionalInfo);
       var json = JsonConvert.SerializeObject(messageValue);
-      var header = new DataUploadHeader(DataUploadCmdCode.StartMedia, json);
+      var header = new DataUploadHeader(DataUploadCmdCode.StartUpload, json);
       var message = new DataUploadMessage(header, Array.Empty<byte>());
 
       await _tcpClient.WriteAsync(message).ConfigureAwait(false);

@@ -67,7 +67,7 @@ namespace SingleAppClient
       {
         if (_uploadTask != null && !_uploadTask.Task.IsCompleted)
         {
-          var result = new FinishUpdateMessage(DataUploadResult.Error, PackageInstallResult.CrmInternalError, "", "Lost connection");
+          var result = new FinishUpdateMessage(DataUploadResult.Error, PackageInstallResult.UnknownError, "", "Lost connection");
           _uploadTask.SetResult(result);
         }
         return;
@@ -88,7 +88,7 @@ namespace SingleAppClient
         }
       }
 
-      if (message.Header.Code == DataUploadCmdCode.FinishMedia)
+      if (message.Header.Code == DataUploadCmdCode.ReportFinish)
       {
         var response = JsonConvert.DeserializeObject<FinishUpdateMessage>(message.Header.Value);
         _progress?.Report(1);
@@ -98,7 +98,7 @@ namespace SingleAppClient
         }
       }
 
-      if (message.Header.Code == DataUploadCmdCode.StartInstall)
+      if (message.Header.Code == DataUploadCmdCode.StartInstallUpdate)
       {
         var response = JsonConvert.DeserializeObject<StartInstallUpdateMessage>(message.Header.Value);
         StartInstallUpdateEvent?.Invoke(this, response.ExpectedInstallTime);
@@ -131,7 +131,7 @@ namespace SingleAppClient
 
       var messageValue = new StartUploadUpdateMessage(args.Packages, _token);
       var json = JsonConvert.SerializeObject(messageValue);
-      var header = new DataUploadHeader(DataUploadCmdCode.StartMedia, json);
+      var header = new DataUploadHeader(DataUploadCmdCode.StartUpload, json);
       var message = new DataUploadMessage(header, Array.Empty<byte>());
 
       await _tcpClient.WriteAsync(message).ConfigureAwait(false);
@@ -152,7 +152,7 @@ namespace SingleAppClient
 
     public void Disconnect()
     {
-      FinishUpdateMessage result = new FinishUpdateMessage(DataUploadResult.Canceled, PackageInstallResult.CrmInternalError, "", "upload is cancelled");
+      FinishUpdateMessage result = new FinishUpdateMessage(DataUploadResult.Canceled, PackageInstallResult.UnknownError, "", "upload is cancelled");
       // maybe someone is awaiting upload results. So cancel him
       _uploadTask?.TrySetResult(result);
       _tcpClient.Disconnect();

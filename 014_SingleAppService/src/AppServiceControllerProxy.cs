@@ -7,6 +7,8 @@ using PelriVel.SingleApp;
 using PelriVel.Webpage;
 using PelriVel.WebServer;
 using PelriVel.Wifi;
+using WebRequest = PelriVel.WebServer.WebRequest;
+using WebResponse = PelriVel.WebServer.WebResponse;
 
 namespace SingleAppService
 {
@@ -93,8 +95,7 @@ namespace SingleAppService
 
         public async Task<WebResponse> DeleteAnalyticArchives(WebRequest request)
         {
-            // The id list is optional here, so the controller may receive null and decides what
-            // that means.
+            // The id list is required here: a request without it is refused as an argument error.
             string[] idList = request.GetQueryList("idList", false);
             return SerializeJson(Controller.DeleteAnalyticArchives(idList));
         }
@@ -178,7 +179,8 @@ namespace SingleAppService
 
         public async Task<WebResponse> GetMedia(WebRequest request)
         {
-            // Unlike the delete and image endpoints, GetMedia requires the idList query parameter.
+            // Unlike the delete and image endpoints, GetMedia takes the idList query parameter as
+            // optional: without it the controller gets null and lists all media.
             string[] idList = request.GetQueryList("idList", true);
             return SerializeJson(Controller.GetMedia(idList));
         }

@@ -44,7 +44,7 @@ namespace SingleAppService
 
         private void OnMessageRead(object sender, DataUploadMessage message)
         {
-            if (message.Header.Code == DataUploadCmdCode.HostResponse)
+            if (message.Header.Code == DataUploadCmdCode.ChunkResponse)
             {
                 var response = JsonConvert.DeserializeObject<ChunkResponse>(message.Header.Value);
                 // A cancel is raised as an event, but the carried data is still passed to the
@@ -58,7 +58,7 @@ namespace SingleAppService
                 var messageKey = GetMessageHandlerKey(response.Filename, response.Index);
                 _requestHandler.HandleResponse(messageKey, chunk);
             }
-            else if (message.Header.Code == DataUploadCmdCode.StartMediaUpload)
+            else if (message.Header.Code == DataUploadCmdCode.StartUpload)
             {
                 StartUploadRequestEvent?.Invoke(this, message.Header.Value);
             }

@@ -168,16 +168,16 @@ namespace SingleAppService
         {
             switch (result)
             {
-                case ResponseResult.Successful:
-                    return DataUploadResult.Successful;
-                case ResponseResult.Failed:
-                    return DataUploadResult.Failed;
-                case ResponseResult.Aborted:
-                    return DataUploadResult.Aborted;
+                case ResponseResult.Ok:
+                    return DataUploadResult.Ok;
+                case ResponseResult.Error:
+                    return DataUploadResult.Error;
+                case ResponseResult.Canceled:
+                    return DataUploadResult.Canceled;
                 // Unknown values are logged and treated as a failure rather than thrown.
                 default:
                     Logger.Warn($"Unkwown {nameof(ResponseResult)} value: {result} to convert to {nameof(DataUploadResult)}");
-                    return DataUploadResult.Failed;
+                    return DataUploadResult.Error;
             }
         }
 

@@ -61,7 +61,7 @@ namespace SingleAppService
             {
                 Logger.Debug($"Start media download error: {e.Message}");
                 // The filename is left empty here because the request may not have been parsed.
-                connection.ReportFinish(DataUploadResult.InternalError, string.Empty, e.Message);
+                connection.ReportFinish(DataUploadResult.Error, string.Empty, e.Message);
             }
         }
 
@@ -86,18 +86,18 @@ namespace SingleAppService
                 // Integer division drops the remainder: 1500 bytes counts as 1 KB.
                 var mediaSizeKb = request.Size / 1024;
                 var cleanupPossibility =
-                    await MediaLibrarySpaceCleaner.IsCleanUpPossible(null, mediaSizeKb, MediaLibraryCleanOption.MediaCache).ConfigureAwait(false);
+                    await MediaLibrarySpaceCleaner.IsCleanUpPossible(null, mediaSizeKb, MediaLibraryCleanOption.OnlyCmsMedia).ConfigureAwait(false);
                 // Cleanup runs before the possibility check below, so space may already have been
                 // freed even when the upload is then refused.
                 if (cleanupPossibility.IsCleanUpNeeded)
                 {
-                    await MediaLibrarySpaceCleaner.CleanUp(null, mediaSizeKb, MediaLibraryCleanOption.MediaCache).ConfigureAwait(false);
+                    await MediaLibrarySpaceCleaner.CleanUp(null, mediaSizeKb, MediaLibraryCleanOption.OnlyCmsMedia).ConfigureAwait(false);
                 }
 
                 if (!cleanupPossibility.IsCleanUpPossible)
                 {
                     Logger.Info("Not enough free space to upload media");
-                    connection.ReportFinish(DataUploadResult.NoSpaceLeft, request.Filename, "Not enough free space");
+                    connection.ReportFinish(DataUploadResult.NotEnoughSpace, request.Filename, "Not enough free space");
                     return;
                 }
 
@@ -138,7 +138,7 @@ namespace SingleAppService
             catch (Exception e)
             {
                 Logger.Warn(e, "Download media through tcp channel error");
-                connection.ReportFinish(DataUploadResult.InternalError, request.Filename, e.Message);
+                connection.ReportFinish(DataUploadResult.Error, request.Filename, e.Message);
             }
 
             // Decryption failures are reported to the app as internal errors.
@@ -150,7 +150,7 @@ namespace SingleAppService
                 {
                     var warn = $"Downloaded media handling error: {decryptionResult.DecryptionResult}";
                     Logger.Warn(warn);
-                    connection.ReportFinish(DataUploadResult.InternalError, request.Filename, warn);
+                    connection.ReportFinish(DataUploadResult.Error, request.Filename, warn);
                 }
             }
         }

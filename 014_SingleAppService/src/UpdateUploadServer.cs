@@ -61,7 +61,7 @@ namespace SingleAppService
                 if (!TokenHandler.IsValid(request.Token))
                 {
                     Logger.Debug("Media upload canceled: invalid token");
-                    connection.ReportFinish(DataUploadResult.InvalidToken, "", "Invalid token");
+                    connection.ReportFinish(DataUploadResult.Error, "", "Invalid token");
                     return;
                 }
 
@@ -69,7 +69,7 @@ namespace SingleAppService
             }
             catch (Exception ex)
             {
-                connection.ReportFinish(DataUploadResult.DataError, "", ex.Message);
+                connection.ReportFinish(DataUploadResult.Error, "", ex.Message);
             }
         }
 
@@ -108,23 +108,23 @@ namespace SingleAppService
         /// </summary>
         private async Task DownloadUpdate(IDataUploadConnection connection, StartUploadUpdateMessage request)
         {
-            var installationResult = PackageInstallResult.Success;
+            var installationResult = PackageInstallResult.Ok;
             var log = "";
             var successfulInstallLogTask = new TaskCompletionSource<string>();
             var failInstallLogTask = new TaskCompletionSource<string>();
 
-            // The install log arrives asynchronously as a core command rather than from the
+            // The install log arrives asynchronously as a core log message rather than from the
             // installer call; TrySetResult keeps a repeated command from throwing.
             EventHandler<CoreEventArgs> onCoreEvent = (sender, e) =>
             {
-                if (e.EventType != CoreEventType.Command) return;
+                if (e.EventType != CoreEventType.Log) return;
 
                 var message = e.Message;
-                if (message.Code == CoreCommand.ExternalConfigInstallAi)
+                if (message.Code == CoreCmdCode.PackageVersion)
                 {
                     successfulInstallLogTask.TrySetResult(message.Value);
                 }
-                else if (message.Code == CoreCommand.ExternalConfigInstallAiError)
+                else if (message.Code == CoreCmdCode.FailLog)
                 {
                     failInstallLogTask.TrySetResult(message.Value);
                 }
@@ -144,20 +144,20 @@ namespace SingleAppService
                 // Integer division truncates, e.g. 1500 bytes gives 1 KB.
                 var totalSizeKb = packagesToDownload.Sum(p => p.Size) / 1024;
                 var cleanupPossibility = await MediaLibrarySpaceCleaner
-                    .IsCleanUpPossible(null, totalSizeKb, MediaLibraryCleanOption.RemoveN3Afisha).ConfigureAwait(false);
+                    .IsCleanUpPossible(null, totalSizeKb, MediaLibraryCleanOption.OnlyCmsMedia).ConfigureAwait(false);
                 
                 // Cleanup may run and still leave too little space; the possibility flag below
                 // decides whether to abort.
                 if (cleanupPossibility.IsCleanUpNeeded)
                 {
                     await MediaLibrarySpaceCleaner
-                        .CleanUp(null, totalSizeKb, MediaLibraryCleanOption.RemoveN3Afisha).ConfigureAwait(false);
+                        .CleanUp(null, totalSizeKb, MediaLibraryCleanOption.OnlyCmsMedia).ConfigureAwait(false);
                 }
 
                 if (!cleanupPossibility.IsCleanUpPossible)
                 {
-                    var finishUploadMessage = new FinishUpdateMessage(DataUploadResult.NoFreeSpaceForUpdate, 
-                        PackageInstallResult.DataError, "", "Not enough free space");
+                    var finishUploadMessage = new FinishUpdateMessage(DataUploadResult.NotEnoughSpace, 
+                        PackageInstallResult.UnknownError, "", "Not enough free space");
 
                     Logger.Info("Not enough space to download package update from app");
                     connection.ReportFinish(finishUploadMessage);
@@ -175,7 +175,7 @@ namespace SingleAppService
                              $"need to download {report.PackagesToInstall.Count} packages");
 
                 var downloadResult = await DownloadPackages(connection, packagesToDownload).ConfigureAwait(false);
-                if (downloadResult != DataUploadResult.Success)
+                if (downloadResult != DataUploadResult.Ok)
                 {
                     // DownloadPackages has already reported the failure to the connection, so
                     // nothing more is sent here.
@@ -187,7 +187,7 @@ namespace SingleAppService
 
                 Logger.Info($"App packages update result: {installationResult}");
 
-                var successfulUploadMessage = new FinishUpdateMessage(DataUploadResult.Success,
+                var successfulUploadMessage = new FinishUpdateMessage(DataUploadResult.Ok,
                     installationResult, log, "");
 
                 // The current log chunk is archived before the success report is sent.
@@ -197,9 +197,9 @@ namespace SingleAppService
             catch (Exception ex)
             {
                 Logger.Warn(ex, "Download update through tcp channel error");
-                installationResult = PackageInstallResult.DataError;
+                installationResult = PackageInstallResult.UnknownError;
 
-                var errorUploadMessage = new FinishUpdateMessage(DataUploadResult.DataError, 
+                var errorUploadMessage = new FinishUpdateMessage(DataUploadResult.Error, 
                     installationResult, "", ex.Message);
                 connection.ReportFinish(errorUploadMessage);
             }
@@ -266,11 +266,11 @@ namespace SingleAppService
                 
                 Logger.Info($"App request ({i + 1}/{packages.Count}): upload {package.Name} package");
                 var result = await DownloadPackage(connection, package, currentProgress, factors[i]).ConfigureAwait(false);
-                if (result.Result != ResponseResult.Success)
+                if (result.Result != ResponseResult.Ok)
                 {
                     Logger.Info($"App download update error: {result.Result}, message: {result.Message}");
                     var dataUploadResult = GetDataUploadResult(result.Result);
-                    var errorMessage = new FinishUpdateMessage(dataUploadResult, PackageInstallResult.DataError, 
+                    var errorMessage = new FinishUpdateMessage(dataUploadResult, PackageInstallResult.UnknownError, 
                         "", result.Message);
                     
                     connection.ReportFinish(errorMessage);
@@ -282,7 +282,7 @@ namespace SingleAppService
                 currentProgress += factors[i];
             }
 
-            return DataUploadResult.Success;
+            return DataUploadResult.Ok;
         }
 
         private async Task<(PackageInstallResult PackageInstallResult, string Log)> InstallPackages(
@@ -294,7 +294,7 @@ namespace SingleAppService
             // Nothing to install means no StartInstall message and no wait for a log.
             if (packages.Count == 0)
             {
-                return (PackageInstallResult.Success, "");
+                return (PackageInstallResult.Ok, "");
             }
 
             var packageNames = packages.Select(p => p.Name);
@@ -302,7 +302,7 @@ namespace SingleAppService
             var header = new StartInstallUpdateMessage(expectedInstallTime);
             // Tells the app how long installation is expected to take before the installer call
             // begins.
-            connection.SendMessage(DataUploadCmdCode.StartInstall, header);
+            connection.SendMessage(DataUploadCmdCode.StartInstallUpdate, header);
 
             var packagePaths = packages.Select(GetDownloadPath);
             var installationResult = await PackageInstaller.Install(packagePaths).ConfigureAwait(false);

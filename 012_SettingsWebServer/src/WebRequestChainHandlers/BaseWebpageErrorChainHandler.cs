@@ -4,6 +4,8 @@ using System.Threading.Tasks;
 using PelriVel;
 using PelriVel.Webpage;
 using PelriVel.WebServer;
+using WebRequest = PelriVel.WebServer.WebRequest;
+using WebResponse = PelriVel.WebServer.WebResponse;
 
 namespace SettingsWebServer.WebRequestChainHandlers
 {

@@ -22,7 +22,7 @@ namespace SettingsWebServer.WebRequestChainHandlers
 
         public override ProblemType GetProblemType(CryptographicException exception)
         {
-            return ProblemType.AsSimpleProblem;
+            return ProblemType.warning;
         }
 
         public override HttpStatusCode GetStatusCode(CryptographicException exception)

@@ -4,6 +4,8 @@ using System.Threading.Tasks;
 using PelriVel;
 using PelriVel.WebServer;
 using PelriVel.Webpage;
+using WebRequest = PelriVel.WebServer.WebRequest;
+using WebResponse = PelriVel.WebServer.WebResponse;
 
 namespace SettingsWebServer.WebRequestChainHandlers
 {
@@ -48,7 +50,7 @@ namespace SettingsWebServer.WebRequestChainHandlers
         {
             // Any status other than Deactivated always shows the index page; the login page is
             // shown only when deactivated and unauthorized.
-            if (ActivationStatusProvider.GetActivationStatus() != ActivationStatus.Deactivated)
+            if (ActivationStatusProvider.GetActivationStatus() != DeviceActivationStatus.Error)
             {
                 return ViewRoutes.Index;
             }

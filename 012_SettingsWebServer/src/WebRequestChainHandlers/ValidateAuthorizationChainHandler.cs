@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using PelriVel;
 using PelriVel.Webpage;
 using PelriVel.WebServer;
+using WebRequest = PelriVel.WebServer.WebRequest;
 
 namespace SettingsWebServer.WebRequestChainHandlers
 {
@@ -17,7 +18,7 @@ namespace SettingsWebServer.WebRequestChainHandlers
 
         public async Task<WebRequestChainHandlerResult> TryHandle(WebRequest request, RouteInfo routeInfo)
         {
-            if (ActivationStatusProvider.GetActivationStatus() == DeviceActivationStatus.Activated)
+            if (ActivationStatusProvider.GetActivationStatus() == DeviceActivationStatus.Ok)
             {
                 if (routeInfo.RequireAuth && !request.SessionToken.IsAuthorized)
                 {

@@ -12,7 +12,7 @@ namespace SettingsWebServer.WebRequestChainHandlers
         }
 
         public override string GetErrorMessage(ArgumentException exception) => "Request is not valid: " + exception.GetMessage();
-        public override ProblemType GetProblemType(ArgumentException exception) => ProblemType.InternalError;
+        public override ProblemType GetProblemType(ArgumentException exception) => ProblemType.error;
         public override HttpStatusCode GetStatusCode(ArgumentException exception) => HttpStatusCode.BadRequest;
     }
 }

@@ -11,7 +11,7 @@ namespace SettingsWebServer.WebRequestChainHandlers
         }
 
         public override string GetErrorMessage(CoreException exception) => "Core exception: " + exception.GetMessage();
-        public override ProblemType GetProblemType(CoreException exception) => ProblemType.InternalError;
+        public override ProblemType GetProblemType(CoreException exception) => ProblemType.error;
         public override HttpStatusCode GetStatusCode(CoreException exception) => HttpStatusCode.InternalServerError;
     }
 }

@@ -24,7 +24,7 @@ namespace SettingsWebServer.WebRequestChainHandlers
 
         public override ProblemType GetProblemType(ErrorResultException exception)
         {
-            var problemType = exception.Error.Code == 1003 ? ProblemType.AuthError : ProblemType.InternalError;
+            var problemType = exception.Error.Code == 1003 ? ProblemType.warning : ProblemType.error;
             return problemType;
         }
     }

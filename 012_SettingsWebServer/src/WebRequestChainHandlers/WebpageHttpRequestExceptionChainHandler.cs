@@ -14,7 +14,7 @@ namespace SettingsWebServer.WebRequestChainHandlers
         public override string GetErrorMessage(HttpRequestException exception) =>
             $"HTTP request error: {exception.GetMessage()}";
 
-        public override ProblemType GetProblemType(HttpRequestException exception) => ProblemType.InternalError;
+        public override ProblemType GetProblemType(HttpRequestException exception) => ProblemType.error;
         public override HttpStatusCode GetStatusCode(HttpRequestException exception) => HttpStatusCode.BadRequest;
     }
 }

@@ -12,7 +12,7 @@ namespace SettingsWebServer.WebRequestChainHandlers
         }
 
         public override string GetErrorMessage(JsonException exception) => "json parse error: " + exception.GetMessage();
-        public override ProblemType GetProblemType(JsonException exception) => ProblemType.InternalError;
+        public override ProblemType GetProblemType(JsonException exception) => ProblemType.error;
         public override HttpStatusCode GetStatusCode(JsonException exception) => HttpStatusCode.BadRequest;
     }
 }

@@ -11,7 +11,7 @@ namespace SettingsWebServer.WebRequestChainHandlers
         {
         }
         public override string GetErrorMessage(Exception exception) => "Unknown error: " + exception.GetMessage();
-        public override ProblemType GetProblemType(Exception exception) => ProblemType.InternalError;
+        public override ProblemType GetProblemType(Exception exception) => ProblemType.error;
         public override HttpStatusCode GetStatusCode(Exception exception) => HttpStatusCode.InternalServerError;
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace CyvoLin.Tests
@@ -20,7 +22,8 @@ namespace CyvoLin.Tests
 
         /// <summary>
         /// The angle goes to the display board as the sector for that angle (registers 5-6) and is
-        /// reported back.
+        /// reported back; screen off and on clear and set the display's enable bit (register 4,
+        /// bit 1).
         /// </summary>
         [Fact]
         public void TurnsTheScreenThroughTheDisplayBoard()
@@ -32,6 +35,82 @@ namespace CyvoLin.Tests
             Assert.Equal(568, registers[5] * 256 + registers[6]);
             run.SendCrm(4019, "");
             Assert.Equal("30", (string)run.NextCrmMessage(4019)["value"]);
+
+            run.SendCrm(4011, "");
+            Assert.True(Register4Becomes(0));
+            run.SendCrm(4010, "");
+            Assert.True(Register4Becomes(2));
+        }
+
+        /// <summary>
+        /// A status screen from the CRM service is played alone, with the not-activated notice
+        /// after it; so is the logo screen, and the playlist then answered is that notice (1).
+        /// </summary>
+        [Fact]
+        public void ShowsTheStatusScreens()
+        {
+            foreach (string notice in new[] { "ErrorInternetConnect.mp4", "NotRegistered.mp4" })
+            {
+                File.Copy(Path.Combine(run.Folder, "media", "clip.mp4"), Path.Combine(run.Folder, "logo", notice), true);
+            }
+
+            run.SendCrm(4003, "");
+            Assert.Equal("clear", run.NextPlayerCommand("clear"));
+            Assert.EndsWith("logo/ErrorInternetConnect.mp4", run.NextPlayerCommand("add "));
+            Assert.EndsWith("logo/NotRegistered.mp4", run.NextPlayerCommand("add "));
+            Assert.Equal("goto 1", run.NextPlayerCommand("goto"));
+            run.SendCrm(4053, "");
+            Assert.Equal("clear", run.NextPlayerCommand("clear"));
+            Assert.EndsWith("logo/NotRegistered.mp4", run.NextPlayerCommand("add "));
+            Assert.Equal("goto 1", run.NextPlayerCommand("goto"));
+            run.SendCrm(4031, "");
+            Assert.EndsWith(";1", (string)run.NextCrmMessage(4031)["value"]);
+        }
+
+        /// <summary>
+        /// Not activated, playback from the CRM service is refused: a playlist, a player command,
+        /// a media to play once.
+        /// </summary>
+        [Fact]
+        public void RefusesPlaybackWhileNotActivated()
+        {
+            run.SendCrm(4041, "playlist.txt;");
+            Assert.Equal("ERROR MODE", (string)run.NextCrmMessage(4041)["value"]);
+            run.SendCrm(4040, "play;");
+            JObject command = run.NextCrmMessage(4040);
+            Assert.Equal("mode", (string)command["text"]);
+            Assert.Equal("ERROR", (string)command["value"]);
+            run.SendCrm(4078, "clip.mp4;0");
+            Assert.Equal("ERROR", (string)run.NextCrmMessage(4078)["value"]);
+        }
+
+        /// <summary>
+        /// A device outside a wall answers the wall and bus commands for itself: its wall status
+        /// (no devices), a wall configuration refused while not activated, bus-only commands and a
+        /// speed off the firmware's list refused, each with one answer (asked twice, the second
+        /// ask gets the second refusal).
+        /// </summary>
+        [Fact]
+        public void AnswersWallAndBusCommandsAsASingleDevice()
+        {
+            run.SendCrm(4046, "");
+            Assert.Empty(JObject.Parse((string)run.NextCrmMessage(4046)["value"])["DeviceStatus"]);
+            run.SendCrm(4047, "{\"Name\":\"wall\",\"Width\":2,\"Height\":1}");
+            Assert.Equal("ERROR", (string)run.NextCrmMessage(4047)["value"]);
+            run.SendCrm(4042, "");
+            Assert.Equal("ERROR MODE", (string)run.NextCrmMessage(4042)["value"]);
+            for (int i = 0; i < 2; i++)
+            {
+                run.SendCrm(4074, "");
+                Assert.Equal("ERROR MODE", (string)run.NextCrmMessage(4074)["value"]);
+            }
+            for (int i = 0; i < 2; i++)
+            {
+                run.SendCrm(4066, "1");
+                Assert.Equal("ERROR", (string)run.NextCrmMessage(4066)["value"]);
+            }
+            run.SendCrm(4065, "");
+            Assert.Equal("670", (string)run.NextCrmMessage(4065)["value"]);
         }
 
         /// <summary>
@@ -71,6 +150,23 @@ namespace CyvoLin.Tests
             Assert.Equal("False", (string)run.NextCrmMessage(4032)["value"]);
             run.SendCrm(4030, "");
             Assert.Equal("4;False", (string)run.NextCrmMessage(4030)["value"]);
+        }
+
+        private bool Register4Becomes(int screenBit)
+        {
+            using (var registers = new FileStream(Path.Combine(run.Folder, "i2c"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1))
+            {
+                for (int i = 0; i < 50; i++)
+                {
+                    registers.Seek(4, SeekOrigin.Begin);
+                    if ((registers.ReadByte() & 2) == screenBit)
+                    {
+                        return true;
+                    }
+                    Thread.Sleep(100);
+                }
+            }
+            return false;
         }
     }
 }

@@ -1,9 +1,13 @@
 using System;
-using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -14,16 +18,19 @@ namespace CyvoLin.Tests
     public class FlashedDeviceTests : IClassFixture<FlashedDeviceTests.FlashedDevice>
     {
         /// <summary>
-        /// A second device, run as its own Mono process ("mono CyvoLin.exe -p ./"): the shipped
-        /// settings plus what a first start leaves (device/config, taken from CyvoLinRun's folder),
-        /// a firmware package fpga/100.xsvf, no player, and the test as CRM service.
+        /// A second device, run as its own Mono process ("mono CyvoLin.exe -p ./") inside the
+        /// private view of stubs/private-view.sh, so its system tools (systemctl, timedatectl) are
+        /// the stand-ins: the shipped settings plus what a first start leaves (device/config, taken
+        /// from CyvoLinRun's folder), a firmware package fpga/100.xsvf, a rotor period in the
+        /// display board's registers 7-8, no player, and the test as CRM service.
         /// </summary>
         public sealed class FlashedDevice : IDisposable
         {
             public readonly string Folder = Path.Combine(Path.GetTempPath(), "cyvolin-test-" + Guid.NewGuid().ToString("N"));
-            public readonly BlockingCollection<JObject> CrmMessages = new BlockingCollection<JObject>();
+            private readonly List<JObject> crmMessages = new List<JObject>();
             private readonly TcpListener crm = new TcpListener(IPAddress.Loopback, 0);
             private readonly Process cyvolin;
+            private NetworkStream crmStream;
 
             public FlashedDevice(CyvoLinRun first)
             {
@@ -31,6 +38,11 @@ namespace CyvoLin.Tests
                 File.Copy(Path.Combine(first.Folder, "device", "config"), Path.Combine(Folder, "device", "config"));
                 Directory.CreateDirectory(Path.Combine(Folder, "fpga"));
                 File.WriteAllBytes(Path.Combine(Folder, "fpga", "100.xsvf"), new byte[] { 0x07, 0x00, 0x13, 0x00, 0x00 });
+                using (var registers = new FileStream(Path.Combine(Folder, "i2c"), FileMode.Open))
+                {
+                    registers.Seek(7, SeekOrigin.Begin);
+                    registers.Write(new byte[] { 39979 >> 8, 39979 & 0xFF }, 0, 2);
+                }
                 string settingXml = Path.Combine(Folder, "setting.xml");
                 File.WriteAllText(settingXml, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(settingXml),
                     "<cmdComands>.*</cmdComands>", "<cmdComands>TCP;player;true 127.0.0.1;1</cmdComands>"));
@@ -39,19 +51,66 @@ namespace CyvoLin.Tests
                     "<setting><PortServis>" + ((IPEndPoint)crm.LocalEndpoint).Port + "</PortServis></setting>");
 
                 string exe = new Uri(typeof(Setting).Assembly.CodeBase).LocalPath;
-                cyvolin = Process.Start(new ProcessStartInfo("bash", "-c \"exec mono '" + exe + "' -p ./ > cyvolin.log 2>&1\"") { UseShellExecute = false, WorkingDirectory = Folder });
+                cyvolin = Process.Start(new ProcessStartInfo(Path.Combine(CyvoLinRun.RepoRoot(), "stubs", "private-view.sh"),
+                    "view bash -c \"exec mono '" + exe + "' -p ./ > cyvolin.log 2>&1\"") { UseShellExecute = false, WorkingDirectory = Folder });
                 Task.Run(() =>
                 {
-                    var reader = new StreamReader(crm.AcceptTcpClient().GetStream());
+                    TcpClient client = crm.AcceptTcpClient();
+                    crmStream = client.GetStream();
+                    var reader = new StreamReader(crmStream);
                     string line;
                     while ((line = reader.ReadLine()) != null)
                     {
                         if (line.Trim() != "")
                         {
-                            CrmMessages.Add(JObject.Parse(line));
+                            lock (crmMessages)
+                            {
+                                crmMessages.Add(JObject.Parse(line));
+                                Monitor.PulseAll(crmMessages);
+                            }
                         }
                     }
                 });
+            }
+
+            /// <summary>
+            /// The first message from the device (from the one numbered "from" on) that matches.
+            /// </summary>
+            public JObject WaitFor(Func<JObject, bool> match, int from = 0, int timeoutMs = 90000)
+            {
+                DateTime end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+                lock (crmMessages)
+                {
+                    JObject message;
+                    while ((message = crmMessages.Skip(from).FirstOrDefault(match)) == null)
+                    {
+                        if (!Monitor.Wait(crmMessages, Math.Max((int)(end - DateTime.UtcNow).TotalMilliseconds, 0)))
+                        {
+                            throw new TimeoutException("No such CRM message");
+                        }
+                    }
+                    return message;
+                }
+            }
+
+            public JObject WaitUntilStarted()
+            {
+                return WaitFor(message => (string)message["text"] == "MONITOR_IS_ON");
+            }
+
+            /// <summary>
+            /// Sends a command as the CRM service and returns the value the device answers.
+            /// </summary>
+            public string Ask(int code, string value)
+            {
+                int from;
+                lock (crmMessages)
+                {
+                    from = crmMessages.Count;
+                }
+                byte[] line = Encoding.UTF8.GetBytes(new JObject { ["type"] = "cmd", ["code"] = code, ["text"] = "", ["date"] = 0, ["value"] = value }.ToString(Newtonsoft.Json.Formatting.None) + "\n");
+                crmStream.Write(line, 0, line.Length);
+                return (string)WaitFor(message => (int)message["code"] == code && (string)message["type"] == "cmd", from, 30000)["value"];
             }
 
             public void Dispose()
@@ -85,19 +144,64 @@ namespace CyvoLin.Tests
 
         /// <summary>
         /// The newest firmware package is flashed at start and its date kept; with no licence the
-        /// device then goes to the licence-expired mode (7) and says so to the CRM service.
+        /// device then goes to the licence-expired mode (7) and says so to the CRM service. The
+        /// licence times the CRM service sends are kept and read back; being past, the device
+        /// stays in mode 7.
         /// </summary>
         [Fact]
         public void FlashesTheNewestFirmwareThenStopsAtTheMissingLicence()
         {
-            JObject message;
-            Assert.True(device.CrmMessages.TryTake(out message, 90000));
-            Assert.Equal("MONITOR_TURNED_ON", (string)message["text"]);
-            while (device.CrmMessages.TryTake(out message, 30000) && (string)message["text"] != "MONITOR_IS_ON")
-            {
-            }
-            Assert.Equal("1;7", (string)message["value"]);
+            JObject monitor = device.WaitUntilStarted();
+            Assert.Equal("MONITOR_TURNED_ON", (string)device.WaitFor(message => true)["text"]);
+            Assert.Equal("1;7", (string)monitor["value"]);
             Assert.Contains("<DateUpdate>100</DateUpdate>", File.ReadAllText(Path.Combine(device.Folder, "device", "SettingLocal.xml")));
+
+            Assert.Equal("OK", device.Ask(4067, "1;2;3;4"));
+            Assert.Equal("2", device.Ask(4035, ""));
+            Assert.Equal("3", device.Ask(4036, ""));
+            Assert.Equal("4", device.Ask(4037, ""));
+            Assert.Equal("7;False", device.Ask(4030, ""));
+        }
+
+        /// <summary>
+        /// Colour and brightness (a level of fw.json) go to the display board's registers 0-2 and
+        /// are read back; the temperature (file "temp") and the engine speed (from the rotor
+        /// period) are the board's readings.
+        /// </summary>
+        [Fact]
+        public void SetsAndReadsTheDisplayBoard()
+        {
+            device.WaitUntilStarted();
+
+            Assert.Equal("OK", device.Ask(4029, "10;20;30"));
+            Assert.Equal("10;20;30", device.Ask(4073, ""));
+            Assert.Equal("OK", device.Ask(4072, "50"));
+            Assert.Equal("50", device.Ask(4071, ""));
+            Assert.Equal(new byte[] { 70, 55, 128 }, File.ReadAllBytes(Path.Combine(device.Folder, "i2c")).Take(3));
+            string temperature = device.Ask(4033, "");
+            for (int i = 0; i < 20 && temperature != "45"; i++)
+            {
+                Thread.Sleep(500);
+                temperature = device.Ask(4033, "");
+            }
+            Assert.Equal("45", temperature);
+            Assert.InRange(double.Parse(device.Ask(4034, ""), CultureInfo.InvariantCulture), 669, 671);
+        }
+
+        /// <summary>
+        /// Time through the stand-ins of the system tools: the device switched network time on
+        /// (systemctl), so timedatectl reports the clock synchronized and the sync time is
+        /// answered; a time zone is set and read back, an unknown one is refused.
+        /// </summary>
+        [Fact]
+        public void SyncsTheClockAndTimeZoneThroughTheSystemTools()
+        {
+            device.WaitUntilStarted();
+
+            Assert.StartsWith("OK;", device.Ask(4081, ""));
+            Assert.Equal("OK", device.Ask(4080, "Europe/Kiev"));
+            Assert.Equal("Europe/Kiev", device.Ask(4079, ""));
+            Assert.Equal("ERROR", device.Ask(4080, "Nowhere/Town"));
         }
     }
 }

@@ -18,7 +18,7 @@ namespace DorreNex.Tests.TcpEx
             var config = new TcpClientConfig();
             using var server = new TcpServer<byte[]>(JsonMessageProcessor.Factory(), config);
             var received = new TaskCompletionSource<string>();
-            server.ConnectEvent += (s, client) => client.MessageReadEvent += async (c, m) =>
+            server.ClientMessageReadEvent += async (client, m) =>
             {
                 if (m == null)
                 {
@@ -26,7 +26,7 @@ namespace DorreNex.Tests.TcpEx
                 }
 
                 received.TrySetResult(Encoding.UTF8.GetString(m));
-                await client.WriteAsync(Encoding.UTF8.GetBytes("{\"answer\":\"}\"}"));
+                await ((ITcpClient<byte[]>)client).WriteAsync(Encoding.UTF8.GetBytes("{\"answer\":\"}\"}"));
             };
             server.Start(IPAddress.Loopback, 0);
 

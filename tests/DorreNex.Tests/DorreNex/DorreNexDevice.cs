@@ -1,0 +1,154 @@
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using DorreNex.Tests.CoreService;
+using DorreNex.Tests.PlatformService;
+using PelriVel;
+
+namespace DorreNex.Tests.DorreNex
+{
+    /// <summary>
+    /// DorreNexApp as Program.Main starts it, on 006's shipped files copied to a scratch folder that
+    /// becomes the working folder, with the platform stand-in as its platform and the test playing
+    /// its core. It reaches the Wi-Fi tools, so it runs inside the private view (Wifi/PrivateView).
+    /// </summary>
+    public sealed class DorreNexDevice : IDisposable
+    {
+        public string Folder { get; private set; }
+        public DorreNexConfig Config { get; private set; }
+        public global::DorreNex.DorreNex Program { get; private set; }
+        public CorePeer Core { get; private set; }
+        public PlatformStandIn Platform { get; private set; }
+
+        /// <summary>
+        /// Repository root, found from this file.
+        /// </summary>
+        public static string Source([CallerFilePath] string sourceFile = null)
+        {
+            var source = Path.GetDirectoryName(sourceFile);
+            while (!Directory.Exists(Path.Combine(source, "006_DorreNexApp")))
+            {
+                source = Path.GetDirectoryName(source);
+            }
+
+            return source;
+        }
+
+        /// <summary>
+        /// Fills the platform, edits the config text and fills the folder (given as the working
+        /// folder) before the program is built, then builds, initializes and starts it.
+        /// </summary>
+        public static async Task<DorreNexDevice> Start(Action<PlatformStandIn> preparePlatform = null, Action prepareFolder = null,
+            Func<string, string> editConfig = null)
+        {
+            var device = new DorreNexDevice { Folder = Directory.CreateTempSubdirectory("dorrenex-").FullName };
+            var source = Source();
+            foreach (var file in new[] { "config-linux.yaml", "messages.yaml", "device-token", "serial-number", "upload-server.crt", "masterbox-firmware-settings.json" })
+            {
+                File.Copy(Path.Combine(source, "006_DorreNexApp", file), Path.Combine(device.Folder, file));
+            }
+
+            foreach (var file in Directory.GetFiles(Path.Combine(source, "012_SettingsWebServer", "www"), "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(device.Folder, "www", Path.GetRelativePath(Path.Combine(source, "012_SettingsWebServer", "www"), file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+
+            device.Platform = await PlatformStandIn.Start();
+            try
+            {
+                await device.Run(preparePlatform, prepareFolder, editConfig);
+            }
+            catch
+            {
+                device.Dispose();
+                throw;
+            }
+
+            return device;
+        }
+
+        private async Task Run(Action<PlatformStandIn> preparePlatform, Action prepareFolder, Func<string, string> editConfig)
+        {
+            preparePlatform?.Invoke(Platform);
+            var configPath = Path.Combine(Folder, "config-linux.yaml");
+            var config = File.ReadAllText(configPath).Replace("http://127.0.0.1:8900", Platform.EndPoint);
+            File.WriteAllText(configPath, editConfig == null ? config : editConfig(config));
+
+            // The program's paths are relative to its folder, as Program.Main sets it.
+            Directory.SetCurrentDirectory(Folder);
+            prepareFolder?.Invoke();
+            Logger.MessageLogger = new NLogLogger();
+            Config = DorreNexConfig.LoadFromFile("config-linux.yaml");
+            Config.ApplyDistroConfig(DistroConfig.LoadFromFile(Config.DistroConfigPath));
+            Config.ApplyCacheFolderPath();
+            Program = new global::DorreNex.DorreNex(Config);
+            Task initialize = Program.Initialize();
+            await ConnectCore();
+            await initialize.WaitAsync(TimeSpan.FromMinutes(2));
+            await Program.Start().WaitAsync(TimeSpan.FromMinutes(1));
+        }
+
+        /// <summary>
+        /// Waits until the condition holds, at most the given seconds.
+        /// </summary>
+        public static async Task<bool> Until(Func<bool> condition, int seconds = 30)
+        {
+            for (int i = 0; i < seconds * 20 && !condition(); i++)
+            {
+                await Task.Delay(50);
+            }
+
+            return condition();
+        }
+
+        private async Task ConnectCore()
+        {
+            for (int i = 0; ; i++)
+            {
+                var core = new CorePeer();
+                // What the core answers while the services come up: no licence, not activated.
+                core.Replies[(int)CoreCmdCode.GetScreenAngle] = "0";
+                core.Replies[(int)CoreCmdCode.SendPlayerCommand] = "150";
+                core.Replies[(int)CoreCmdCode.GetLicenseDemoEnd] = "0";
+                core.Replies[(int)CoreCmdCode.GetLicenseTimeEnd] = "0";
+                core.Replies[(int)CoreCmdCode.GetLicenseSyncEnd] = "0";
+                core.Replies[(int)CoreCmdCode.GetOperationMode] = ((int)DeviceMode.Crm).ToString();
+                core.Replies[(int)CoreCmdCode.GetActivation] = "false";
+                core.Replies[(int)CoreCmdCode.GetBrightness] = "100";
+                core.Replies[(int)CoreCmdCode.GetTimeZone] = "UTC";
+                core.Replies[(int)CoreCmdCode.GetWallStatus] = "{\"Name\":\"box\",\"Width\":1,\"Height\":1,\"DeviceStatus\":[]}";
+                try
+                {
+                    await core.Connect(Config.CoreServerSettings.Port);
+                    Core = core;
+                    return;
+                }
+                catch (SocketException) when (i < 300)
+                {
+                    core.Dispose();
+                    await Task.Delay(100);
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            // The program is not disposed: its web server's listener fails to close twice on Linux,
+            // and the test's process ends with it.
+            Core?.Dispose();
+            Platform?.Dispose();
+            try
+            {
+                Directory.Delete(Folder, true);
+            }
+            catch (IOException)
+            {
+                // The program may still be writing there; the folder is scratch all the same.
+            }
+        }
+    }
+}

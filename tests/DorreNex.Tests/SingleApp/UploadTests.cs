@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Security.Authentication;
+using System.Threading;
+using System.Threading.Tasks;
+using DorreNex.Tests.DorreNex;
+using DorreNex.Tests.Wifi;
+using Newtonsoft.Json;
+using PelriVel;
+using PelriVel.SingleApp;
+using SingleAppClient;
+using TcpEx;
+using Xunit;
+
+namespace DorreNex.Tests.SingleApp
+{
+    /// <summary>
+    /// The media and update upload servers of the running DorreNexApp, with 013's clients.
+    /// </summary>
+    public class UploadTests
+    {
+        [Fact]
+        public async Task MediaSentInChunksLandsInTheLibrary()
+        {
+            if (PrivateView.RunTestInside(typeof(UploadTests)))
+            {
+                return;
+            }
+
+            using var device = await DorreNexDevice.Start();
+            device.Core.Replies[(int)CoreCmdCode.AddMediaToCoreDatabase] = "OK";
+            var data = new byte[300 * 1024];
+            new Random(1).NextBytes(data);
+
+            var upload = await device.Client().UploadMedia(new MediaUploadArgs("Clip", "clip-2", data, connectTimeout: TimeSpan.FromSeconds(5)));
+            var media = await device.Client().GetMedia(new[] { "clip-2" });
+
+            Assert.True(upload.IsOk, upload.Value);
+            Assert.Equal("Clip", media.Value.Single().Name);
+            Assert.Equal(data, File.ReadAllBytes(device.Program.MediaLibrary.GetMediaItem("clip-2").Path));
+            await device.CoreGot(CoreCmdCode.AddMediaToCoreDatabase, v => v == device.Program.MediaLibrary.GetMediaItem("clip-2").CoreName);
+        }
+
+        [Fact]
+        public async Task MediaUploadWithAWrongTokenIsRefused()
+        {
+            if (PrivateView.RunTestInside(typeof(UploadTests)))
+            {
+                return;
+            }
+
+            using var device = await DorreNexDevice.Start();
+            using var client = new MediaUploadClient("wrong", SslProtocols.None);
+
+            await client.Connect(IPAddress.Loopback, device.Config.AppServiceSettings.MediaServerPort, TimeSpan.FromSeconds(5));
+            var result = await client.UploadMedia(new MediaUploadArgs("Clip", "clip-4", new byte[] { 1, 2, 3 })).WaitAsync(TimeSpan.FromSeconds(10));
+
+            Assert.Equal((DataUploadResult.Error, "Invalid token"), (result.Result, result.Message));
+            Assert.Null(device.Program.MediaLibrary.GetMediaItem("clip-4"));
+        }
+
+        [Fact]
+        public async Task CorruptChunkIsAskedForAgain()
+        {
+            if (PrivateView.RunTestInside(typeof(UploadTests)))
+            {
+                return;
+            }
+
+            using var device = await DorreNexDevice.Start();
+            var data = new byte[100 * 1024];
+            new Random(2).NextBytes(data);
+            var requests = new ConcurrentQueue<ChunkRequest>();
+            var finish = new TaskCompletionSource<FinishMediaMessage>();
+            var spoilt = new[] { 0 };
+            using var app = new TcpClientEx<DataUploadMessage>(new DataUploadMessageProcessor(),
+                new TcpClientConfig(1024, true, true, s => SingleAppClient.Utils.NetworkStreamExFactory(s, 1024, SslProtocols.None)));
+            app.MessageReadEvent += (_, message) =>
+            {
+                if (message.Header.Code == DataUploadCmdCode.ReportFinish)
+                {
+                    finish.TrySetResult(JsonConvert.DeserializeObject<FinishMediaMessage>(message.Header.Value));
+                    return;
+                }
+
+                var request = JsonConvert.DeserializeObject<ChunkRequest>(message.Header.Value);
+                requests.Enqueue(request);
+                var chunk = data.Skip(request.Index * request.Size).Take(request.Size).ToArray();
+                var reply = SingleAppClient.Utils.GetChunkMessage(request.Filename, request.Index, chunk);
+                // The first answer for the first chunk is spoilt after its hash was taken.
+                if (request.Index == 0 && Interlocked.Exchange(ref spoilt[0], 1) == 0)
+                {
+                    reply.Data[0] ^= 0xFF;
+                }
+                app.WriteAsync(reply);
+            };
+            await app.Connect(IPAddress.Loopback, device.Config.AppServiceSettings.MediaServerPort);
+
+            var start = new StartUploadMediaMessage("Clip", "clip-3", data.Length, SingleAppClient.Utils.GetHash(data, 0, data.Length), device.Token(), "");
+            await app.WriteAsync(new DataUploadMessage(new DataUploadHeader(DataUploadCmdCode.StartUpload, JsonConvert.SerializeObject(start)), Array.Empty<byte>()));
+            var result = await finish.Task.WaitAsync(TimeSpan.FromSeconds(30));
+
+            Assert.Equal(DataUploadResult.Ok, result.Result);
+            Assert.Equal(2, requests.Count(r => r.Index == 0));
+            Assert.Equal(data, File.ReadAllBytes(device.Program.MediaLibrary.GetMediaItem("clip-3").Path));
+        }
+
+        [Fact]
+        public async Task UpdatePackageReachesTheInstaller()
+        {
+            if (PrivateView.RunTestInside(typeof(UploadTests)))
+            {
+                return;
+            }
+
+            using var device = await DorreNexDevice.Start();
+            var package = MakeDebianPackage(device.Folder, "appapi-test-tool", "1.2.3");
+            var appPackage = new AppPackage("appapi-test-tool", "1.2.3", package.Length);
+            var chunks = new InMemoryChunkProvider();
+            chunks.AddPackage(appPackage.PackageId, package);
+            using var client = new UpdateUploadClient(chunks, device.Token(), SslProtocols.None);
+            TimeSpan? expectedInstallTime = null;
+            client.StartInstallUpdateEvent += (_, time) => expectedInstallTime = time;
+
+            await client.Connect(IPAddress.Loopback, device.Config.AppServiceSettings.UpdateServerPort, TimeSpan.FromSeconds(5));
+            var result = await client.UploadPackages(new UpdateUploadArgs(new[] { appPackage })).WaitAsync(TimeSpan.FromSeconds(60));
+
+            Assert.Equal((DataUploadResult.Ok, PackageInstallResult.Ok), (result.Result, result.InstallResult));
+            Assert.Equal(TimeSpan.FromMinutes(1), expectedInstallTime);
+            Assert.Contains("appapi-test-tool 1.2.3", File.ReadAllLines(Path.Combine(PrivateView.StateFolder, "installed-packages")));
+        }
+
+        private static byte[] MakeDebianPackage(string folder, string name, string version)
+        {
+            var root = Path.Combine(folder, name);
+            Directory.CreateDirectory(Path.Combine(root, "DEBIAN"));
+            File.WriteAllText(Path.Combine(root, "DEBIAN", "control"),
+                $"Package: {name}\nVersion: {version}\nArchitecture: all\nMaintainer: test <test@example.com>\nDescription: test package\n");
+            using var process = Process.Start("dpkg-deb", new[] { "--build", root, root + ".deb" });
+            process.WaitForExit();
+            return File.ReadAllBytes(root + ".deb");
+        }
+    }
+}
