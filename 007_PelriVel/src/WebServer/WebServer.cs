@@ -118,34 +118,33 @@ namespace PelriVel.WebServer
                 request.Cookies);
 
         /// <summary>
-        /// Disposing the listener response sends it and releases the connection.
+        /// Closing the listener response sends it and keeps the connection for the next request;
+        /// disposing it as well would close that connection under the next request.
         /// </summary>
         private static async Task SendResponse(WebResponse innerResponse, HttpListenerResponse response)
         {
-            using (response)
+            response.SendChunked = false;
+            // The length counts only the bytes from the current stream position onward, so
+            // this needs a seekable Content stream.
+            response.ContentLength64 = innerResponse.Content.Length - innerResponse.Content.Position;
+            response.StatusCode = (int) innerResponse.StatusCode;
+            response.ContentType = innerResponse.ContentType;
+            // This checks the listener response's own headers, which have not been filled from
+            // innerResponse yet.
+            if (response.Headers.Get("Last-Modified") != null)
             {
-                response.SendChunked = false;
-                // The length counts only the bytes from the current stream position onward, so
-                // this needs a seekable Content stream.
-                response.ContentLength64 = innerResponse.Content.Length - innerResponse.Content.Position;
-                response.StatusCode = (int) innerResponse.StatusCode;
-                response.ContentType = innerResponse.ContentType;
-                // This checks the listener response's own headers, which have not been filled from
-                // innerResponse yet.
-                if (response.Headers.Get("Last-Modified") != null)
-                {
-                    response.AddHeader("Keep-alive", "timeout=15");
-                }
-
-                // Handler headers are added after the defaults and can override them.
-                foreach (string headerKey in innerResponse.Headers)
-                {
-                    string value = innerResponse.Headers[headerKey];
-                    response.AddHeader(headerKey, value);
-                }
-
-                await innerResponse.Content.CopyToAsync(response.OutputStream).ConfigureAwait(false);
+                response.AddHeader("Keep-alive", "timeout=15");
             }
+
+            // Handler headers are added after the defaults and can override them.
+            foreach (string headerKey in innerResponse.Headers)
+            {
+                string value = innerResponse.Headers[headerKey];
+                response.AddHeader(headerKey, value);
+            }
+
+            await innerResponse.Content.CopyToAsync(response.OutputStream).ConfigureAwait(false);
+            response.Close();
         }
 
         public void Dispose()

@@ -85,11 +85,10 @@ namespace DorreNex.Tests.SettingsWebServer
                 File.Copy(file, target);
             }
             Directory.SetCurrentDirectory(folder);
-            // A Box reads its firmware settings (brightness levels, motor speeds) from this device file.
-            Directory.CreateDirectory("data");
-            File.WriteAllText("data/masterbox-firmware-settings.json", FirmwareJson);
 
             var config = DorreNexConfig.LoadFromFile("config-linux.yaml");
+            // A Box reads its firmware settings (brightness levels, motor speeds) from this device file.
+            File.WriteAllText(config.MasterboxFirmwareSettingsPath, FirmwareJson);
             config.ApplyDistroConfig(DistroConfig.LoadFromFile(config.DistroConfigPath));
             config.ApplyCacheFolderPath();
             config.CoreServerSettings.RequestTimeout = TimeSpan.FromSeconds(2);

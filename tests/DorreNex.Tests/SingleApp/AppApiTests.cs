@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Security.Authentication;
 using System.Threading.Tasks;
 using DorreNex.Tests.DorreNex;
 using DorreNex.Tests.Wifi;
@@ -12,7 +11,6 @@ using Newtonsoft.Json.Linq;
 using PelriVel;
 using PelriVel.SingleApp;
 using PelriVel.Wifi;
-using SingleAppClient;
 using Xunit;
 
 namespace DorreNex.Tests.SingleApp
