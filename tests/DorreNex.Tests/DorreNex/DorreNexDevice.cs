@@ -38,10 +38,11 @@ namespace DorreNex.Tests.DorreNex
 
         /// <summary>
         /// Fills the platform, edits the config text and fills the folder (given as the working
-        /// folder) before the program is built, then builds, initializes and starts it.
+        /// folder) before the program is built, then builds, initializes and starts it; startCore,
+        /// if given, starts the core in the test's place once the program is built.
         /// </summary>
         public static async Task<DorreNexDevice> Start(Action<PlatformStandIn> preparePlatform = null, Action prepareFolder = null,
-            Func<string, string> editConfig = null)
+            Func<string, string> editConfig = null, Action<DorreNexDevice> startCore = null)
         {
             var device = new DorreNexDevice { Folder = Directory.CreateTempSubdirectory("dorrenex-").FullName };
             var source = Source();
@@ -60,7 +61,7 @@ namespace DorreNex.Tests.DorreNex
             device.Platform = await PlatformStandIn.Start();
             try
             {
-                await device.Run(preparePlatform, prepareFolder, editConfig);
+                await device.Run(preparePlatform, prepareFolder, editConfig, startCore);
             }
             catch
             {
@@ -71,7 +72,7 @@ namespace DorreNex.Tests.DorreNex
             return device;
         }
 
-        private async Task Run(Action<PlatformStandIn> preparePlatform, Action prepareFolder, Func<string, string> editConfig)
+        private async Task Run(Action<PlatformStandIn> preparePlatform, Action prepareFolder, Func<string, string> editConfig, Action<DorreNexDevice> startCore)
         {
             preparePlatform?.Invoke(Platform);
             var configPath = Path.Combine(Folder, "config-linux.yaml");
@@ -87,7 +88,15 @@ namespace DorreNex.Tests.DorreNex
             Config.ApplyCacheFolderPath();
             Program = new global::DorreNex.DorreNex(Config);
             Task initialize = Program.Initialize();
-            await ConnectCore();
+            if (startCore == null)
+            {
+                await ConnectCore();
+            }
+            else
+            {
+                startCore(this);
+            }
+
             await initialize.WaitAsync(TimeSpan.FromMinutes(2));
             await Program.Start().WaitAsync(TimeSpan.FromMinutes(1));
         }

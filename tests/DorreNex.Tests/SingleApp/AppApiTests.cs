@@ -95,7 +95,9 @@ namespace DorreNex.Tests.SingleApp
                 return;
             }
 
-            using var device = await DorreNexDevice.Start(editConfig: c => c.Replace("ChunkRecordCount: 1000", "ChunkRecordCount: 2"));
+            // The platform is down, as for a device the app collects logs from: online, LogService
+            // would upload the archives and delete them under the app.
+            using var device = await DorreNexDevice.Start(platform => platform.Stop(), editConfig: c => c.Replace("ChunkRecordCount: 1000", "ChunkRecordCount: 2"));
             var client = device.Client();
 
             await device.Core.Send("log", (int)CoreCmdCode.FailLog, "FAIL_LOG", "first");

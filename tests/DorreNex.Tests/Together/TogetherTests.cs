@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Threading.Tasks;
+using DorreNex.Tests.DorreNex;
+using DorreNex.Tests.SingleApp;
+using DorreNex.Tests.Wifi;
+using PelriVel;
+using Xunit;
+
+namespace DorreNex.Tests.Together
+{
+    /// <summary>
+    /// DorreNexApp on its shipped config with CyvoLin as its core: "mono CyvoLin.exe -p ./" on a
+    /// copy of 008's shipped settings (the display board is its register file "i2c", the player
+    /// the VlcRc stand-in), both in one private view with its own network, so the shipped ports
+    /// (core port 1336) are theirs.
+    /// </summary>
+    public class TogetherTests
+    {
+        [Fact]
+        public async Task CyvoLinServesTheCoreLinkBothWays()
+        {
+            if (PrivateView.RunTestInside(GetType()))
+            {
+                return;
+            }
+
+            var events = new ConcurrentQueue<CoreEventArgs>();
+            string settings = Directory.CreateTempSubdirectory("cyvolin-").FullName;
+            Process cyvolin = null;
+            try
+            {
+                // The program's start waits for CyvoLin: it connects and answers GET_SCREEN_ANGLE.
+                using var device = await DorreNexDevice.Start(startCore: d =>
+                {
+                    d.Program.CoreService.CoreEvent += (_, e) => events.Enqueue(e);
+                    cyvolin = StartCyvoLin(settings);
+                });
+
+                // CyvoLin's notice on connect reaches the events and the log storage.
+                Assert.Contains(events, e => e.EventType == CoreEventType.Log && e.Message.Code == CoreCmdCode.MonitorIsTurnedOn);
+                var logs = device.Program.LogService;
+                logs.ArchiveCurrentLogChunk();
+                Assert.Contains(logs.GetLogArchiveIdentifiers().SelectMany(id => logs.GetLogArchive(id).Records),
+                    r => r.Message.Code == CoreCmdCode.MonitorIsTurnedOn);
+
+                // The app's brightness 50 reaches the display board as the colour of that level in
+                // fw.json (R 128, G 55, B 70 in registers 2, 1, 0); the board's test colours follow
+                // it every 3 s, so the registers are watched from before the command.
+                bool shown = false;
+                using var stop = new CancellationTokenSource();
+                var watch = Task.Run(async () =>
+                {
+                    while (!stop.IsCancellationRequested && !(shown = Registers(settings).SequenceEqual(new byte[] { 70, 55, 128 })))
+                    {
+                        await Task.Delay(2);
+                    }
+                });
+                var response = await device.Client().SetBrightness(50);
+                Assert.Equal(HttpStatusCode.OK, response.Status);
+                Assert.True(await DorreNexDevice.Until(() => shown, 10));
+                stop.Cancel();
+                await watch;
+            }
+            finally
+            {
+                if (cyvolin != null)
+                {
+                    // With its player stand-in.
+                    cyvolin.Kill(true);
+                    cyvolin.WaitForExit();
+                }
+
+                Directory.Delete(settings, true);
+            }
+        }
+
+        /// <summary>
+        /// CyvoLin.exe as the build left it (the path is written by DorreNex.Tests.csproj).
+        /// </summary>
+        private static Process StartCyvoLin(string settings)
+        {
+            string source = DorreNexDevice.Source();
+            foreach (var file in Directory.GetFiles(Path.Combine(source, "008_CyvoLin", "settings"), "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(settings, Path.GetRelativePath(Path.Combine(source, "008_CyvoLin", "settings"), file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+
+            string exe = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "cyvolin-exe")).Trim();
+            return Process.Start(new ProcessStartInfo("bash", $"-c \"exec mono '{exe}' -p ./ > cyvolin.log 2>&1\"")
+            {
+                WorkingDirectory = settings,
+                Environment = { ["CYVOLIN_STUBS"] = Path.Combine(source, "stubs") },
+                UseShellExecute = false
+            });
+        }
+
+        private static byte[] Registers(string settings)
+        {
+            using var registers = new FileStream(Path.Combine(settings, "i2c"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+            var colour = new byte[3];
+            registers.ReadExactly(colour);
+            return colour;
+        }
+    }
+}
