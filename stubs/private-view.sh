@@ -3,9 +3,10 @@
 # Wi-Fi code's fixed system paths and tools reach stand-ins and this machine is never touched:
 # /etc/wpa_supplicant, /lib/systemd/network, /run/systemd/netif and /var/log are folders under SCRATCH,
 # /sbin/wpa_cli, systemctl, networkctl and timedatectl are the scripts in stubs/bin (their state goes to
-# SCRATCH/state). With --net it also runs in a private network namespace holding only lo and two
-# stand-in links eth0 and wlan0 (for a machine without Wi-Fi); everything the command talks to
-# must then be started inside the view too.
+# SCRATCH/state), and the public hosts the code pings resolve to 127.0.0.1. With --net it also
+# runs in a private network namespace holding only lo and two stand-in links eth0 and wlan0 (for
+# a machine without Wi-Fi); everything the command talks to must then be started inside the view
+# too.
 # Usage: stubs/private-view.sh [--net] SCRATCH COMMAND [ARGS...]
 set -e
 if [ "$PRIVATE_VIEW" != 1 ]; then
@@ -56,6 +57,10 @@ done
 overlay /usr/share
 mkdir -p /usr/share/welneren/updater && touch /usr/share/welneren/updater/net-updater
 place "$bin/net-updater" /usr/share/welneren/updater/net-updater
+# The public hosts the code pings for internet time and reachability resolve to this machine,
+# where nothing answers, so no traffic leaves it.
+{ cat /etc/hosts; echo "127.0.0.1 google.com cms.device-platform.example"; } > "$scratch/hosts"
+place "$scratch/hosts" /etc/hosts
 
 # As a device starts, when the scratch folder is new: the supplicant running, its files there.
 [ -e "$STUB_STATE_DIR/units/wpa_supplicant@wlan0" ] || echo active > "$STUB_STATE_DIR/units/wpa_supplicant@wlan0"
