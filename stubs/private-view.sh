@@ -1,7 +1,7 @@
 #!/bin/bash
 # Runs a command in a private view of the system (as root, in a private mount namespace), so the
 # Wi-Fi code's fixed system paths and tools reach stand-ins and this machine is never touched:
-# /etc/wpa_supplicant, /lib/systemd/network, /run/systemd/netif and /var/log are folders under SCRATCH,
+# /etc/wpa_supplicant, /lib/systemd/network, /run/systemd/netif, /var/log and /dev/shm are folders under SCRATCH,
 # /sbin/wpa_cli, systemctl, networkctl and timedatectl are the scripts in stubs/bin (their state goes to
 # SCRATCH/state), and the public hosts the code pings resolve to 127.0.0.1. With --net it also
 # runs in a private network namespace holding only lo and two stand-in links eth0 and wlan0 (for
@@ -16,7 +16,7 @@ fi
 bin=$(cd "$(dirname "$0")/bin" && pwd)
 scratch=$(realpath -m "$1"); shift
 export STUB_STATE_DIR="$scratch/state"
-mkdir -p "$scratch/wpa_supplicant" "$scratch/network" "$scratch/netif" "$scratch/log" "$STUB_STATE_DIR/units" "$scratch/.layers"
+mkdir -p "$scratch/wpa_supplicant" "$scratch/network" "$scratch/netif" "$scratch/log" "$scratch/shm" "$STUB_STATE_DIR/units" "$scratch/.layers"
 mount -t tmpfs tmpfs "$scratch/.layers"
 
 if [ "$PRIVATE_VIEW_NET" = 1 ]; then
@@ -49,6 +49,7 @@ place "$scratch/wpa_supplicant" /etc/wpa_supplicant
 place "$scratch/network" /lib/systemd/network
 place "$scratch/netif" /run/systemd/netif
 place "$scratch/log" /var/log
+place "$scratch/shm" /dev/shm
 place "$bin/wpa_cli" /sbin/wpa_cli
 for tool in systemctl networkctl timedatectl; do
     place "$bin/$tool" "$(command -v $tool || echo /usr/bin/$tool)"

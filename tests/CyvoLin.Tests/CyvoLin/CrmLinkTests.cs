@@ -28,6 +28,11 @@ namespace CyvoLin.Tests
         [Fact]
         public void TurnsTheScreenThroughTheDisplayBoard()
         {
+            if (run.PassedInView(typeof(CrmLinkTests)))
+            {
+                return;
+            }
+
             run.SendCrm(4020, "30");
 
             Assert.Equal("OK", (string)run.NextCrmMessage(4020)["value"]);
@@ -49,6 +54,11 @@ namespace CyvoLin.Tests
         [Fact]
         public void ShowsTheStatusScreens()
         {
+            if (run.PassedInView(typeof(CrmLinkTests)))
+            {
+                return;
+            }
+
             foreach (string notice in new[] { "ErrorInternetConnect.mp4", "NotRegistered.mp4" })
             {
                 File.Copy(Path.Combine(run.Folder, "media", "clip.mp4"), Path.Combine(run.Folder, "logo", notice), true);
@@ -74,6 +84,11 @@ namespace CyvoLin.Tests
         [Fact]
         public void RefusesPlaybackWhileNotActivated()
         {
+            if (run.PassedInView(typeof(CrmLinkTests)))
+            {
+                return;
+            }
+
             run.SendCrm(4041, "playlist.txt;");
             Assert.Equal("ERROR MODE", (string)run.NextCrmMessage(4041)["value"]);
             run.SendCrm(4040, "play;");
@@ -93,6 +108,11 @@ namespace CyvoLin.Tests
         [Fact]
         public void AnswersWallAndBusCommandsAsASingleDevice()
         {
+            if (run.PassedInView(typeof(CrmLinkTests)))
+            {
+                return;
+            }
+
             run.SendCrm(4046, "");
             Assert.Empty(JObject.Parse((string)run.NextCrmMessage(4046)["value"])["DeviceStatus"]);
             run.SendCrm(4047, "{\"Name\":\"wall\",\"Width\":2,\"Height\":1}");
@@ -120,6 +140,11 @@ namespace CyvoLin.Tests
         [Fact]
         public void ReportsTheScannedMediaAsUnsigned()
         {
+            if (run.PassedInView(typeof(CrmLinkTests)))
+            {
+                return;
+            }
+
             string clip = "";
             for (int i = 0; i < 30 && !clip.StartsWith("clip.mp4;1;"); i++)
             {
@@ -146,6 +171,11 @@ namespace CyvoLin.Tests
         [Fact]
         public void AnswersThatItIsNotActivated()
         {
+            if (run.PassedInView(typeof(CrmLinkTests)))
+            {
+                return;
+            }
+
             run.SendCrm(4032, "");
             Assert.Equal("False", (string)run.NextCrmMessage(4032)["value"]);
             run.SendCrm(4030, "");

@@ -20,10 +20,15 @@ namespace CyvoLin.Tests
     /// copy of 008_CyvoLin/settings with a one-second clip in media/ and as the loading notice in
     /// logo/, with the test as the CRM service (PortServis) and as the player (cmdComands, whose
     /// start command here only records that it ran), both on 127.0.0.1 ports chosen free.
+    /// CyvoLin runs system tools (systemctl, df into /dev/shm), so outside the private view of
+    /// stubs/private-view.sh this run only runs its tests once more in a view (as root, with its
+    /// own network) on the same folder, and each of them then asks for its result there.
     /// </summary>
     public sealed class CyvoLinRun : IDisposable
     {
-        public readonly string Folder = Path.Combine(Path.GetTempPath(), "cyvolin-test-" + Guid.NewGuid().ToString("N"));
+        public static readonly bool InView = Environment.GetEnvironmentVariable("PRIVATE_VIEW") == "1";
+        private static readonly string viewFolder = Environment.GetEnvironmentVariable("CYVOLIN_RUN_FOLDER");
+        public readonly string Folder = viewFolder ?? Path.Combine(Path.GetTempPath(), "cyvolin-test-" + Guid.NewGuid().ToString("N"));
         public readonly Type MainClass = typeof(Setting).Assembly.GetType("CyvoLin.MainClass");
         public readonly BlockingCollection<string> PlayerCommands = new BlockingCollection<string>();
         public readonly BlockingCollection<TcpClient> PlayerConnections = new BlockingCollection<TcpClient>();
@@ -31,9 +36,15 @@ namespace CyvoLin.Tests
         private readonly TcpListener crm = new TcpListener(IPAddress.Loopback, 0);
         private readonly TcpListener player = new TcpListener(IPAddress.Loopback, 0);
         private TcpClient crmClient;
+        private string viewResults;
 
         public CyvoLinRun()
         {
+            if (!InView)
+            {
+                RunInView();
+                return;
+            }
             CopyFolder(Path.Combine(RepoRoot(), "008_CyvoLin", "settings"), Folder);
             Directory.CreateDirectory(Path.Combine(Folder, "media"));
             Directory.CreateDirectory(Path.Combine(Folder, "logo"));
@@ -109,6 +120,20 @@ namespace CyvoLin.Tests
             throw new TimeoutException("No player command " + start);
         }
 
+        /// <summary>
+        /// Outside the view: asserts that the calling test passed in the view and returns true.
+        /// Inside: returns false, and the test goes on.
+        /// </summary>
+        public bool PassedInView(Type test, [CallerMemberName] string name = null)
+        {
+            if (InView)
+            {
+                return false;
+            }
+            Assert.True(System.Text.RegularExpressions.Regex.IsMatch(viewResults, @"^\s*Passed " + test.FullName + "." + name + @" \[", System.Text.RegularExpressions.RegexOptions.Multiline), viewResults);
+            return true;
+        }
+
         public static void Run(string program, string arguments)
         {
             using (Process process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false }))
@@ -128,10 +153,33 @@ namespace CyvoLin.Tests
             player.Stop();
             try
             {
-                Directory.Delete(Folder, true);
+                if (viewFolder == null)
+                {
+                    Directory.Delete(Folder, true);
+                }
             }
             catch
             {
+            }
+        }
+
+        private void RunInView()
+        {
+            Directory.CreateDirectory(Folder);
+            var start = new ProcessStartInfo(Path.Combine(RepoRoot(), "stubs", "private-view.sh"),
+                "--net " + Path.Combine(Folder, "view") + " dotnet test " + new Uri(GetType().Assembly.CodeBase).LocalPath + " --logger \"console;verbosity=normal\" --filter \"" +
+                string.Join("|", new[] { typeof(StartTests), typeof(CrmLinkTests), typeof(PlayerTests), typeof(LocalServiceTests), typeof(OldCoreServerTests) }.Select(test => "FullyQualifiedName~" + test.FullName + ".")) + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            start.EnvironmentVariables["CYVOLIN_RUN_FOLDER"] = Folder;
+            using (Process process = Process.Start(start))
+            {
+                Task<string> errors = process.StandardError.ReadToEndAsync();
+                viewResults = process.StandardOutput.ReadToEnd() + errors.Result;
+                process.WaitForExit();
             }
         }
 

@@ -22,7 +22,10 @@ namespace CyvoLin.Tests
         /// private view of stubs/private-view.sh, so its system tools (systemctl, timedatectl) are
         /// the stand-ins: the shipped settings plus what a first start leaves (device/config, taken
         /// from CyvoLinRun's folder), a firmware package fpga/100.xsvf, a rotor period in the
-        /// display board's registers 7-8, no player, and the test as CRM service.
+        /// display board's registers 7-8, no player, and the test as CRM service. Given an RS485
+        /// algorithm (distro.json's className), its bus is the pseudo-terminal ttyRS485 (socat) with
+        /// the engine stand-in stubs/Rs485Peer at the other end, whose first answer has a broken
+        /// CRC, and stubs/SerialModemLines preloaded into mono.
         /// </summary>
         public sealed class FlashedDevice : IDisposable
         {
@@ -32,7 +35,11 @@ namespace CyvoLin.Tests
             private readonly Process cyvolin;
             private NetworkStream crmStream;
 
-            public FlashedDevice(CyvoLinRun first)
+            public FlashedDevice(CyvoLinRun first) : this(first, null)
+            {
+            }
+
+            internal FlashedDevice(CyvoLinRun first, string algorithm485)
             {
                 CyvoLinRun.CopyFolder(Path.Combine(CyvoLinRun.RepoRoot(), "008_CyvoLin", "settings"), Folder);
                 File.Copy(Path.Combine(first.Folder, "device", "config"), Path.Combine(Folder, "device", "config"));
@@ -51,8 +58,17 @@ namespace CyvoLin.Tests
                     "<setting><PortServis>" + ((IPEndPoint)crm.LocalEndpoint).Port + "</PortServis></setting>");
 
                 string exe = new Uri(typeof(Setting).Assembly.CodeBase).LocalPath;
-                cyvolin = Process.Start(new ProcessStartInfo(Path.Combine(CyvoLinRun.RepoRoot(), "stubs", "private-view.sh"),
-                    "view bash -c \"exec mono '" + exe + "' -p ./ > cyvolin.log 2>&1\"") { UseShellExecute = false, WorkingDirectory = Folder });
+                string stubs = Path.Combine(CyvoLinRun.RepoRoot(), "stubs");
+                string start = "exec mono '" + exe + "' -p ./ > cyvolin.log 2>&1";
+                if (algorithm485 != null)
+                {
+                    string distro = Path.Combine(Folder, "distro.json");
+                    File.WriteAllText(distro, File.ReadAllText(distro).Replace("\"className\": \"DEFAULT\"", "\"className\": \"" + algorithm485 + "\""));
+                    CyvoLinRun.Run("gcc", "-shared -fPIC -o " + Path.Combine(Folder, "modem.so") + " " + Path.Combine(stubs, "SerialModemLines", "modem.c") + " -ldl");
+                    start = "socat pty,link=ttyRS485,raw,echo=0,wait-slave 'EXEC:python3 " + Path.Combine(stubs, "Rs485Peer", "rs485_peer.py") + " --bad-crc 1' 2> rs485.log & " +
+                        "while [ ! -e ttyRS485 ]; do sleep 0.1; done; LD_PRELOAD=" + Path.Combine(Folder, "modem.so") + " " + start;
+                }
+                cyvolin = Process.Start(new ProcessStartInfo(Path.Combine(stubs, "private-view.sh"), "view bash -c \"" + start + "\"") { UseShellExecute = false, WorkingDirectory = Folder });
                 Task.Run(() =>
                 {
                     TcpClient client = crm.AcceptTcpClient();

@@ -24,6 +24,11 @@ namespace CyvoLin.Tests
         [Fact]
         public void RelaysUpdateProgressToTheCrmService()
         {
+            if (run.PassedInView(typeof(LocalServiceTests)))
+            {
+                return;
+            }
+
             using (var client = new TcpClient("127.0.0.1", 1337))
             {
                 byte[] message = Encoding.UTF8.GetBytes("{\"type\":\"log\",\"date\":\"0\",\"code\":5010,\"value\":\"core;1.0\",\"text\":\"START_UPDATE\"}\n");
@@ -42,6 +47,11 @@ namespace CyvoLin.Tests
         [Fact]
         public void ShowsTheSdCardUpdateAndRelaysIt()
         {
+            if (run.PassedInView(typeof(LocalServiceTests)))
+            {
+                return;
+            }
+
             foreach (string notice in new[] { "Downloading.mp4", "EjectSD.mp4" })
             {
                 File.Copy(Path.Combine(run.Folder, "media", "clip.mp4"), Path.Combine(run.Folder, "logo", notice), true);
@@ -74,6 +84,11 @@ namespace CyvoLin.Tests
         [Fact]
         public void ReloadsTheKeysAndRelaysIt()
         {
+            if (run.PassedInView(typeof(LocalServiceTests)))
+            {
+                return;
+            }
+
             using (var rsa = new RSACryptoServiceProvider(1024))
             {
                 File.WriteAllText(Path.Combine(run.Folder, "device", "PublicKey.xml"), rsa.ToXmlString(false));

@@ -25,6 +25,11 @@ namespace CyvoLin.Tests
         [Fact]
         public void FindsTheOldCoreServerAndRefusesMediaWhileNotActivated()
         {
+            if (run.PassedInView(typeof(OldCoreServerTests)))
+            {
+                return;
+            }
+
             var codes = new Code();
             var json = new SerializationJson();
             string openKey = new license("").GetOpenKey();

@@ -20,6 +20,11 @@ namespace CyvoLin.Tests
         [Fact]
         public void PlaysTheLoadingNotice()
         {
+            if (run.PassedInView(typeof(PlayerTests)))
+            {
+                return;
+            }
+
             run.SendCrm(4005, "0");
 
             Assert.Equal("clear", run.NextPlayerCommand("clear"));
@@ -34,6 +39,11 @@ namespace CyvoLin.Tests
         [Fact]
         public void RestartsALostPlayer()
         {
+            if (run.PassedInView(typeof(PlayerTests)))
+            {
+                return;
+            }
+
             TcpClient first;
             Assert.True(run.PlayerConnections.TryTake(out first, 30000));
             first.Close();
