@@ -7,12 +7,9 @@ namespace CyvoLin
     /// </summary>
     public class Casino
     {
-        public static Algorithm485 Game;
-
         public Casino(int Algorithm)
         {
-            Game = (Algorithm485)Algorithm;
-            Console.WriteLine("Casino = " + Game);
+            Console.WriteLine("Casino = " + (Algorithm485)Algorithm);
         }
     }
 }

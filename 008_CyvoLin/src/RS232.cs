@@ -38,7 +38,6 @@ namespace CyvoLin
         public SerialPort _serialPort;
         public Thread readThread;
         public bool _continue;
-        public bool FlagWall;
         public string PortName = "";
         public int BaudRate = 115200;
         public float TimeDelayTx = 0;
@@ -46,7 +45,6 @@ namespace CyvoLin
 
         public RS232(bool wall, string name, string port, int baud)
         {
-            FlagWall = wall;
             DeviceName = name;
             PortName = port;
             BaudRate = baud;

@@ -64,10 +64,10 @@ namespace PlatformService
         IDownloadTask Download(string uri, string outputFilename, DownloadStrategyFactory downloadStrategyFactory,
                                Priority priority = Priority.Low, string tempFilePath = null)
         {
-            // No headers are passed here, so downloads carry no auth header from this service.
-            // Chunks are 1000 KB.
+            // No headers are passed here, so downloads carry no auth header from this service. The
+            // timeout is 1000 in whatever unit DownloadTaskConfig uses.
             var config = new DownloadTaskConfig(uri: uri, downloader: _chunkDownloader, downloadStrategyFactory, 
-                                                headers: null, chunkSizeKb: 1000, priority: priority, enableRedirect: true);
+                                                headers: null, timeout: 1000, priority: priority, enableRedirect: true);
 
             return DownloadManager.Download(config, outputFilename, tempFilePath);
         }
@@ -75,7 +75,7 @@ namespace PlatformService
         IDownloadTask Download(string uri, Stream output, DownloadStrategyFactory downloadStrategyFactory, Priority priority = Priority.Low)
         {
             var config = new DownloadTaskConfig(uri: uri, downloader: _chunkDownloader, downloadStrategyFactory, 
-                                                headers: null, chunkSizeKb: 1000, priority: priority, enableRedirect: true);
+                                                headers: null, timeout: 1000, priority: priority, enableRedirect: true);
             return DownloadManager.Download(config, output);
         }
     }

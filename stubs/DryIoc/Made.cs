@@ -10,15 +10,9 @@ using System.Reflection;
 
 namespace DryIoc
 {
-    /// <summary>What a parameter rule gets to choose its value.</summary>
+    /// <summary>Passed to a parameter rule; no rule in the tree reads anything from it.</summary>
     public sealed class Request
     {
-        public Request(Type implementationType)
-        {
-            ImplementationType = implementationType;
-        }
-
-        public Type ImplementationType { get; }
     }
 
     public sealed class ParameterSelector
@@ -90,7 +84,7 @@ namespace DryIoc
         {
             var constructor = implementationType.GetConstructors().OrderByDescending(c => c.GetParameters().Length).FirstOrDefault()
                 ?? throw new ContainerException("No public constructor in " + implementationType);
-            var request = new Request(implementationType);
+            var request = new Request();
             return container =>
             {
                 var args = constructor.GetParameters().Select(p => GetArgument(p, parameters, request, container)).ToArray();

@@ -7,18 +7,13 @@ using System.Linq;
 
 namespace TimeQueue
 {
-    public class ConcurrentTimeQueue<T> : ITimeQueue<T>
+    public class ConcurrentTimeQueue<T> : IEnumerable<T>
     {
         private readonly TimeQueue<T> _queue;
 
         public ConcurrentTimeQueue(TimeSpan lifetime)
         {
             _queue = new TimeQueue<T>(lifetime);
-        }
-
-        public int Count
-        {
-            get { lock (_queue) return _queue.Count; }
         }
 
         public void Add(T item, bool update = true)
@@ -29,11 +24,6 @@ namespace TimeQueue
         public void Update()
         {
             lock (_queue) _queue.Update();
-        }
-
-        public void Clear()
-        {
-            lock (_queue) _queue.Clear();
         }
 
         public IEnumerator<T> GetEnumerator()

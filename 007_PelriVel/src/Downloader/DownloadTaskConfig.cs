@@ -21,6 +21,11 @@ namespace PelriVel.Downloader
 
         public bool EnableRedirect { get; }
 
+        /// <summary>
+        /// Stored as given; the chunk requests time out by their strategy's own timeout.
+        /// </summary>
+        public int Timeout { get; }
+
         public DownloadTaskConfig(
             string uri,
             IDownloader downloader,
@@ -28,7 +33,8 @@ namespace PelriVel.Downloader
             IReadOnlyDictionary<string, string> headers = null,
             int chunkSizeKb = 1024,
             Priority priority = Priority.Low,
-            bool enableRedirect = false)
+            bool enableRedirect = false,
+            int timeout = 0)
         {
             Uri = uri;
             Downloader = downloader;
@@ -37,6 +43,7 @@ namespace PelriVel.Downloader
             ChunkSizeKb = chunkSizeKb;
             Priority = priority;
             EnableRedirect = enableRedirect;
+            Timeout = timeout;
         }
     }
 }
