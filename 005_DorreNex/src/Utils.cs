@@ -19,8 +19,7 @@ namespace DorreNex
         {
             var deserializer = new DeserializerBuilder().IncludeNonPublicProperties().Build();
             var result = deserializer.Deserialize<T>(File.ReadAllText(path));
-            var errors = Utilities.Validate(result);
-            if (errors.Count > 0)
+            if (!Utilities.IsValid(result, out var errors))
             {
                 throw new Exception($"Invalid {path}: " + string.Join("; ", errors.Select(e => e.ErrorMessage)));
             }

@@ -16,50 +16,32 @@ namespace PlatformService
 
         public HttpResponseInfo LastResponseInfo { get; private set; }
 
-        public async Task<HttpResponse<T>> WrapRequest<T>(PlatformRequestMethod<T> request)
+        public Task<HttpResponse<T>> WrapRequest<T>(PlatformRequestMethod<T> request)
+            => Wrap(() => request(), () => HttpResponse.Error<T>(0));
+
+        public Task<HttpResponse> WrapRequest(PlatformRequestMethod request)
+            => Wrap(() => request(), () => HttpResponse.Error(0));
+
+        private async Task<TResponse> Wrap<TResponse>(Func<Task<TResponse>> request, Func<TResponse> error)
+            where TResponse : HttpResponse
         {
             try
             {
                 var response = await request().ConfigureAwait(false);
-                OnResponse(response);
+                var time = Utilities.UtcTime;
+                LastResponseInfo = new HttpResponseInfo(time, response.Status != 0, response.Status);
+                if (response.IsOk)
+                {
+                    LastSuccessfulResponseTime = time;
+                }
                 return response;
             }
             catch (Exception ex)
             {
-                OnException(ex);
-                return HttpResponse.Error<T>(0);
+                Logger.Warn("Platform request error: " + Utilities.GetMessage(ex));
+                LastResponseInfo = new HttpResponseInfo(Utilities.UtcTime, false, 0);
+                return error();
             }
-        }
-
-        public async Task<HttpResponse> WrapRequest(PlatformRequestMethod request)
-        {
-            try
-            {
-                var response = await request().ConfigureAwait(false);
-                OnResponse(response);
-                return response;
-            }
-            catch (Exception ex)
-            {
-                OnException(ex);
-                return HttpResponse.Error(0);
-            }
-        }
-
-        private void OnResponse(HttpResponse response)
-        {
-            var time = Utilities.UtcTime;
-            LastResponseInfo = new HttpResponseInfo(time, response.Status != 0, response.Status);
-            if (response.IsOk)
-            {
-                LastSuccessfulResponseTime = time;
-            }
-        }
-
-        private void OnException(Exception ex)
-        {
-            Logger.Warn("Platform request error: " + Utilities.GetMessage(ex));
-            LastResponseInfo = new HttpResponseInfo(Utilities.UtcTime, false, 0);
         }
     }
 }

@@ -188,7 +188,8 @@ namespace SettingsWebServer
                 return queued ? WebpageDeviceBootloadStatus.Queue : WebpageDeviceBootloadStatus.Default;
             }
 
-            // A result from before the last firmware update counts as expired instead of finished.
+            // A result from before the last firmware update counts as expired (the default status)
+            // instead of finished.
             if (result.Status == BootloaderStatus.OkAfterFirmwareUpdate)
             {
                 return WebpageDeviceBootloadStatus.Default;

@@ -6,9 +6,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading.Tasks;
+using PelriVel;
 using PelriVel.Downloader;
 
 namespace Downloader
@@ -89,7 +88,7 @@ namespace Downloader
 
         public IDownloadTask Download(DownloadTaskConfig config, string outputFilename, string tempFilePath = null)
         {
-            var name = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(config.Uri))) + ".tmp";
+            var name = Utilities.ComputeMd5Hash(config.Uri).GetHexHash() + ".tmp";
             var tempPath = tempFilePath ?? Path.Combine(TempDownloadFolderPath, name);
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(tempPath)));
             var output = new FileStream(tempPath, FileMode.Create, FileAccess.Write, FileShare.Read);

@@ -4,8 +4,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
+using PelriVel;
 using PelriVel.Downloader;
 
 namespace Downloader
@@ -25,7 +24,7 @@ namespace Downloader
             Directory.CreateDirectory(CachePath);
         }
 
-        private static string Key(string taskId) => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(taskId)));
+        private static string Key(string taskId) => Utilities.ComputeMd5Hash(taskId).GetHexHash();
 
         private string GetPath(string taskId, int index) => Path.Combine(CachePath, $"{Key(taskId)}_{index}.chunk");
 

@@ -54,7 +54,7 @@ namespace Downloader
 
         public IRequest GetRequest(int chunkIndex) => new HttpChunkRequest(this, chunkIndex);
 
-        public bool IsReponseOk(Response response) => Utilities.ComputeMd5Hash(response.Data).SequenceEqual(response.Hash);
+        public bool IsReponseOk(Response response) => response.Data.IsHashOk(response.Hash);
 
         private sealed class HttpChunkRequest : IRequest
         {

@@ -188,15 +188,15 @@ namespace PlatformServer
 
         private static void Chunk(HttpListenerResponse response, string path, int index)
         {
-            var data = path == null ? null : System.IO.File.ReadAllBytes(path);
-            if (data == null || (long)index * _chunkSize >= data.Length)
+            var length = path == null ? 0 : new FileInfo(path).Length;
+            var start = (long)index * _chunkSize;
+            if (start >= length)
             {
                 Bytes(response, 404, Array.Empty<byte>());
                 return;
             }
 
-            var start = index * _chunkSize;
-            WithHash(response, 200, data.AsSpan(start, Math.Min(_chunkSize, data.Length - start)).ToArray());
+            WithHash(response, 200, ReadRange(path, start, (int)Math.Min(_chunkSize, length - start)));
         }
 
         /// <summary>
@@ -210,25 +210,40 @@ namespace PlatformServer
                 return;
             }
 
-            var data = System.IO.File.ReadAllBytes(path);
             var range = Regex.Match(request.Headers["Range"] ?? "", @"^bytes=(\d+)-(\d*)$");
             if (!range.Success)
             {
-                WithHash(response, 200, data);
+                WithHash(response, 200, System.IO.File.ReadAllBytes(path));
                 return;
             }
 
+            var length = new FileInfo(path).Length;
             var start = long.Parse(range.Groups[1].Value);
-            var end = range.Groups[2].Value.Length > 0 ? Math.Min(long.Parse(range.Groups[2].Value), data.Length - 1) : data.Length - 1;
+            var end = range.Groups[2].Value.Length > 0 ? Math.Min(long.Parse(range.Groups[2].Value), length - 1) : length - 1;
             if (start > end)
             {
-                response.Headers["Content-Range"] = $"bytes */{data.Length}";
+                response.Headers["Content-Range"] = $"bytes */{length}";
                 Bytes(response, 416, Array.Empty<byte>());
                 return;
             }
 
-            response.Headers["Content-Range"] = $"bytes {start}-{end}/{data.Length}";
-            WithHash(response, 206, data.AsSpan((int)start, (int)(end - start + 1)).ToArray());
+            response.Headers["Content-Range"] = $"bytes {start}-{end}/{length}";
+            WithHash(response, 206, ReadRange(path, start, (int)(end - start + 1)));
+        }
+
+        /// <summary>
+        /// Reads only the asked part, so each chunk of a large file does not read the whole file.
+        /// </summary>
+        private static byte[] ReadRange(string path, long start, int count)
+        {
+            var data = new byte[count];
+            using (var stream = System.IO.File.OpenRead(path))
+            {
+                stream.Position = start;
+                stream.ReadExactly(data);
+            }
+
+            return data;
         }
 
         private static void Store(HttpListenerRequest request, HttpListenerResponse response, string filename, bool append)

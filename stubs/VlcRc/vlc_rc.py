@@ -52,6 +52,11 @@ class Player:
         self.state = "stop"
         self.send("status change: ( stop state: 0 )")
 
+    def resume(self):
+        self.started += time.time() - self.paused_at
+        self.state = "play"
+        self.send("status change: ( play state: 3 )")
+
     def elapsed(self):
         if self.state == "pause":
             return self.paused_at - self.started
@@ -82,9 +87,7 @@ class Player:
                 self.start(min(max(n, 1), len(self.queue)) - 1)
             elif cmd == "play" and self.queue:
                 if self.state == "pause":
-                    self.started += time.time() - self.paused_at
-                    self.state = "play"
-                    self.send("status change: ( play state: 3 )")
+                    self.resume()
                 elif self.state == "stop":
                     self.start(max(self.index, 0))
             elif cmd == "stop" and self.state != "stop":
@@ -94,9 +97,7 @@ class Player:
                     self.state, self.paused_at = "pause", time.time()
                     self.send("status change: ( pause state: 4 )")
                 elif self.state == "pause":
-                    self.started += time.time() - self.paused_at
-                    self.state = "play"
-                    self.send("status change: ( play state: 3 )")
+                    self.resume()
             elif cmd in ("next", "prev") and self.queue:
                 step = 1 if cmd == "next" else -1
                 self.start((self.index + step) % len(self.queue))
