@@ -45,19 +45,14 @@ namespace CyvoLin.Tests
                 RunInView();
                 return;
             }
-            CopyFolder(Path.Combine(RepoRoot(), "008_CyvoLin", "settings"), Folder);
+            crm.Start();
+            player.Start();
+            Task.Run(() => ServePlayer());
+            CopySettings(Folder, "TCP;player;echo started >> player-starts &amp;&amp; echo 127.0.0.1;" + Port(player), Port(crm));
             Directory.CreateDirectory(Path.Combine(Folder, "media"));
             Directory.CreateDirectory(Path.Combine(Folder, "logo"));
             Run("ffmpeg", "-loglevel error -f lavfi -i color=c=black:s=64x64:d=1 -pix_fmt yuv420p " + Path.Combine(Folder, "media", "clip.mp4"));
             File.Copy(Path.Combine(Folder, "media", "clip.mp4"), Path.Combine(Folder, "logo", "Loading.mp4"));
-            crm.Start();
-            player.Start();
-            Task.Run(() => ServePlayer());
-            string settingXml = Path.Combine(Folder, "setting.xml");
-            File.WriteAllText(settingXml, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(settingXml),
-                "<cmdComands>.*</cmdComands>", "<cmdComands>TCP;player;echo started >> player-starts &amp;&amp; echo 127.0.0.1;" + Port(player) + "</cmdComands>"));
-            File.WriteAllText(Path.Combine(Folder, "device", "SettingLocal.xml"),
-                "<setting><PortServis>" + Port(crm) + "</PortServis></setting>");
 
             Environment.CurrentDirectory = Folder;
             MethodInfo main = MainClass.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
@@ -99,8 +94,16 @@ namespace CyvoLin.Tests
 
         public void SendCrm(int code, string value)
         {
+            SendCrm(crmClient.GetStream(), code, value);
+        }
+
+        /// <summary>
+        /// Sends a command line as the CRM service does.
+        /// </summary>
+        public static void SendCrm(Stream crmStream, int code, string value)
+        {
             byte[] line = Encoding.UTF8.GetBytes(new JObject { ["type"] = "cmd", ["code"] = code, ["text"] = "", ["date"] = 0, ["value"] = value }.ToString(Newtonsoft.Json.Formatting.None) + "\n");
-            crmClient.GetStream().Write(line, 0, line.Length);
+            crmStream.Write(line, 0, line.Length);
         }
 
         /// <summary>
@@ -183,7 +186,7 @@ namespace CyvoLin.Tests
             }
         }
 
-        private static int Port(TcpListener listener)
+        public static int Port(TcpListener listener)
         {
             return ((IPEndPoint)listener.LocalEndpoint).Port;
         }
@@ -215,6 +218,20 @@ namespace CyvoLin.Tests
         public static string RepoRoot([CallerFilePath] string path = "")
         {
             return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", "..", ".."));
+        }
+
+        /// <summary>
+        /// 008's shipped settings in a folder, with the player's start command (setting.xml's
+        /// cmdComands) and the CRM service's port (PortServis) given.
+        /// </summary>
+        public static void CopySettings(string folder, string cmdComands, int portServis)
+        {
+            CopyFolder(Path.Combine(RepoRoot(), "008_CyvoLin", "settings"), folder);
+            string settingXml = Path.Combine(folder, "setting.xml");
+            File.WriteAllText(settingXml, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(settingXml),
+                "<cmdComands>.*</cmdComands>", "<cmdComands>" + cmdComands + "</cmdComands>"));
+            File.WriteAllText(Path.Combine(folder, "device", "SettingLocal.xml"),
+                "<setting><PortServis>" + portServis + "</PortServis></setting>");
         }
 
         public static void CopyFolder(string from, string to)

@@ -41,7 +41,8 @@ namespace CyvoLin.Tests
 
             internal FlashedDevice(CyvoLinRun first, string algorithm485)
             {
-                CyvoLinRun.CopyFolder(Path.Combine(CyvoLinRun.RepoRoot(), "008_CyvoLin", "settings"), Folder);
+                crm.Start();
+                CyvoLinRun.CopySettings(Folder, "TCP;player;true 127.0.0.1;1", CyvoLinRun.Port(crm));
                 File.Copy(Path.Combine(first.Folder, "device", "config"), Path.Combine(Folder, "device", "config"));
                 Directory.CreateDirectory(Path.Combine(Folder, "fpga"));
                 File.WriteAllBytes(Path.Combine(Folder, "fpga", "100.xsvf"), new byte[] { 0x07, 0x00, 0x13, 0x00, 0x00 });
@@ -50,12 +51,6 @@ namespace CyvoLin.Tests
                     registers.Seek(7, SeekOrigin.Begin);
                     registers.Write(new byte[] { 39979 >> 8, 39979 & 0xFF }, 0, 2);
                 }
-                string settingXml = Path.Combine(Folder, "setting.xml");
-                File.WriteAllText(settingXml, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(settingXml),
-                    "<cmdComands>.*</cmdComands>", "<cmdComands>TCP;player;true 127.0.0.1;1</cmdComands>"));
-                crm.Start();
-                File.WriteAllText(Path.Combine(Folder, "device", "SettingLocal.xml"),
-                    "<setting><PortServis>" + ((IPEndPoint)crm.LocalEndpoint).Port + "</PortServis></setting>");
 
                 string exe = new Uri(typeof(Setting).Assembly.CodeBase).LocalPath;
                 string stubs = Path.Combine(CyvoLinRun.RepoRoot(), "stubs");
@@ -124,8 +119,7 @@ namespace CyvoLin.Tests
                 {
                     from = crmMessages.Count;
                 }
-                byte[] line = Encoding.UTF8.GetBytes(new JObject { ["type"] = "cmd", ["code"] = code, ["text"] = "", ["date"] = 0, ["value"] = value }.ToString(Newtonsoft.Json.Formatting.None) + "\n");
-                crmStream.Write(line, 0, line.Length);
+                CyvoLinRun.SendCrm(crmStream, code, value);
                 return (string)WaitFor(message => (int)message["code"] == code && (string)message["type"] == "cmd", from, 30000)["value"];
             }
 

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
@@ -73,6 +74,22 @@ namespace DorreNex.Tests.CoreService
             _ = Task.Run(ReadLoop);
         }
 
+        /// <summary>
+        /// Connects once the port listens, waiting at most 30 s.
+        /// </summary>
+        public async Task ConnectWhenListening(int port)
+        {
+            for (int i = 0; !IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(l => l.Port == port); i++)
+            {
+                if (i == 300)
+                {
+                    throw new TimeoutException("The core server does not listen");
+                }
+                await Task.Delay(100);
+            }
+            await Connect(port);
+        }
+
         private async Task ReadLoop()
         {
             var reader = new StreamReader(_client.GetStream());
@@ -100,18 +117,21 @@ namespace DorreNex.Tests.CoreService
             return Task.CompletedTask;
         }
 
-        public async Task<JObject> WaitFor(CoreCmdCode code)
+        /// <summary>
+        /// The first message the core got that has the code and, given a check, a value that passes it.
+        /// </summary>
+        public async Task<JObject> WaitFor(CoreCmdCode code, Func<string, bool> isValue = null, int seconds = 5)
         {
-            for (int i = 0; i < 100; i++)
+            for (int i = 0; i < seconds * 20; i++)
             {
-                JObject message = Received.FirstOrDefault(m => (int)m["code"] == (int)code);
+                JObject message = Received.FirstOrDefault(m => (int)m["code"] == (int)code && (isValue == null || isValue((string)m["value"])));
                 if (message != null)
                 {
                     return message;
                 }
                 await Task.Delay(50);
             }
-            throw new TimeoutException($"The core got no {code}");
+            throw new TimeoutException($"The core got no such {code}");
         }
 
         public void Dispose() => _client.Dispose();

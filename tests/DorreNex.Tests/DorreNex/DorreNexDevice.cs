@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using DorreNex.Tests.CoreService;
@@ -37,6 +36,19 @@ namespace DorreNex.Tests.DorreNex
         }
 
         /// <summary>
+        /// Copies a folder's files with their subfolders.
+        /// </summary>
+        public static void CopyFolder(string from, string to)
+        {
+            foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(to, Path.GetRelativePath(from, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+        }
+
+        /// <summary>
         /// Fills the platform, edits the config text and fills the folder (given as the working
         /// folder) before the program is built, then builds, initializes and starts it; startCore,
         /// if given, starts the core in the test's place once the program is built.
@@ -51,13 +63,7 @@ namespace DorreNex.Tests.DorreNex
                 File.Copy(Path.Combine(source, "006_DorreNexApp", file), Path.Combine(device.Folder, file));
             }
 
-            foreach (var file in Directory.GetFiles(Path.Combine(source, "012_SettingsWebServer", "www"), "*", SearchOption.AllDirectories))
-            {
-                var target = Path.Combine(device.Folder, "www", Path.GetRelativePath(Path.Combine(source, "012_SettingsWebServer", "www"), file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-
+            CopyFolder(Path.Combine(source, "012_SettingsWebServer", "www"), Path.Combine(device.Folder, "www"));
             device.Platform = await PlatformStandIn.Start();
             try
             {
@@ -116,32 +122,19 @@ namespace DorreNex.Tests.DorreNex
 
         private async Task ConnectCore()
         {
-            for (int i = 0; ; i++)
-            {
-                var core = new CorePeer();
-                // What the core answers while the services come up: no licence, not activated.
-                core.Replies[(int)CoreCmdCode.GetScreenAngle] = "0";
-                core.Replies[(int)CoreCmdCode.SendPlayerCommand] = "150";
-                core.Replies[(int)CoreCmdCode.GetLicenseDemoEnd] = "0";
-                core.Replies[(int)CoreCmdCode.GetLicenseTimeEnd] = "0";
-                core.Replies[(int)CoreCmdCode.GetLicenseSyncEnd] = "0";
-                core.Replies[(int)CoreCmdCode.GetOperationMode] = ((int)DeviceMode.Crm).ToString();
-                core.Replies[(int)CoreCmdCode.GetActivation] = "false";
-                core.Replies[(int)CoreCmdCode.GetBrightness] = "100";
-                core.Replies[(int)CoreCmdCode.GetTimeZone] = "UTC";
-                core.Replies[(int)CoreCmdCode.GetWallStatus] = "{\"Name\":\"box\",\"Width\":1,\"Height\":1,\"DeviceStatus\":[]}";
-                try
-                {
-                    await core.Connect(Config.CoreServerSettings.Port);
-                    Core = core;
-                    return;
-                }
-                catch (SocketException) when (i < 300)
-                {
-                    core.Dispose();
-                    await Task.Delay(100);
-                }
-            }
+            Core = new CorePeer();
+            // What the core answers while the services come up: no licence, not activated.
+            Core.Replies[(int)CoreCmdCode.GetScreenAngle] = "0";
+            Core.Replies[(int)CoreCmdCode.SendPlayerCommand] = "150";
+            Core.Replies[(int)CoreCmdCode.GetLicenseDemoEnd] = "0";
+            Core.Replies[(int)CoreCmdCode.GetLicenseTimeEnd] = "0";
+            Core.Replies[(int)CoreCmdCode.GetLicenseSyncEnd] = "0";
+            Core.Replies[(int)CoreCmdCode.GetOperationMode] = ((int)DeviceMode.Crm).ToString();
+            Core.Replies[(int)CoreCmdCode.GetActivation] = "false";
+            Core.Replies[(int)CoreCmdCode.GetBrightness] = "100";
+            Core.Replies[(int)CoreCmdCode.GetTimeZone] = "UTC";
+            Core.Replies[(int)CoreCmdCode.GetWallStatus] = "{\"Name\":\"box\",\"Width\":1,\"Height\":1,\"DeviceStatus\":[]}";
+            await Core.ConnectWhenListening(Config.CoreServerSettings.Port);
         }
 
         public void Dispose()

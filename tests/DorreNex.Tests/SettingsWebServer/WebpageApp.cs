@@ -1,9 +1,8 @@
 using System;
 using System.IO;
-using System.Linq;
-using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using DorreNex.Tests.CoreService;
+using DorreNex.Tests.DorreNex;
 using DorreNex.Tests.Wifi;
 using PelriVel;
 using PelriVel.Webpage;
@@ -50,19 +49,8 @@ namespace DorreNex.Tests.SettingsWebServer
         /// <summary>
         /// The first message the core got that has the code and whose value starts so.
         /// </summary>
-        public async Task<JObject> CoreGot(CoreCmdCode code, string valueStart = "")
-        {
-            for (int i = 0; i < 100; i++)
-            {
-                var message = Core.Received.FirstOrDefault(m => (int)m["code"] == (int)code && ((string)m["value"] ?? "").StartsWith(valueStart, StringComparison.Ordinal));
-                if (message != null)
-                {
-                    return message;
-                }
-                await Task.Delay(50);
-            }
-            throw new TimeoutException($"The core got no {code} {valueStart}");
-        }
+        public Task<JObject> CoreGot(CoreCmdCode code, string valueStart = "") =>
+            Core.WaitFor(code, value => (value ?? "").StartsWith(valueStart, StringComparison.Ordinal));
 
         private WebpageApp(DorreNexConfig config) => Config = config;
 
@@ -78,12 +66,7 @@ namespace DorreNex.Tests.SettingsWebServer
             {
                 File.Copy(Path.Combine(AppContext.BaseDirectory, file), Path.Combine(folder, file));
             }
-            foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "www"), "*", SearchOption.AllDirectories))
-            {
-                var target = Path.Combine(folder, Path.GetRelativePath(AppContext.BaseDirectory, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
+            DorreNexDevice.CopyFolder(Path.Combine(AppContext.BaseDirectory, "www"), Path.Combine(folder, "www"));
             Directory.SetCurrentDirectory(folder);
 
             var config = DorreNexConfig.LoadFromFile("config-linux.yaml");
@@ -109,16 +92,7 @@ namespace DorreNex.Tests.SettingsWebServer
 
             app.App = new global::DorreNex.DorreNex(config);
             Task initialize = app.App.Initialize();
-            int port = config.CoreServerSettings.Port;
-            for (int i = 0; !IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(l => l.Port == port); i++)
-            {
-                if (i == 300)
-                {
-                    throw new TimeoutException("The core server does not listen");
-                }
-                await Task.Delay(100);
-            }
-            await app.Core.Connect(port);
+            await app.Core.ConnectWhenListening(config.CoreServerSettings.Port);
             await initialize.WaitAsync(TimeSpan.FromSeconds(60));
             await app.App.Start();
             return app;

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Security.Authentication;
 using System.Threading.Tasks;
 using DorreNex.Tests.DorreNex;
@@ -55,11 +54,7 @@ namespace DorreNex.Tests.SingleApp
         /// <summary>
         /// The value of the first command with this code whose value passes the check.
         /// </summary>
-        public static async Task<string> CoreGot(this DorreNexDevice device, CoreCmdCode code, Func<string, bool> isValue)
-        {
-            JObject message = null;
-            await DorreNexDevice.Until(() => (message = device.Core.Received.FirstOrDefault(m => (int)m["code"] == (int)code && isValue((string)m["value"]))) != null, 10);
-            return message != null ? (string)message["value"] : throw new TimeoutException($"The core got no such {code}");
-        }
+        public static async Task<string> CoreGot(this DorreNexDevice device, CoreCmdCode code, Func<string, bool> isValue) =>
+            (string)(await device.Core.WaitFor(code, isValue, 10))["value"];
     }
 }

@@ -86,12 +86,7 @@ namespace DorreNex.Tests.Together
         private static Process StartCyvoLin(string settings)
         {
             string source = DorreNexDevice.Source();
-            foreach (var file in Directory.GetFiles(Path.Combine(source, "008_CyvoLin", "settings"), "*", SearchOption.AllDirectories))
-            {
-                var target = Path.Combine(settings, Path.GetRelativePath(Path.Combine(source, "008_CyvoLin", "settings"), file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
+            DorreNexDevice.CopyFolder(Path.Combine(source, "008_CyvoLin", "settings"), settings);
 
             string exe = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "cyvolin-exe")).Trim();
             return Process.Start(new ProcessStartInfo("bash", $"-c \"exec mono '{exe}' -p ./ > cyvolin.log 2>&1\"")

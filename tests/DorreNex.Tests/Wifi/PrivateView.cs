@@ -4,6 +4,7 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
+using DorreNex.Tests.DorreNex;
 using Xunit;
 
 namespace DorreNex.Tests.Wifi
@@ -26,19 +27,14 @@ namespace DorreNex.Tests.Wifi
         /// Outside the view: runs the calling test in a new view, asserts that it passed there and
         /// returns true. Inside: returns false, and the test goes on.
         /// </summary>
-        public static bool RunTestInside(Type testClass, [CallerMemberName] string test = null, [CallerFilePath] string sourceFile = null)
+        public static bool RunTestInside(Type testClass, [CallerMemberName] string test = null)
         {
             if (IsInside)
             {
                 return false;
             }
 
-            var folder = Path.GetDirectoryName(sourceFile);
-            while (!File.Exists(Path.Combine(folder, "stubs", "private-view.sh")))
-            {
-                folder = Path.GetDirectoryName(folder) ?? throw new FileNotFoundException("stubs/private-view.sh");
-            }
-
+            var folder = DorreNexDevice.Source();
             var scratch = Directory.CreateTempSubdirectory("private-view-").FullName;
             string dotnet = Path.GetFileNameWithoutExtension(Environment.ProcessPath) == "dotnet" ? Environment.ProcessPath : "dotnet";
             var output = new StringBuilder();
