@@ -80,7 +80,7 @@ namespace DorreNex.Tests.MediaLibrary
             }
         }
 
-        private static void MakeClip(string path)
+        internal static void MakeClip(string path)
         {
             var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg",
                 $"-v error -y -f lavfi -i testsrc=size=64x64:rate=10 -t 2 -pix_fmt yuv420p \"{path}\"")

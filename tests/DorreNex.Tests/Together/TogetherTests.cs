@@ -4,12 +4,15 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using DorreNex.Tests.DorreNex;
+using DorreNex.Tests.MediaLibrary;
 using DorreNex.Tests.SingleApp;
 using DorreNex.Tests.Wifi;
 using PelriVel;
+using PelriVel.SingleApp;
 using Xunit;
 
 namespace DorreNex.Tests.Together
@@ -39,7 +42,7 @@ namespace DorreNex.Tests.Together
                 using var device = await DorreNexDevice.Start(startCore: d =>
                 {
                     d.Program.CoreService.CoreEvent += (_, e) => events.Enqueue(e);
-                    cyvolin = StartCyvoLin(settings);
+                    cyvolin = StartCyvoLin(settings, d.Folder);
                 });
 
                 // CyvoLin's notice on connect reaches the events and the log storage.
@@ -66,6 +69,17 @@ namespace DorreNex.Tests.Together
                 Assert.True(await DorreNexDevice.Until(() => shown, 10));
                 stop.Cancel();
                 await watch;
+
+                // Clips uploaded through the app land in the media folder the two share, and
+                // CyvoLin finds each and records it in its media database.
+                foreach (var id in new[] { "clip-1", "clip-2" })
+                {
+                    string clip = Path.Combine(settings, id + ".mp4");
+                    MediaLibraryTests.MakeClip(clip);
+                    Assert.True((await device.Client().UploadMedia(new MediaUploadArgs("Clip", id, File.ReadAllBytes(clip)))).IsOk);
+                }
+
+                Assert.True(await DorreNexDevice.Until(() => Regex.Matches(CyvoLinLog(settings), "ADD_MEDIA_TO_DATABASE OK").Count == 2, 10));
             }
             finally
             {
@@ -83,10 +97,15 @@ namespace DorreNex.Tests.Together
         /// <summary>
         /// CyvoLin.exe as the build left it (the path is written by DorreNex.Tests.csproj).
         /// </summary>
-        private static Process StartCyvoLin(string settings)
+        private static Process StartCyvoLin(string settings, string dorreNex)
         {
             string source = DorreNexDevice.Source();
             DorreNexDevice.CopyFolder(Path.Combine(source, "008_CyvoLin", "settings"), settings);
+            // One media folder and one playlist folder for both, as the README's start joins them.
+            foreach (var (link, folder) in new[] { ("media", "files"), ("playlists", "playlists") })
+            {
+                Directory.CreateSymbolicLink(Path.Combine(settings, link), Directory.CreateDirectory(Path.Combine(dorreNex, "media", folder)).FullName);
+            }
 
             string exe = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "cyvolin-exe")).Trim();
             return Process.Start(new ProcessStartInfo("bash", $"-c \"exec mono '{exe}' -p ./ > cyvolin.log 2>&1\"")
@@ -95,6 +114,12 @@ namespace DorreNex.Tests.Together
                 Environment = { ["CYVOLIN_STUBS"] = Path.Combine(source, "stubs") },
                 UseShellExecute = false
             });
+        }
+
+        private static string CyvoLinLog(string settings)
+        {
+            using var log = new StreamReader(new FileStream(Path.Combine(settings, "cyvolin.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+            return log.ReadToEnd();
         }
 
         private static byte[] Registers(string settings)
