@@ -425,10 +425,11 @@ namespace CyvoLin
 							// If probing fails, the row is still written with duration "0" and
 							// codec and date set to "error". The "error" date never equals a real
 							// time string, so the file is probed again on the next scan. The hash
-							// keeps whatever value the previous file left in Table.
+							// is the file's own.
 							Table.duaration = "0";
 							Table.codec = "error";
 							Table.date = "error";
+							Table.hash = PlayList.ComputeMD5Checksum (file);
 						}
 
 						WriteTable (sqTableName.media);
@@ -484,6 +485,7 @@ namespace CyvoLin
 							Table.duaration = "0";
 							Table.codec = "error";
 							Table.date = "error";
+							Table.hash = PlayList.ComputeMD5Checksum (file);
 						}
 
 						WriteTable (sqTableName.media);
@@ -538,6 +540,7 @@ namespace CyvoLin
 							Table.duaration = "0";
 							Table.codec = "error";
 							Table.date = "error";
+							Table.hash = PlayList.ComputeMD5Checksum (file);
 						}
 
 						WriteTable (sqTableName.media);
@@ -589,6 +592,7 @@ namespace CyvoLin
 							Table.duaration = "0";
 							Table.codec = "error";
 							Table.date = "error";
+							Table.hash = PlayList.ComputeMD5Checksum (file);
 						}
 						WriteTable (sqTableName.media);
 						MainClass.mut_FFPROBE.ReleaseMutex ();
@@ -639,6 +643,7 @@ namespace CyvoLin
 							Table.duaration = "0";
 							Table.codec = "error";
 							Table.date = "error";
+							Table.hash = PlayList.ComputeMD5Checksum (file);
 						}
 						// Notification files skip the signature check entirely.
 						Table.sign = true;
@@ -681,6 +686,7 @@ namespace CyvoLin
 							Table.duaration = "0";
 							Table.codec = "error";
 							Table.date = "error";
+							Table.hash = PlayList.ComputeMD5Checksum (file);
 						}
 						Table.sign = true;
 						WriteTable (sqTableName.media);

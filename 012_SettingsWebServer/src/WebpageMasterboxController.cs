@@ -207,7 +207,7 @@ namespace SettingsWebServer
                 return WebpageDeviceBootloadStatus.Queue;
             }
 
-            return WebpageDeviceBootloadStatus.Success;
+            return result.Status == BootloaderStatus.Ok ? WebpageDeviceBootloadStatus.Success : WebpageDeviceBootloadStatus.Error;
         }
 
         private string GetBootloadStatusMessage(string deviceSerialNumber)
@@ -220,7 +220,7 @@ namespace SettingsWebServer
             {
                 return "In queue";
             }
-            else if (status == WebpageDeviceBootloadStatus.Success &&
+            else if ((status == WebpageDeviceBootloadStatus.Success || status == WebpageDeviceBootloadStatus.Error) &&
                 BootloaderManager.Results.TryGetValue(deviceSerialNumber, out WriteBootloaderStatus bootloadStatus))
             {
                 return MessageManager.GetMessage("BootloaderStatus", bootloadStatus.Status);

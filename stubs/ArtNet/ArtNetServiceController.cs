@@ -58,7 +58,7 @@ namespace ArtNet.Crm
         }
 
         /// <summary>
-        /// A colour channel that did not change keeps its current value.
+        /// A colour channel that the packet lacks keeps its current value.
         /// </summary>
         private Task SetColor(IReadOnlyDictionary<int, byte> values)
         {

@@ -1,5 +1,5 @@
 // Stand-in for the ArtNet library's ArtNet.Crm (not served), written from its callers:
-// passes on only the channels whose value changed since the last packet.
+// passes on only the channels whose value changed since the last packet (the colour's three together).
 using System.Collections.Generic;
 using System.Linq;
 using PelriVel.ArtNet;
@@ -18,6 +18,13 @@ namespace ArtNet.Crm
                             || !previousSet.Commands.TryGetValue(c.Key, out var previous)
                             || previous != c.Value)
                 .ToDictionary(c => c.Key, c => c.Value);
+            // The colour is set as one, so a change in one of its channels passes on all three.
+            var color = new[] { ArtNetChannels.Red, ArtNetChannels.Green, ArtNetChannels.Blue };
+            foreach (var channel in color.Where(c => color.Any(changes.ContainsKey) && currentSet.Commands.ContainsKey(c)))
+            {
+                changes[channel] = currentSet.Commands[channel];
+            }
+
             return new CommandSet(changes);
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -146,12 +147,14 @@ namespace CyvoLin.Tests
             }
 
             string clip = "";
+            string[] media = { };
             for (int i = 0; i < 30 && !clip.StartsWith("clip.mp4;1;"); i++)
             {
                 run.SendCrm(4039, "");
                 try
                 {
-                    clip = ((string)run.NextCrmMessage(4039, 1000)["value"]).Split('\n').First();
+                    media = ((string)run.NextCrmMessage(4039, 1000)["value"]).Split('\n');
+                    clip = media.FirstOrDefault(m => m.StartsWith("clip.mp4;")) ?? "";
                 }
                 catch (TimeoutException)
                 {
@@ -163,6 +166,9 @@ namespace CyvoLin.Tests
             Assert.Equal(new FileInfo(Path.Combine(run.Folder, "media", "clip.mp4")).Length.ToString(), fields[2]);
             Assert.Equal("False", fields[4]);
             Assert.Equal("yuv420p", fields[5]);
+            // A file that ffprobe can't read is recorded with its own hash.
+            byte[] notes = File.ReadAllBytes(Path.Combine(run.Folder, "media", "notes.txt"));
+            Assert.Equal(BitConverter.ToString(MD5.Create().ComputeHash(notes)).Replace("-", ""), media.Single(m => m.StartsWith("notes.txt;")).Split(';')[3]);
         }
 
         /// <summary>

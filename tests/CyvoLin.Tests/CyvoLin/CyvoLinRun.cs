@@ -17,7 +17,7 @@ namespace CyvoLin.Tests
 {
     /// <summary>
     /// One run of CyvoLin's MainClass for the whole test run (its state is static): on a scratch
-    /// copy of 008_CyvoLin/settings with a one-second clip in media/ and as the loading notice in
+    /// copy of 008_CyvoLin/settings with a one-second clip (and a text file) in media/ and as the loading notice in
     /// logo/, with the test as the CRM service (PortServis) and as the player (cmdComands, whose
     /// start command here only records that it ran), both on 127.0.0.1 ports chosen free.
     /// CyvoLin runs system tools (systemctl, df into /dev/shm), so outside the private view of
@@ -53,6 +53,7 @@ namespace CyvoLin.Tests
             Directory.CreateDirectory(Path.Combine(Folder, "logo"));
             Run("ffmpeg", "-loglevel error -f lavfi -i color=c=black:s=64x64:d=1 -pix_fmt yuv420p " + Path.Combine(Folder, "media", "clip.mp4"));
             File.Copy(Path.Combine(Folder, "media", "clip.mp4"), Path.Combine(Folder, "logo", "Loading.mp4"));
+            File.WriteAllText(Path.Combine(Folder, "media", "notes.txt"), "not a clip");
 
             Environment.CurrentDirectory = Folder;
             MethodInfo main = MainClass.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);

@@ -149,16 +149,25 @@ namespace DorreNex.Tests.SettingsWebServer
             Assert.Equal(new[] { 650, 750 }, device["rpm"]["rpm"].Values<int>());
             Assert.Equal("Default", (string)device["device"]["deviceStatus"]);
 
-            Assert.Equal(HttpStatusCode.OK, (await page.Post("/install-firmware")).Status);
-            await app.CoreGot(CoreCmdCode.WriteBootloader, "firmware/bootloader.hex;H-R4294967295");
-            for (int i = 0; i < 50 && (string)device["device"]["deviceStatus"] != "Success"; i++)
+            async Task<(string, string)> Install()
             {
-                await Task.Delay(200);
-                device = (await page.Post("/get-service-device")).Json;
+                Assert.Equal(HttpStatusCode.OK, (await page.Post("/install-firmware")).Status);
+                for (int i = 0; i < 50 && (string)device["device"]["deviceStatus"] is not ("Success" or "Error"); i++)
+                {
+                    await Task.Delay(200);
+                    device = (await page.Post("/get-service-device")).Json;
+                }
+                Assert.Equal(HttpStatusCode.OK, (await page.Post("/reset-firmware-status")).Status);
+                return ((string)device["device"]["deviceStatus"], (string)device["device"]["statusMessage"]);
             }
+
+            Assert.Equal(("Success", "The firmware is written."), await Install());
+            await app.CoreGot(CoreCmdCode.WriteBootloader, "firmware/bootloader.hex;H-R4294967295");
             Assert.Equal(100, (int)device["device"]["updateProgress"]);
-            Assert.Equal(HttpStatusCode.OK, (await page.Post("/reset-firmware-status")).Status);
-            Assert.Equal("Default", (string)(await page.Post("/get-service-device")).Json["device"]["deviceStatus"]);
+            Assert.Equal("Default", (string)(device = (await page.Post("/get-service-device")).Json)["device"]["deviceStatus"]);
+            // The core's "ERROR : WRITE_BOOTLOADER" is UnknownError.
+            app.Core.Replies[(int)CoreCmdCode.GetBootloaderStatus] = "100;100";
+            Assert.Equal(("Error", "Unknown error."), await Install());
         }
 
         [Fact]
