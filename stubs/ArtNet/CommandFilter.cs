@@ -20,9 +20,12 @@ namespace ArtNet.Crm
                 .ToDictionary(c => c.Key, c => c.Value);
             // The colour is set as one, so a change in one of its channels passes on all three.
             var color = new[] { ArtNetChannels.Red, ArtNetChannels.Green, ArtNetChannels.Blue };
-            foreach (var channel in color.Where(c => color.Any(changes.ContainsKey) && currentSet.Commands.ContainsKey(c)))
+            if (color.Any(changes.ContainsKey))
             {
-                changes[channel] = currentSet.Commands[channel];
+                foreach (var channel in color.Where(currentSet.Commands.ContainsKey))
+                {
+                    changes[channel] = currentSet.Commands[channel];
+                }
             }
 
             return new CommandSet(changes);

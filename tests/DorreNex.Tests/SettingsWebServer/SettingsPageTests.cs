@@ -152,10 +152,9 @@ namespace DorreNex.Tests.SettingsWebServer
             async Task<(string, string)> Install()
             {
                 Assert.Equal(HttpStatusCode.OK, (await page.Post("/install-firmware")).Status);
-                for (int i = 0; i < 50 && (string)device["device"]["deviceStatus"] is not ("Success" or "Error"); i++)
+                for (int i = 0; i < 50 && (string)(device = (await page.Post("/get-service-device")).Json)["device"]["deviceStatus"] is not ("Success" or "Error"); i++)
                 {
                     await Task.Delay(200);
-                    device = (await page.Post("/get-service-device")).Json;
                 }
                 Assert.Equal(HttpStatusCode.OK, (await page.Post("/reset-firmware-status")).Status);
                 return ((string)device["device"]["deviceStatus"], (string)device["device"]["statusMessage"]);
@@ -164,7 +163,7 @@ namespace DorreNex.Tests.SettingsWebServer
             Assert.Equal(("Success", "The firmware is written."), await Install());
             await app.CoreGot(CoreCmdCode.WriteBootloader, "firmware/bootloader.hex;H-R4294967295");
             Assert.Equal(100, (int)device["device"]["updateProgress"]);
-            Assert.Equal("Default", (string)(device = (await page.Post("/get-service-device")).Json)["device"]["deviceStatus"]);
+            Assert.Equal("Default", (string)(await page.Post("/get-service-device")).Json["device"]["deviceStatus"]);
             // The core's "ERROR : WRITE_BOOTLOADER" is UnknownError.
             app.Core.Replies[(int)CoreCmdCode.GetBootloaderStatus] = "100;100";
             Assert.Equal(("Error", "Unknown error."), await Install());
