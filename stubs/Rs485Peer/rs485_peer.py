@@ -7,7 +7,7 @@
 # without the start byte, as the device reads it. A frame with a wrong CRC is not answered. Set
 # Speed (0x000A) sets the speed step. It talks on stdin/stdout, at the other end of the device's
 # pseudo-terminal:
-#   socat pty,link=ttyRS485,raw,echo=0,wait-slave EXEC:'python3 rs485_peer.py'
+#   socat pty,link=ttyRS485,raw,echo=0,wait-slave,pty-interval=0.01 EXEC:'python3 rs485_peer.py'
 # Each frame in and out is logged to stderr as hex. --bad-crc N sends the first N answers with a
 # broken CRC, as noise on the line would.
 import argparse

@@ -60,7 +60,9 @@ namespace CyvoLin.Tests
                     string distro = Path.Combine(Folder, "distro.json");
                     File.WriteAllText(distro, File.ReadAllText(distro).Replace("\"className\": \"DEFAULT\"", "\"className\": \"" + algorithm485 + "\""));
                     CyvoLinRun.Run("gcc", "-shared -fPIC -o " + Path.Combine(Folder, "modem.so") + " " + Path.Combine(stubs, "SerialModemLines", "modem.c") + " -ldl");
-                    start = "socat pty,link=ttyRS485,raw,echo=0,wait-slave 'EXEC:python3 " + Path.Combine(stubs, "Rs485Peer", "rs485_peer.py") + " --bad-crc 1' 2> rs485.log & " +
+                    // socat looks for the device opening the bus every pty-interval (1 s by default) and
+                    // starts the peer only then; frames sent meanwhile would reach the peer at once.
+                    start = "socat pty,link=ttyRS485,raw,echo=0,wait-slave,pty-interval=0.01 'EXEC:python3 " + Path.Combine(stubs, "Rs485Peer", "rs485_peer.py") + " --bad-crc 1' 2> rs485.log & " +
                         "while [ ! -e ttyRS485 ]; do sleep 0.1; done; LD_PRELOAD=" + Path.Combine(Folder, "modem.so") + " " + start;
                 }
                 cyvolin = Process.Start(new ProcessStartInfo(Path.Combine(stubs, "private-view.sh"), "view bash -c \"" + start + "\"") { UseShellExecute = false, WorkingDirectory = Folder });
