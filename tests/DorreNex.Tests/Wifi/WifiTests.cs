@@ -133,7 +133,7 @@ namespace DorreNex.Tests.Wifi
 
             await service.Initialize();
             await service.Start();
-            for (int i = 0; i < 100 && File.Exists("/var/log/netserver.debug_2"); i++)
+            for (int i = 0; i < 100 && Directory.GetFiles("/var/log", "netserver.debug_*").Length > 0; i++)
             {
                 await Task.Delay(50);
             }
