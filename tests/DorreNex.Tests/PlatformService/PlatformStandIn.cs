@@ -36,34 +36,40 @@ namespace DorreNex.Tests.PlatformService
 
         private async Task Run(int chunkSize)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            string dotnet = Path.GetFileNameWithoutExtension(Environment.ProcessPath) == "dotnet" ? Environment.ProcessPath : "dotnet";
-            var server = typeof(global::PlatformServer.Program).Assembly.Location;
-            _process = Process.Start(new ProcessStartInfo(dotnet)
-            {
-                ArgumentList = { server, "--port", port.ToString(), "--data", DataFolder, "--chunk-size", chunkSize.ToString() },
-                RedirectStandardOutput = true,
-                UseShellExecute = false
-            });
-            _process.OutputDataReceived += (_, __) => { };
-            _process.BeginOutputReadLine();
-            EndPoint = $"http://127.0.0.1:{port}";
-
+            // A port found free may be taken again before the stand-in binds it; the stand-in then
+            // exits, and another port is tried.
             for (int i = 0; ; i++)
             {
-                try
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+
+                string dotnet = Path.GetFileNameWithoutExtension(Environment.ProcessPath) == "dotnet" ? Environment.ProcessPath : "dotnet";
+                var server = typeof(global::PlatformServer.Program).Assembly.Location;
+                _process?.Dispose();
+                _process = Process.Start(new ProcessStartInfo(dotnet)
                 {
-                    using var client = new TcpClient();
-                    await client.ConnectAsync(IPAddress.Loopback, port);
+                    ArgumentList = { server, "--port", port.ToString(), "--data", DataFolder, "--chunk-size", chunkSize.ToString() },
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true,
+                    UseShellExecute = false
+                });
+                var listening = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+                _process.OutputDataReceived += (_, e) => listening.TrySetResult(e.Data != null && e.Data.StartsWith("Platform stand-in on"));
+                _process.ErrorDataReceived += (_, __) => { };
+                _process.BeginOutputReadLine();
+                _process.BeginErrorReadLine();
+                EndPoint = $"http://127.0.0.1:{port}";
+
+                if (await listening.Task.WaitAsync(TimeSpan.FromSeconds(10)))
+                {
                     return;
                 }
-                catch (SocketException) when (i < 100)
+                _process.WaitForExit();
+                if (i == 4)
                 {
-                    await Task.Delay(100);
+                    throw new InvalidOperationException("The platform stand-in did not start");
                 }
             }
         }
