@@ -36,6 +36,9 @@ namespace DorreNex.Tests.PlatformService
 
         private async Task Run(int chunkSize)
         {
+            string dotnet = Path.GetFileNameWithoutExtension(Environment.ProcessPath) == "dotnet" ? Environment.ProcessPath : "dotnet";
+            var server = typeof(global::PlatformServer.Program).Assembly.Location;
+
             // A port found free may be taken again before the stand-in binds it; the stand-in then
             // exits, and another port is tried.
             for (int i = 0; ; i++)
@@ -45,21 +48,16 @@ namespace DorreNex.Tests.PlatformService
                 int port = ((IPEndPoint)listener.LocalEndpoint).Port;
                 listener.Stop();
 
-                string dotnet = Path.GetFileNameWithoutExtension(Environment.ProcessPath) == "dotnet" ? Environment.ProcessPath : "dotnet";
-                var server = typeof(global::PlatformServer.Program).Assembly.Location;
                 _process?.Dispose();
                 _process = Process.Start(new ProcessStartInfo(dotnet)
                 {
                     ArgumentList = { server, "--port", port.ToString(), "--data", DataFolder, "--chunk-size", chunkSize.ToString() },
                     RedirectStandardOutput = true,
-                    RedirectStandardError = true,
                     UseShellExecute = false
                 });
                 var listening = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
                 _process.OutputDataReceived += (_, e) => listening.TrySetResult(e.Data != null && e.Data.StartsWith("Platform stand-in on"));
-                _process.ErrorDataReceived += (_, __) => { };
                 _process.BeginOutputReadLine();
-                _process.BeginErrorReadLine();
                 EndPoint = $"http://127.0.0.1:{port}";
 
                 if (await listening.Task.WaitAsync(TimeSpan.FromSeconds(10)))
