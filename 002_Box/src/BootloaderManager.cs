@@ -250,8 +250,11 @@ namespace Box
             {
                 // Swaps in a fresh buffer and clears the mirror. Tasks already posted are not
                 // taken from the old buffer.
+                BufferBlock<BootloaderTask> oldTasks = _tasks;
                 _tasks = new BufferBlock<BootloaderTask>();
                 _taskQueue = ImmutableQueue<BootloaderTask>.Empty;
+                // Completing the old buffer ends a pending receive so the loop moves to the new one.
+                oldTasks.Complete();
             }
         }
 

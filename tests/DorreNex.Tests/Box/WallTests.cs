@@ -52,6 +52,9 @@ namespace DorreNex.Tests.Box
             link.Core.Replies[(int)CoreCmdCode.WriteBootloader] = "OK";
             link.Core.Replies[(int)CoreCmdCode.GetBootloaderStatus] = "0;100";
             var manager = new BootloaderManager(link.Service, null, new BootloaderManagerConfig { BootloaderFilePath = "/fw/pic.hex", BootloaderPackageName = "pic-bootloader" });
+            // A cancel while the queue waits idle does not stop the writes asked for after it.
+            await Task.Delay(100);
+            manager.Cancel();
 
             manager.WriteBootloader(manager.BootloaderFilePath, new[] { "A" });
             for (int i = 0; i < 100 && !manager.Results.ContainsKey("A"); i++)
