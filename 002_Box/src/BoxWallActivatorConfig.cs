@@ -8,7 +8,7 @@ namespace Box
         /// <summary>
         /// The timeout must be between 1 second and 24 hours.
         /// </summary>
-        [Range(typeof(TimeSpan), "00:00:01", "24:00:00")]
+        [Range(typeof(TimeSpan), "00:00:01", "1.00:00:00")]
         public TimeSpan HotspotTimeout { get; private set; }
 
         public BoxWallActivatorConfig()
