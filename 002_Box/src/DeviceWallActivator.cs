@@ -38,6 +38,7 @@ namespace Box
 
         public async Task<ActivationResponse> Activate(WallActivationConfig config)
         {
+            var configBackedUp = false;
             try
             {
                 if (config == null)
@@ -69,6 +70,7 @@ namespace Box
                 // Saves the Wi-Fi configuration first, so the finally block can restore it on
                 // every path, including success.
                 WifiManager.BackupConfig(TempWifiConfigPath);
+                configBackedUp = true;
 
                 TimeSpan platformConnectTimeout = TimeSpan.FromMinutes(1);
 
@@ -103,7 +105,10 @@ namespace Box
             }
             finally
             {
-                RecoverWifiConfig();
+                if (configBackedUp)
+                {
+                    RecoverWifiConfig();
+                }
             }
         }
 
