@@ -48,9 +48,10 @@ namespace Box
 						return;
 					}
 
-					// A second release without a new press measures from the old press time,
-					// because _lastPressTime is never cleared.
+					// _lastPressTime is cleared so a repeated release is ignored
+					// until a new press is seen.
 					TimeSpan delta = Utilities.UtcTime - _lastPressTime.Value;
+					_lastPressTime = null;
 					ButtonReleasedEvent?.Invoke(this, delta);
 				}
 			}

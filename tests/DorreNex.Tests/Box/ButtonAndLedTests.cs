@@ -91,6 +91,9 @@ namespace DorreNex.Tests.Box
             await Task.Delay(TimeSpan.FromSeconds(6));
             SetButton(button, "1");
             await Until(() => !reset.Calls.IsEmpty);
+            // The released state read again, as "echo 1" writes it, is not a second release.
+            SetButton(button, "1\n");
+            await Task.Delay(500);
 
             Assert.Equal(new[] { "ResetDevice" }, reset.Calls.Select(c => c.Name));
             Assert.DoesNotContain(ir.Calls, c => c.Name == "StartIrControlPairingMode");
