@@ -441,7 +441,8 @@ namespace ClientDll
             try
             {
                 AsyncCallback recieveData = new AsyncCallback(OnRecievedFile);
-                sock.BeginReceive(m_byBuff_File, 0, m_byBuff_File.Length, SocketFlags.None, recieveData, sock);
+                int size = lenght_File > 0 ? Math.Min(m_byBuff_File.Length, lenght_File) : m_byBuff_File.Length;
+                sock.BeginReceive(m_byBuff_File, 0, size, SocketFlags.None, recieveData, sock);
                 return true;
             }
 
@@ -971,7 +972,12 @@ namespace ClientDll
 
                                     bWrite = new BinaryWriter(File.Open(NameFile, FileMode.Create));
                                     OnReceiveMessage(RequestClientAnswer);
-                                    SetupRecieveFile(sock);
+                                    if (!SetupRecieveFile(sock))
+                                    {
+                                        lenght_File = 0;
+                                        bWrite.Close();
+                                        throw new IOException("SETUP_RECIEVE_FILE_FAILD");
+                                    }
 
                                     while (lenght_File > 0)
                                     {
