@@ -30,7 +30,7 @@ public class Cryptography
     public byte[] Decrypt(byte[] data, string password)
     {
         BinaryReader br = new BinaryReader(InternalDecrypt(data, password));
-        return br.ReadBytes((int)br.BaseStream.Length);
+        return br.ReadBytes(data.Length);
     }
 
     public string Decrypt(string data, string password)
