@@ -190,10 +190,9 @@ namespace CoreService
                         }
                         catch (Exception e)
                         {
-                            // This repeats the lookup that may just have thrown, so an exception
-                            // raised here escapes the handler.
-                            var code = GetCommandCode(m);
-                            Logger.Warn($"Exception during handling response from Core, code: {code}, error: {e.Message}");
+                            // The lookup is not repeated here, since it may be what threw; the
+                            // message text is logged instead.
+                            Logger.Warn($"Exception during handling response from Core, code: {m.Code}, text: {m.Text}, error: {e.Message}");
                         }
                     }
                 },
