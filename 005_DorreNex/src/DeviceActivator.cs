@@ -103,15 +103,20 @@ namespace DorreNex
 			}
 			finally
 			{
-				// The Wi-Fi mode is restored before the result media is shown, so the final screen
-				// appears after the network switch is done.
-				await OnActivationFinish(startWifiMode).ConfigureAwait(false);
-				showResultOnDevice?.Invoke();
+				try
+				{
+					// The Wi-Fi mode is restored before the result media is shown, so the final screen
+					// appears after the network switch is done.
+					await OnActivationFinish(startWifiMode).ConfigureAwait(false);
+					showResultOnDevice?.Invoke();
 
-				// no need to wait
-				Task.Run(DeviceInfoProvider.UpdateActivationInfo);
-
-				_isActivationRunning = false;
+					// no need to wait
+					Task.Run(DeviceInfoProvider.UpdateActivationInfo);
+				}
+				finally
+				{
+					_isActivationRunning = false;
+				}
 			}
 		}
 
@@ -177,6 +182,13 @@ namespace DorreNex
 			// Activation is attempted even if the platform connection wait failed. The connection
 			// state only decides which error is reported.
 			var result = await PlatformActivate(email).ConfigureAwait(false);
+			if (result == null)
+			{
+				Logger.Info("Platform activation error: no response");
+				return connectionState == NetworkConnectionState.Ok
+					? GetResponse(ActivationResult.PlatformUnavailable)
+					: GetConnectionErrorResponse(connectionState);
+			}
 			if (result.IsOk)
 			{
 				Logger.Info("Platform activation result is OK");
