@@ -103,7 +103,7 @@ namespace DorreNex
 
         /// <summary>
         /// Downloads items one by one and returns false if the playlist changed mid-way or any
-        /// download threw, which suppresses the ready report.
+        /// download threw or failed, which suppresses the ready report.
         /// </summary>
         private async Task<bool> DownloadMedia(PlatformPlaylist platformPlaylist,
             MediaLibraryUpdateResult updateResult)
@@ -116,12 +116,17 @@ namespace DorreNex
             try
             {
                 var checkTime = Utilities.UtcTime;
+                var isAllOk = true;
 
                 foreach (var media in updateResult.MediaToDownload)
                 {
                     var downloadTask = MediaDownloader.DownloadMedia(media);
 
                     var result = await downloadTask.ResultTask.ConfigureAwait(false);
+                    if (result.Result != ResponseResult.Ok)
+                    {
+                        isAllOk = false;
+                    }
 
                     // A CRM playlist is restarted after each successful item so newly arrived
                     // media can play before the whole list finishes.
@@ -148,7 +153,7 @@ namespace DorreNex
                     }
                 }
 
-                return true;
+                return isAllOk;
             }
             catch (Exception e)
             {
