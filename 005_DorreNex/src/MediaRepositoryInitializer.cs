@@ -46,7 +46,7 @@ namespace DorreNex
             mediaInfoRepository.Dispose();
             mediaImageRepository.Dispose();
             playlistInfoRepository.Dispose();
-            File.Delete(path);
+            File.Delete(MediaInfoRepositoryPath);
             GetMediaRepositoriesInner(MediaInfoRepositoryPath, out mediaImageRepository, out mediaInfoRepository, out playlistInfoRepository);
         }
 
