@@ -24,9 +24,9 @@ namespace PelriVel
             var infoParts = response.Split(new[] {' '}, StringSplitOptions.RemoveEmptyEntries);
             // Columns 2 and 3 of that row are read as used and available KB; the total is their
             // sum rather than the size column.
-            var usedKb = int.Parse(infoParts[2]);
-            var freeKb = int.Parse(infoParts[3]);
-            return new SpaceInfo(freeKb, freeKb + usedKb);
+            var usedKb = long.Parse(infoParts[2]);
+            var freeKb = long.Parse(infoParts[3]);
+            return new SpaceInfo((int) Math.Min(freeKb, int.MaxValue), (int) Math.Min(freeKb + usedKb, int.MaxValue));
         }
     }
 }
