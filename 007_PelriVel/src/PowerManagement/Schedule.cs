@@ -27,21 +27,17 @@ namespace PelriVel.PowerManagement
 
         public void AddAction(PowerAction action)
         {
-            // Actions at or after the last time are appended, so equal times keep insertion order.
-            if (_actions.IsEmpty || _actions.Last().Time <= action.Time)
-            {
-                lock (_lockObject)
-                {
-                    _actions = _actions.Add(action);
-                }
-
-                return;
-            }
-
-            // Inserts before the first later action, after any with the same time.
-            var actionIndex = _actions.FindIndex(a => a.Time > action.Time);
             lock (_lockObject)
             {
+                // Actions at or after the last time are appended, so equal times keep insertion order.
+                if (_actions.IsEmpty || _actions.Last().Time <= action.Time)
+                {
+                    _actions = _actions.Add(action);
+                    return;
+                }
+
+                // Inserts before the first later action, after any with the same time.
+                var actionIndex = _actions.FindIndex(a => a.Time > action.Time);
                 _actions = _actions.Insert(actionIndex, action);
             }
         }
