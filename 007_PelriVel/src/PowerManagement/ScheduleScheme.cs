@@ -77,13 +77,24 @@ namespace PelriVel.PowerManagement
         }
 
         /// <summary>
-        /// Only DaySchedules feeds the hash, through the default reference hash of the map, so
-        /// schemes that compare equal can still hash differently.
+        /// PowerMode, TimeZone and the set of scheduled weekdays feed the hash, so schemes that
+        /// compare equal hash the same.
         /// </summary>
         public override int GetHashCode()
         {
-            var hashCode = -924824125;
-            return hashCode * -1521134295 + EqualityComparer<IReadOnlyDictionary<DayOfWeek, IReadOnlyList<ScheduleSchemeAction>>>.Default.GetHashCode(DaySchedules);
+            unchecked
+            {
+                var days = 0;
+                foreach (var pair in DaySchedules)
+                {
+                    days |= 1 << (int)pair.Key;
+                }
+
+                var hashCode = -924824125;
+                hashCode = hashCode * -1521134295 + PowerMode.GetHashCode();
+                hashCode = hashCode * -1521134295 + TimeZone.GetHashCode();
+                return hashCode * -1521134295 + days;
+            }
         }
 
         /// <summary>
