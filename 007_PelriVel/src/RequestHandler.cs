@@ -68,24 +68,35 @@ namespace PelriVel
                 return completionSource.Task.Result;
             }
 
-            // Removes the head of the queue, which is not necessarily this request's own source
-            // when several wait on the same key.
-            DequeueTask(cmdCode);
+            // Removes this request's own source from the queue; if a response already took it,
+            // its result is set right after the lock is released.
+            if (!TryRemoveWaiter(cmdCode, completionSource))
+            {
+                return await completionSource.Task.ConfigureAwait(false);
+            }
             throw new TimeoutException();
         }
 
-        private void DequeueTask(TKey cmdCode)
+        private bool TryRemoveWaiter(TKey cmdCode, TaskCompletionSource<TResult> completionSource)
         {
             try
             {
                 _lock.EnterWriteLock();
-                // Errors such as a missing key or an empty queue are swallowed, because the
-                // timeout is reported anyway.
-                _requestDictionary[cmdCode].Dequeue();
-            }
-            catch
-            {
-                // ignored
+                if (!_requestDictionary.TryGetValue(cmdCode, out var queue) || !queue.Contains(completionSource))
+                {
+                    return false;
+                }
+
+                var count = queue.Count;
+                for (var i = 0; i < count; i++)
+                {
+                    var item = queue.Dequeue();
+                    if (item != completionSource)
+                    {
+                        queue.Enqueue(item);
+                    }
+                }
+                return true;
             }
             finally
             {
