@@ -16,6 +16,8 @@ namespace PelriVel.Services
 
         public ServiceState State { get; private set; }
 
+        private volatile int _cycle;
+
         protected Service(string name, TimeSpan runInterval)
         {
             Name = name;
@@ -77,14 +79,15 @@ namespace PelriVel.Services
             }
 
             // Not awaited, so Start returns while the loop runs in the background.
-            Task.Run(RunCycle);
+            var cycle = ++_cycle;
+            Task.Run(() => RunCycle(cycle));
         }
 
-        private async Task RunCycle()
+        private async Task RunCycle(int cycle)
         {
             // The loop ends at the first check after Stop, so one more RunMethod can already be
             // under way.
-            while (IsRunning)
+            while (IsRunning && cycle == _cycle)
             {
                 try
                 {
