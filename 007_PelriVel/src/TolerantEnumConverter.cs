@@ -59,11 +59,10 @@ namespace PelriVel
             {
                 // Integer tokens are matched against defined values only; 7 for an enum defined as
                 // 0..3 falls through to the fallback.
-                var numValue = Convert.ToInt32(reader.Value);
+                var numValue = Convert.ToInt64(reader.Value);
 
-                // This cast holds only for enums whose underlying type is int; a byte or long enum
-                // would throw here.
-                var values = (int[])Enum.GetValues(tEnum);
+                // Values are widened to long so that byte, short, int and long enums compare alike.
+                var values = Enum.GetValues(tEnum).Cast<object>().Select(v => Convert.ToInt64(v)).ToArray();
 
                 if (values.Contains(numValue))
                 {
