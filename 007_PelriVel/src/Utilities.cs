@@ -448,8 +448,11 @@ namespace PelriVel
                 throw new ArgumentException("Directory path can't be empty", nameof(baseDirectoryPath));
             }
 
-            // Ordinal prefix test: a base of "/a" also matches "/ab/c", giving "b/c".
-            if (path.StartsWith(baseDirectoryPath, StringComparison.Ordinal))
+            // Ordinal prefix test that must end at a separator: a base of "/a" matches "/a/b" but not "/ab/c" or "/a".
+            if (path.StartsWith(baseDirectoryPath, StringComparison.Ordinal)
+                && path.Length > baseDirectoryPath.Length
+                && (baseDirectoryPath[baseDirectoryPath.Length - 1] == Path.DirectorySeparatorChar
+                    || path[baseDirectoryPath.Length] == Path.DirectorySeparatorChar))
             {
                 // Skips the separator after the base; "/a/b" against "/a" gives "b", while a base
                 // ending in a separator skips nothing.
@@ -653,7 +656,7 @@ namespace PelriVel
                 // Recurses only into non-null class-like values that are not the object itself,
                 // arrays, lists, strings or dictionaries; collection elements are never validated,
                 // and a cycle longer than one step recurses without end.
-                if (!(obj != null && obj != currentObject && !(obj is Array) && !(obj is IList)
+                if (!(obj != null && !obj.GetType().IsValueType && obj != currentObject && !(obj is Array) && !(obj is IList)
                       && !(obj is string)) || obj is IDictionary)
                 {
                     continue;
