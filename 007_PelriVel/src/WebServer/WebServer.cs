@@ -87,7 +87,8 @@ namespace PelriVel.WebServer
 
                 Task timeoutTask = Task.Delay(timeout);
                 Task handleRequestTask = HandleRequest(request, context.Response);
-                await Task.WhenAny(timeoutTask, handleRequestTask).ConfigureAwait(false);
+                Task completedTask = await Task.WhenAny(timeoutTask, handleRequestTask).ConfigureAwait(false);
+                await completedTask.ConfigureAwait(false);
             }
             catch (HttpListenerException e)
             {
@@ -104,7 +105,17 @@ namespace PelriVel.WebServer
 
         private async Task HandleRequest(WebRequest request, HttpListenerResponse response)
         {
-            WebResponse innerResponse = await RequestHandler.HandleRequest(request).ConfigureAwait(false);
+            WebResponse innerResponse;
+            try
+            {
+                innerResponse = await RequestHandler.HandleRequest(request).ConfigureAwait(false);
+            }
+            catch
+            {
+                response.StatusCode = (int) HttpStatusCode.InternalServerError;
+                response.Close();
+                throw;
+            }
             await SendResponse(innerResponse, response).ConfigureAwait(false);
         }
 
