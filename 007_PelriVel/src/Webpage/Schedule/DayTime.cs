@@ -50,7 +50,7 @@ namespace PelriVel.Webpage.Schedule
         public TimeSpan ToTimeSpan()
         {
             var timeString = $"{this.Hours}:{this.Minutes} {this.DayPeriod}";
-            return DateTime.Parse(timeString).TimeOfDay;
+            return DateTime.Parse(timeString, CultureInfo.InvariantCulture).TimeOfDay;
         }
 
         internal static void ValidateNumber(string text, int maxValue, string variableName)
