@@ -12,6 +12,9 @@ namespace PelriVel
         /// <param name="newPackageVersion">Проверяемая версия пакета</param>
         /// <returns>Флаг, определяющий, должна ли быть установлена проверяемая версия</returns>
         public bool ShouldBeInstalled(string systemPackageVersion, string newPackageVersion) =>
-            string.CompareOrdinal(systemPackageVersion, newPackageVersion) < 0;
+            System.Version.TryParse(systemPackageVersion, out var systemVersion)
+            && System.Version.TryParse(newPackageVersion, out var newVersion)
+                ? systemVersion < newVersion
+                : string.CompareOrdinal(systemPackageVersion, newPackageVersion) < 0;
     }
 }
