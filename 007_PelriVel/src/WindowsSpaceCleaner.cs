@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.IO.Abstractions;
 
@@ -13,9 +14,9 @@ namespace PelriVel
             var fullPath = Path.GetFullPath(DestinationPath);
             var root = Path.GetPathRoot(fullPath);
             var drive = new DriveInfo(root);
-            // Both values are truncated to KB; the second is total free bytes on the drive, not
-            // drive size, so it can differ from available space under quotas.
-            return new SpaceInfo((int) (drive.AvailableFreeSpace / 1024), (int) (drive.TotalFreeSpace / 1024));
+            // Both values are truncated to KB and capped at int.MaxValue; the second is the total
+            // size of the drive.
+            return new SpaceInfo((int) Math.Min(drive.AvailableFreeSpace / 1024, int.MaxValue), (int) Math.Min(drive.TotalSize / 1024, int.MaxValue));
         }
     }
 }
