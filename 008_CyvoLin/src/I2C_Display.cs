@@ -42,6 +42,7 @@ namespace CyvoLin
         /// </summary>
         public bool windows_OR_linux = true;//Flag для запуска на PC
         bool FlagLed = true;
+        private readonly object Reg4Lock = new object();
         /// <summary>
         /// Sector count used for the angle-to-sector scaling. It is static, so every instance
         /// shares it.
@@ -140,7 +141,7 @@ namespace CyvoLin
             {
                 // Register 4 is a flag byte. Each flag method reads it, changes its own bits and
                 // writes it back, so the other flags keep their state.
-                using (I2CBus i2c = I2CBus.Open(I2CName))
+                lock (Reg4Lock) using (I2CBus i2c = I2CBus.Open(I2CName))
                 {
                     byte[] buf = i2c.ReadBytes(I2CAddress, 4, 1);//Read the legacy 4 byte causes no RC update
                     // 0xFB & 0xCB equals 0xCB, so this clears bits 2, 4 and 5 together, not only
@@ -162,7 +163,7 @@ namespace CyvoLin
             {
                 // The logo sector is written before the circle bit is set.
                 SetSector(SectorLogo);//Глобально выставить сектор который нужно вывести на экран
-                using (I2CBus i2c = I2CBus.Open(I2CName))
+                lock (Reg4Lock) using (I2CBus i2c = I2CBus.Open(I2CName))
                 {
                     byte[] buf = i2c.ReadBytes(I2CAddress, 4, 1);//Read the legacy 4 byte causes no RC update
                     // Bit 2 shows the segment circle.
@@ -182,7 +183,7 @@ namespace CyvoLin
         {
             if (!windows_OR_linux && !ErrorI2C)
             {
-                using (I2CBus i2c = I2CBus.Open(I2CName))
+                lock (Reg4Lock) using (I2CBus i2c = I2CBus.Open(I2CName))
                 {
                     byte[] buf = i2c.ReadBytes(I2CAddress, 4, 1);//Read the legacy 4 byte causes no RC update
                     // Bit 3 controls Led_Hol.
@@ -197,7 +198,7 @@ namespace CyvoLin
         {
             if (!windows_OR_linux && !ErrorI2C)
             {
-                using (I2CBus i2c = I2CBus.Open(I2CName))
+                lock (Reg4Lock) using (I2CBus i2c = I2CBus.Open(I2CName))
                 {
                     byte[] buf = i2c.ReadBytes(I2CAddress, 4, 1);//Read the legacy 4 byte causes no RC update
                     buf[0] = (byte)(buf[0] & 0xF7);//11110111
@@ -218,7 +219,7 @@ namespace CyvoLin
                 if (!windows_OR_linux && !ErrorI2C)
                 {
                     byte[] buf;
-                    using (I2CBus i2c = I2CBus.Open(I2CName))
+                    lock (Reg4Lock) using (I2CBus i2c = I2CBus.Open(I2CName))
                     {
                         buf = i2c.ReadBytes(I2CAddress, 4, 1);//Прочитать флаги
                         buf[0] = (byte)(buf[0] | 0x80);//Бит 7 отвечает за обновление данных с контроллера - разрешить обноление
@@ -392,7 +393,7 @@ namespace CyvoLin
         {
             if (!windows_OR_linux && !ErrorI2C)
             {
-                using (I2CBus i2c = I2CBus.Open(I2CName))
+                lock (Reg4Lock) using (I2CBus i2c = I2CBus.Open(I2CName))
                 {                   
                     byte[] buf = new byte[1];                
                     buf[0] = (byte)0x00;                 
@@ -484,7 +485,7 @@ namespace CyvoLin
         {
             if (!windows_OR_linux && !ErrorI2C)
             {
-                using (I2CBus i2c = I2CBus.Open(I2CName))
+                lock (Reg4Lock) using (I2CBus i2c = I2CBus.Open(I2CName))
                 {
                     byte[] buf = i2c.ReadBytes(I2CAddress, 4, 1);//Read the legacy 4 byte causes no RC update
                     // Bit 0 of register 4 is the indicator LED.
@@ -499,7 +500,7 @@ namespace CyvoLin
         {
             if (!windows_OR_linux && !ErrorI2C)
             {
-                using (I2CBus i2c = I2CBus.Open(I2CName))
+                lock (Reg4Lock) using (I2CBus i2c = I2CBus.Open(I2CName))
                 {
                     byte[] buf = i2c.ReadBytes(I2CAddress, 4, 1);//Read the legacy 4 byte causes no RC update
                     buf[0] = (byte)(buf[0] & 0xFE);//11111110
@@ -547,7 +548,7 @@ namespace CyvoLin
             // with OnOff.
             if (!windows_OR_linux && !ErrorI2C && FlagVLC && !Display_OFF)
             {
-                using (I2CBus i2c = I2CBus.Open(I2CName))
+                lock (Reg4Lock) using (I2CBus i2c = I2CBus.Open(I2CName))
                 {
                     byte[] buf = i2c.ReadBytes(I2CAddress, 4, 1);//Read the legacy 4 byte causes no RC update
                     // Bit 1 of register 4 is the display blink enable.
@@ -563,7 +564,7 @@ namespace CyvoLin
         {
             if (!windows_OR_linux && !ErrorI2C)
             {
-                using (I2CBus i2c = I2CBus.Open(I2CName))
+                lock (Reg4Lock) using (I2CBus i2c = I2CBus.Open(I2CName))
                 {
                     byte[] buf = i2c.ReadBytes(I2CAddress, 4, 1);//Read the legacy 4 byte causes no RC update
                     buf[0] = (byte)(buf[0] & 0xFD);//11111101
@@ -584,7 +585,7 @@ namespace CyvoLin
             {
                 if (FlagVLC)
                 {
-                    using (I2CBus i2c = I2CBus.Open(I2CName))
+                    lock (Reg4Lock) using (I2CBus i2c = I2CBus.Open(I2CName))
                     {
                         byte[] buf = i2c.ReadBytes(I2CAddress, 4, 1);//Read the legacy 4 byte causes no RC update
                         // XOR flips bit 1 only.
@@ -791,7 +792,7 @@ namespace CyvoLin
                     default:               
                        // The default mapping offsets by 170 degrees instead of 180. With Sector
                        // 1024, angle 0 gives 512·170/180 = 483 after truncation.
-                       Secktor = (ushort)(((float)(Sector) / 2) * ((anglS + 170) / 180));
+                       Secktor = (ushort)Math.Max(0f, ((float)(Sector) / 2) * ((anglS + 170) / 180));
                        break;
                 }
                 buf = BitConverter.GetBytes(Secktor);
