@@ -1078,7 +1078,8 @@ namespace CyvoLin
 											case "get_time":
 												VLC.Send("key");
 												VLC.Send("key");
-												while (true)
+												int getTimeAttempts = 0;
+												while (getTimeAttempts++ < 50)
 												{
 													string presentation1 = VLC.Send_Recive("get_time");
 													Thread.Sleep(100);
@@ -1089,7 +1090,12 @@ namespace CyvoLin
 														break;
 													}
 													catch
-													{ }
+													{
+														if (getTimeAttempts >= 50)
+														{
+															SendCRM_ErrorWarning("cmd",4040,"get_time","ERROR");
+														}
+													}
 												}
 											break;
 											}
