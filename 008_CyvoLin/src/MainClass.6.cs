@@ -348,7 +348,16 @@ namespace CyvoLin
                 {
                     Mode = 6;
                     SendToCoreAnswerOK("START_XSVF");
-                    Display.WriteFPGA_XSVF(SettingLocal.FilePathForFPGA, "test.xsvf");
+                    if (!Display.WriteFPGA_XSVF(SettingLocal.FilePathForFPGA, "test.xsvf"))
+                    {
+                        Mode = 5;
+                        MessageCRM.Add(3003);
+                        MessageErr.Add(3003);
+                        Display.ErrorI2C = true;
+                        SendToCoreAnswerError("UPDATE_XSVF");
+                        FlagUpdateXSVF = false;
+                        return;
+                    }
                 }
                 if (File.Exists(SettingLocal.FilePathForFPGA + "test.xsvf")) { IMMUTABLE(false, SettingLocal.FilePathForFPGA + "test.xsvf"); File.Delete(SettingLocal.FilePathForFPGA + "test.xsvf"); Fsync(); }
                 SendToCoreAnswerOK("UPDATE_XSVF");
