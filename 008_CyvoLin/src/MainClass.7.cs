@@ -669,7 +669,7 @@ namespace CyvoLin
 									SettingLocal.PlaylistName = StrCmd[0];
 									if (StrCmd[2] == "")
 									{
-										if (PlayList.SetPlayList(StrCmd[0], SettingLocal.FilePathForPlaylist, SettingLocal.FilePathForMedia, VLC, true))
+										if (IsInsideFolder(SettingLocal.FilePathForPlaylist, StrCmd[0]) && PlayList.SetPlayList(StrCmd[0], SettingLocal.FilePathForPlaylist, SettingLocal.FilePathForMedia, VLC, true))
 										{
 											CountMediaPlay = CyvoLin.PlayList.ListForPlay.Length - 1;
 											VLC.Send("goto 1");
@@ -731,7 +731,7 @@ namespace CyvoLin
 
 						if ((StrCmd.Length == 1) && !FlagWall)
 						{
-							if (PlayList.SetPlayList(str2, SettingLocal.FilePathForPlaylist, SettingLocal.FilePathForMedia, VLC, true))
+							if (IsInsideFolder(SettingLocal.FilePathForPlaylist, str2) && PlayList.SetPlayList(str2, SettingLocal.FilePathForPlaylist, SettingLocal.FilePathForMedia, VLC, true))
 							{
 								CountMediaPlay = CyvoLin.PlayList.ListForPlay.Length - 1;
 								VLC.Send("goto 1");
