@@ -9,47 +9,43 @@ namespace CyvoLin
     class My_Mutex
     {
         bool FlagMitex;
+        private readonly object FlagLock = new object();
         public static Mutex MutexWait = new Mutex();
         public My_Mutex() { }
         public void WaitOne(int TimeMilisec) 
         {
             if (!MainClass.SettingLocal.windows_OR_linux)
             {
-                if (FlagMitex)
+                while (true)
                 {
-                    while (FlagMitex)
+                    lock (FlagLock)
                     {
-                        Thread.Sleep(1);
-                        // With a positive timeout, each 1 ms poll counts down once, and the flag
-                        // is forced free at zero. A timeout of -1 waits until another caller
-                        // releases it.
-                        if (TimeMilisec > 0)
+                        if (!FlagMitex)
                         {
-                            TimeMilisec--;
-                            if (TimeMilisec == 0)
-                                FlagMitex = false;
+                            // Not taken: the flag is claimed at once and the method returns.
+                            FlagMitex = true;
+                            return;
                         }
                     }
-                }
-                else
-                {
-                    // Not taken: the flag is claimed at once and the method returns.
-                    FlagMitex = true;
-                    return;
+                    Thread.Sleep(1);
+                    // With a positive timeout, each 1 ms poll counts down once, and the flag
+                    // is forced free at zero. A timeout of -1 waits until another caller
+                    // releases it.
+                    if (TimeMilisec > 0)
+                    {
+                        TimeMilisec--;
+                        if (TimeMilisec == 0)
+                            FlagMitex = false;
+                    }
                 }
             }
-            // After any wait, the flag is left cleared rather than claimed by this caller.
+            // When locking is disabled, the flag is left cleared.
             FlagMitex = false;
         }
         public void WaitOne()
         {
             if (!MainClass.SettingLocal.windows_OR_linux)
-            {
-                if (FlagMitex)
-                { WaitOne(-1); }
-                else
-                    FlagMitex = true;
-            }
+            { WaitOne(-1); }
         }
         public void ReleaseMutex() { FlagMitex = false; }
     }
