@@ -16,17 +16,15 @@ namespace CyvoLin
                 try
                 {
                     string str = File.ReadAllText(PathSetting);
-                    // Replaces the defaults set above with whatever the file holds. Fields absent
-                    // from the JSON stay at whatever the SettingsNotification constructor gives
-                    // them, so the zone object is new but its strings are null, not the defaults.
-                    // A file containing only "null" deserializes to null and leaves Settings null.
-                    Settings = GetJSON_Object(str);
+                    // Fills the defaults set above with whatever the file holds. Fields absent
+                    // from the JSON keep the values SetDefaultSettings gave them.
+                    Newtonsoft.Json.JsonConvert.PopulateObject(str, Settings);
                 }
                 catch {
                     Console.WriteLine("Error : parsing " + PathSetting);
                     // Settings was already assigned by SetDefaultSettings before the try, so this
-                    // refills the same object; if GetJSON_Object had returned before throwing,
-                    // there is nothing new to undo here.
+                    // refills the same object; any values the file set before the error are
+                    // overwritten with the defaults here.
                     SetDefaultSettings();
                 }
             }
