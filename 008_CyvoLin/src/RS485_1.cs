@@ -983,7 +983,7 @@ namespace CyvoLin
 
                     byte[] Cmd = BitConverter.GetBytes((UInt16)CMD.Set_AngleF);
                     byte[] AngleData = BitConverter.GetBytes(Convert.ToInt16(Angle));
-                    byte[] number = StringToByteArray(ggg.ToString("x2"));//name
+                    byte[] number = StringToByteArray(ggg.ToString("x6"));//name
 
                     // Packet is sub-command 2, name 3, angle 2, counter 1, which is eight bytes
                     // and matches the offsets the slave reads.
@@ -1055,7 +1055,7 @@ namespace CyvoLin
 
                     byte[] Cmd = BitConverter.GetBytes((UInt16)CMD.Set_Angle);
                     byte[] AngleData = BitConverter.GetBytes(Convert.ToInt16(Angle));
-                    byte[] number = StringToByteArray(ggg.ToString("x2"));//name
+                    byte[] number = StringToByteArray(ggg.ToString("x6"));//name
 
                     byte[] Packet = new byte[(Cmd.Length + AngleData.Length + 3) + 1];//CR
 
@@ -1240,7 +1240,7 @@ namespace CyvoLin
 
 
 
-                    byte[] number = StringToByteArray(ggg.ToString("x2"));//name
+                    byte[] number = StringToByteArray(ggg.ToString("x6"));//name
 
                     Boolean flag_broad = true;
                     for (int i = 0; i < number.Length; i++)
@@ -1315,7 +1315,7 @@ namespace CyvoLin
             {
                 uint ggg = Convert.ToUInt32(Name);
                 byte[] Cmd = BitConverter.GetBytes(cmd_Game);
-                byte[] number = StringToByteArray(ggg.ToString("x2"));//name
+                byte[] number = StringToByteArray(ggg.ToString("x6"));//name
 
                 byte[] Packet = new byte[(Cmd.Length + 3) + 1];//CR
 
@@ -1437,7 +1437,7 @@ namespace CyvoLin
                     AngleData[1]=y;
                     AngleData[2]=z;
 
-                    byte[] number = StringToByteArray(ggg.ToString("x2"));//name
+                    byte[] number = StringToByteArray(ggg.ToString("x6"));//name
 
                     byte[] Packet = new byte[(Cmd.Length + AngleData.Length + 3) + 1];//CR
 
@@ -1507,7 +1507,7 @@ namespace CyvoLin
                 ColorData[1]=G;
                 ColorData[2]=B;
 
-                byte[] number = StringToByteArray(ggg.ToString("x2"));//name
+                byte[] number = StringToByteArray(ggg.ToString("x6"));//name
 
                 byte[] Packet = new byte[(Cmd.Length + ColorData.Length + 3) + 1];//CR
 
@@ -1583,7 +1583,7 @@ namespace CyvoLin
                 AngleData[1] = Result2;
                 AngleData[2] = Result3;
 
-                byte[] number = StringToByteArray(ggg.ToString("x2"));//name
+                byte[] number = StringToByteArray(ggg.ToString("x6"));//name
 
                 byte[] Packet = new byte[(Cmd.Length + AngleData.Length + 3) + 1];//CR
 
