@@ -2616,7 +2616,7 @@ namespace CyvoLin
                 Repeat = 3;
                 while (Repeat > 0)
                 {
-                    if (PI_Get_Error_PIC(Name))
+                    if (PI_Get_Error_Eragon(Name))
                     {
                         break;
                     }
@@ -2791,7 +2791,18 @@ namespace CyvoLin
             }
 
             string sendStr = StrName + ";" + HEX_File;
-            Thread threadWriteBootloader = new Thread(WriteBootloader);
+            Thread threadWriteBootloader = new Thread(a =>
+            {
+                try
+                {
+                    WriteBootloader(a);
+                }
+                catch
+                {
+                    Console.WriteLine("Error: format is incorrect");
+                    BootloaderResult = 4;
+                }
+            });
             threadWriteBootloader.Start(sendStr);
             return true;
         }
