@@ -45,12 +45,18 @@ namespace CyvoLin
 			try 
 			{
 				Socket socketAux = (Socket)ar.AsyncState;
-				this.NewConnection (socketAux.EndAccept (ar));
+				try {
+					this.NewConnection (socketAux.EndAccept (ar));
+				}
+				catch (Exception ex) {
+					Console.WriteLine ("Error OnConnectRequest = " + ex.ToString ());
+				}
 				// Accept is re-armed only after the accepted socket is handed off, so one accept
 				// is outstanding at a time.
 				socketAux.BeginAccept (this.OnConnectRequest, socketAux);
 			}
-			catch (Exception) {
+			catch (Exception ex) {
+				Console.WriteLine ("Error OnConnectRequest = " + ex.ToString ());
 			}
 
 		}
