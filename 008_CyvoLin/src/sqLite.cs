@@ -903,8 +903,7 @@ namespace CyvoLin
 		}
 
 		/// <summary>
-		/// Uses the substring LIKE pattern, so every row whose name contains Table_Media.name is
-		/// removed, not only the row with that exact name.
+		/// Removes only the rows whose name equals Table_Media.name.
 		/// </summary>
 		public bool Delete (sqTableName TableName)
 		{
@@ -913,7 +912,7 @@ namespace CyvoLin
 				case sqTableName.media:
 					{
 
-						using (var command = new SqliteCommand ("DELETE FROM media WHERE name LIKE '%' || @name || '%';", connection)) {
+						using (var command = new SqliteCommand ("DELETE FROM media WHERE name = @name;", connection)) {
 							command.Parameters.AddWithValue ("@name", Table_Media.name);
 							if (connection.State == System.Data.ConnectionState.Closed) {
 								connection.Open ();
@@ -927,7 +926,7 @@ namespace CyvoLin
 				case sqTableName.backUP:
 					{
 
-						using (var command = new SqliteCommand ("DELETE FROM media WHERE name LIKE '%' || @name || '%';", connection_backUp)) {
+						using (var command = new SqliteCommand ("DELETE FROM media WHERE name = @name;", connection_backUp)) {
 							command.Parameters.AddWithValue ("@name", Table_Media_BackUP.name);
 							if (connection_backUp.State == System.Data.ConnectionState.Closed) {
 								connection_backUp.Open ();
@@ -946,7 +945,7 @@ namespace CyvoLin
 		}
 
 		/// <summary>
-		/// Removes rows whose name contains Table.name or Table_BackUP.name. Backup deletions are
+		/// Removes rows whose name equals Table.name or Table_BackUP.name. Backup deletions are
 		/// followed by a VACUUM on the backup file.
 		/// </summary>
 		static bool DeleteTable (sqTableName TableName)
@@ -958,7 +957,7 @@ namespace CyvoLin
 				case sqTableName.media:
 					{
 
-						using (var command = new SqliteCommand ("DELETE FROM media WHERE name LIKE '%' || @name || '%';", connection)) {
+						using (var command = new SqliteCommand ("DELETE FROM media WHERE name = @name;", connection)) {
 							command.Parameters.AddWithValue ("@name", Table.name);
 							if (connection.State == System.Data.ConnectionState.Closed) {
 								connection.Open ();
@@ -972,7 +971,7 @@ namespace CyvoLin
 				case sqTableName.backUP:
 					{
 
-						using (var command = new SqliteCommand ("DELETE FROM media WHERE name LIKE '%' || @name || '%';", connection_backUp)) {
+						using (var command = new SqliteCommand ("DELETE FROM media WHERE name = @name;", connection_backUp)) {
 							command.Parameters.AddWithValue ("@name", Table_BackUP.name);
 							if (connection_backUp.State == System.Data.ConnectionState.Closed) {
 								connection_backUp.Open ();
