@@ -255,6 +255,7 @@ namespace LogStorage
                     // so an archive has the same layout as the open chunk.
                     _fileStream.Position = 0;
                     _fileStream.CopyTo(gs);
+                    gs.Close();
                     FileSystemSyncHandler.SyncFileSystem();
                 }
 
