@@ -21,7 +21,9 @@ namespace MediaLibrary {
         public string PlaylistPath { get; }
         public string CrmPlaylistDirectoryPath { get; }
         private ImmutableDictionary<string, IMediaItem> _media;
+        private readonly object _mediaLock = new object();
         private ImmutableDictionary<string, IPlaylistItem> _playlists;
+        private readonly object _playlistsLock = new object();
         private readonly string _crmPlaylistCoreName;
         private readonly string _crmPlaylistId;
 
@@ -412,9 +414,9 @@ namespace MediaLibrary {
                 }
             }
             foreach (IMediaItem item in mediaItems) {
-                // The lock object is the dictionary instance being replaced, so each lock is taken
-                // on a different object.
-                lock (_media) {
+                // The lock object is a fixed field, so every change to the media set takes the
+                // same lock.
+                lock (_mediaLock) {
                     _media = _media.Remove(item.Id);
                 }
                 MediaInfoRepository.Remove(item.Id);
@@ -441,7 +443,7 @@ namespace MediaLibrary {
 
         public async Task Delete(IReadOnlyCollection<IPlaylistItem> playlists) {
             PlayingEntity playingEntity = await GetPlayingEntity().ConfigureAwait(false);
-            lock (_playlists) {
+            lock (_playlistsLock) {
                 _playlists = _playlists.RemoveRange(playlists.Select(p => p.Info.Id));
             }
             foreach (IPlaylistItem playlist in playlists) {
@@ -499,7 +501,7 @@ namespace MediaLibrary {
         }
 
         private void UpdateMediaItem(IMediaItem newValue) {
-            lock (_media) {
+            lock (_mediaLock) {
                 if (_media.ContainsKey(newValue.Id)) {
                     _media = _media.SetItem(newValue.Id, newValue);
                 } else {
@@ -536,7 +538,7 @@ namespace MediaLibrary {
             var playlistInfo = new PlaylistInfo(playlistPath, name, coreName, id);
             var item = new PlaylistItem(playlist, playlistInfo);
             PlaylistInfoRepository.Add(playlistInfo);
-            lock (_playlists) {
+            lock (_playlistsLock) {
                 if (_playlists.ContainsKey(id)) {
                     _playlists = _playlists.SetItem(id, item);
                 } else {
