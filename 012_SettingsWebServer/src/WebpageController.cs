@@ -411,22 +411,22 @@ namespace SettingsWebServer
             return responseJson;
         }
 
-        public Task<Result> PlayPlaylist(WebpagePlayPlaylistRequest request)
+        public async Task<Result> PlayPlaylist(WebpagePlayPlaylistRequest request)
         {
             var playlist = MediaLibrary.GetPlaylist(request.Id);
             if (playlist == null)
             {
                 var result = Result.Fail(1002, "Can't find playlist with id: " + request.Id);
-                return Task.FromResult(result);
+                return result;
             }
 
-            if (request.Index == 0)
+            if (request.Index == 0 || !MediaUtils.AreSame(playlist.Info, await MediaLibrary.GetPlayingEntity().ConfigureAwait(false)))
             {
-                return MediaPlayer.PlayPlaylist(playlist, request.Index);
+                return await MediaPlayer.PlayPlaylist(playlist, request.Index).ConfigureAwait(false);
             }
 
             int coreIndex = playlist.Playlist.AppToCoreIndex(request.Index);
-            return MediaPlayer.SendPlayerCommand(PlayerCommand.GoTo(coreIndex));
+            return await MediaPlayer.SendPlayerCommand(PlayerCommand.GoTo(coreIndex)).ConfigureAwait(false);
         }
 
         public async Task<WebResponse> PlayPlaylist(WebRequest request)
