@@ -65,6 +65,7 @@ namespace SingleAppService
                     return;
                 }
 
+                _canceled = false;
                 Task.Run(() => DownloadUpdate(connection, request));
             }
             catch (Exception ex)
@@ -238,7 +239,7 @@ namespace SingleAppService
         private bool IsPackageInCache(IPackageInfo package, out PackageCacheItem cachedPackage)
         {
             cachedPackage = Cache.Get(package.Name);
-            return cachedPackage != null;
+            return cachedPackage != null && cachedPackage.Info.Version == package.Version;
         }
 
         private void MoveToCache(string folderPath)

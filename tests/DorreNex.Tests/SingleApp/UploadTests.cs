@@ -127,8 +127,11 @@ namespace DorreNex.Tests.SingleApp
             client.StartInstallUpdateEvent += (_, time) => expectedInstallTime = time;
 
             await client.Connect(IPAddress.Loopback, device.Config.AppServiceSettings.UpdateServerPort, TimeSpan.FromSeconds(5));
+            // An update the app cancels does not hold back the next one.
+            var canceled = await client.UploadPackages(new UpdateUploadArgs(new[] { appPackage }, token: new CancellationToken(true))).WaitAsync(TimeSpan.FromSeconds(60));
             var result = await client.UploadPackages(new UpdateUploadArgs(new[] { appPackage })).WaitAsync(TimeSpan.FromSeconds(60));
 
+            Assert.Equal(DataUploadResult.Canceled, canceled.Result);
             Assert.Equal((DataUploadResult.Ok, PackageInstallResult.Ok), (result.Result, result.InstallResult));
             Assert.Equal(TimeSpan.FromMinutes(1), expectedInstallTime);
             Assert.Contains("appapi-test-tool 1.2.3", File.ReadAllLines(Path.Combine(PrivateView.StateFolder, "installed-packages")));
