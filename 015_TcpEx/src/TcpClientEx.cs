@@ -168,6 +168,10 @@ namespace TcpEx
                 while (_client.Connected)
                 {
                     var dataReceived = await ReadAsyncInner().ConfigureAwait(false);
+                    if (dataReceived == null)
+                    {
+                        break;
+                    }
 
                     if (Config.RaiseReadEventOnThreadPool)
                     {
