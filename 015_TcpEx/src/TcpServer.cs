@@ -21,6 +21,8 @@ namespace TcpEx
         /// </summary>
         private List<ITcpClient<T>> _clients;
 
+        private readonly object _clientsLock = new object();
+
         /// <summary>
         /// Message processor factory
         /// </summary>
@@ -172,10 +174,13 @@ namespace TcpEx
             client.DisconnectEvent += OnClientDisconnect;
 
             //Save new client
-            var newClients = new List<ITcpClient<T>>(_clients.Count + 1);
-            newClients.AddRange(_clients);
-            newClients.Add(client);
-            _clients = newClients;
+            lock (_clientsLock)
+            {
+                var newClients = new List<ITcpClient<T>>(_clients.Count + 1);
+                newClients.AddRange(_clients);
+                newClients.Add(client);
+                _clients = newClients;
+            }
 
             ConnectEvent?.Invoke(this, client);
         }
@@ -188,12 +193,15 @@ namespace TcpEx
             }
             client.DisconnectEvent -= OnClientDisconnect;
 
-            if (_clients.Contains(client))
+            lock (_clientsLock)
             {
-                //Save new client
-                var newClients = new List<ITcpClient<T>>(_clients);
-                newClients.Remove(client);
-                _clients = newClients;
+                if (_clients.Contains(client))
+                {
+                    //Save new client
+                    var newClients = new List<ITcpClient<T>>(_clients);
+                    newClients.Remove(client);
+                    _clients = newClients;
+                }
             }
         }
 
