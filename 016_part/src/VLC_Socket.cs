@@ -158,11 +158,13 @@ public class Socket_LIB
         Send("key");//key（エンター）
         Thread.Sleep(50);
         // Setting StopThread lets the reader loop exit after its current Read returns, so the
-        // probe reply goes to listeners and the read below can take the reply to Message; this
-        // only works if the reader is not blocked waiting for more data.
+        // probe reply goes to listeners and the read below can take the reply to Message; the
+        // reader is waited for so it no longer reads from the stream.
         StopThread=true;//ループ停止
         Send("is_playing");
         Thread.Sleep(50);
+        if (ThreadRead!=null && ThreadRead!=Thread.CurrentThread)
+        { ThreadRead.Join(); }
         // Cleared before the new reader starts below, since a reader that sees StopThread set
         // exits at once.
         StopThread=false;//ループ再開
