@@ -29,7 +29,7 @@ namespace Wifi
                 // A rejected name yields a null state rather than an exception.
                 return new WpaState(null);
             }
-            string foundStatusRow = Terminal.Execute($"wpa_cli -i{interfaceName} status").Output
+            string foundStatusRow = Terminal.Execute(string.IsNullOrEmpty(interfaceName) ? "wpa_cli status" : $"wpa_cli -i{interfaceName} status").Output
                 .Split('\n')
                 .FirstOrDefault(s => s.StartsWith("wpa_state=", StringComparison.Ordinal));
             // No wpa_state= line gives a null state.
