@@ -1,4 +1,4 @@
-// Stand-in for the Equals.Fody attributes, written from their callers in 007_PelriVel.
+// Stand-in for the Equals.Fody attributes, written from their callers in PelriVel.
 // The weaver is not used: the equality members it wrote are written by hand in each marked class.
 using System;
 

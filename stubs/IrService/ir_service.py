@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-# Stand-in for the device's IR receiver service, written from its caller (002_Box IrControlClient):
+# Stand-in for the device's IR receiver service, written from its caller (Box IrControlClient):
 # a TCP server reading newline-terminated JSON commands. For {"command":"add_remote","timeout":N}
 # it waits up to N seconds for a remote to pair, that is for a line (the remote's name) appended
 # to the --remotes file while it waits, then sends one JSON line back: {"result":"paired",

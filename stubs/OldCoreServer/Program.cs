@@ -1,4 +1,4 @@
-// Stand-in for the old core server, the peer of CyvoLin's ClassSock (003), written from ClassSock:
+// Stand-in for the old core server, the peer of CyvoLin's ClassSock (ClientDll), written from ClassSock:
 // it announces itself on 127.0.0.1 by UDP (port 4001, SET_IP), takes the device's login on TCP
 // 127.0.0.1:1285, hands it a session key, then sends the commands typed on its input as
 // "code data" lines (e.g. "2201" or "2017") and prints the device's answers. It never registers

@@ -1,4 +1,4 @@
-// Stand-in for the PemUtils library's PemReader, written from its callers (012 RsaCryptoEngine):
+// Stand-in for the PemUtils library's PemReader, written from its callers (SettingsWebServer RsaCryptoEngine):
 // reads one PEM RSA key (public, PKCS#1 or PKCS#8 private) over the framework's PEM import.
 using System.IO;
 using System.Security.Cryptography;

@@ -1,4 +1,4 @@
-// Stand-in for the PemUtils library's PemWriter, written from its callers (012 CrossPlatformRsaKeyGenerator):
+// Stand-in for the PemUtils library's PemWriter, written from its callers (SettingsWebServer CrossPlatformRsaKeyGenerator):
 // writes an RSA key as a PEM block (SubjectPublicKeyInfo "PUBLIC KEY", PKCS#1 "RSA PRIVATE KEY")
 // over the framework's key export, wrapping the base64 at the given line length.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for the cloud platform server, written from its client (011 PlatformService and
+// Stand-in for the cloud platform server, written from its client (PlatformService and
 // PlatformRoutes): a plain HTTP server on 127.0.0.1 that serves what is placed in its data folder
 // and stores what devices upload. It refuses every activation and sends no licence features.
 //   settings.json            device settings (its "features" are always sent empty)

@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 # Stand-in for the VLC player's remote-control interface (vlc --rc-host), written from its
-# caller (CyvoLin's player link, 016 Socket_LIB): a TCP server on 127.0.0.1 that keeps a queue
+# caller (CyvoLin's player link, Socket_LIB): a TCP server on 127.0.0.1 that keeps a queue
 # of media, "plays" each for its length (ffprobe, else 10 s) and reports "status change" lines
 # as VLC does. Commands: add, clear, goto, play, stop, pause, next, prev, repeat, get_title,
 # get_time, stats, is_playing; others (key, volume, ...) are accepted and ignored.

@@ -17,7 +17,7 @@ namespace CyvoLin.Tests
 {
     /// <summary>
     /// One run of CyvoLin's MainClass for the whole test run (its state is static): on a scratch
-    /// copy of 008_CyvoLin/settings with a one-second clip (and a text file) in media/ and as the loading notice in
+    /// copy of CyvoLin/settings with a one-second clip (and a text file) in media/ and as the loading notice in
     /// logo/, with the test as the CRM service (PortServis) and as the player (cmdComands, whose
     /// start command here only records that it ran), both on 127.0.0.1 ports chosen free.
     /// CyvoLin runs system tools (systemctl, df into /dev/shm), so outside the private view of
@@ -222,12 +222,12 @@ namespace CyvoLin.Tests
         }
 
         /// <summary>
-        /// 008's shipped settings in a folder, with the player's start command (setting.xml's
+        /// CyvoLin's shipped settings in a folder, with the player's start command (setting.xml's
         /// cmdComands) and the CRM service's port (PortServis) given.
         /// </summary>
         public static void CopySettings(string folder, string cmdComands, int portServis)
         {
-            CopyFolder(Path.Combine(RepoRoot(), "008_CyvoLin", "settings"), folder);
+            CopyFolder(Path.Combine(RepoRoot(), "CyvoLin", "settings"), folder);
             string settingXml = Path.Combine(folder, "setting.xml");
             File.WriteAllText(settingXml, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(settingXml),
                 "<cmdComands>.*</cmdComands>", "<cmdComands>" + cmdComands + "</cmdComands>"));

@@ -9,7 +9,7 @@ using PelriVel;
 namespace DorreNex.Tests.DorreNex
 {
     /// <summary>
-    /// DorreNexApp as Program.Main starts it, on 006's shipped files copied to a scratch folder that
+    /// DorreNexApp as Program.Main starts it, on DorreNexApp's shipped files copied to a scratch folder that
     /// becomes the working folder, with the platform stand-in as its platform and the test playing
     /// its core. It reaches the Wi-Fi tools, so it runs inside the private view (Wifi/PrivateView).
     /// </summary>
@@ -27,7 +27,7 @@ namespace DorreNex.Tests.DorreNex
         public static string Source([CallerFilePath] string sourceFile = null)
         {
             var source = Path.GetDirectoryName(sourceFile);
-            while (!Directory.Exists(Path.Combine(source, "006_DorreNexApp")))
+            while (!Directory.Exists(Path.Combine(source, "DorreNexApp")))
             {
                 source = Path.GetDirectoryName(source);
             }
@@ -60,10 +60,10 @@ namespace DorreNex.Tests.DorreNex
             var source = Source();
             foreach (var file in new[] { "config-linux.yaml", "messages.yaml", "device-token", "serial-number", "upload-server.crt", "masterbox-firmware-settings.json" })
             {
-                File.Copy(Path.Combine(source, "006_DorreNexApp", file), Path.Combine(device.Folder, file));
+                File.Copy(Path.Combine(source, "DorreNexApp", file), Path.Combine(device.Folder, file));
             }
 
-            CopyFolder(Path.Combine(source, "012_SettingsWebServer", "www"), Path.Combine(device.Folder, "www"));
+            CopyFolder(Path.Combine(source, "SettingsWebServer", "www"), Path.Combine(device.Folder, "www"));
             device.Platform = await PlatformStandIn.Start();
             try
             {

@@ -10,7 +10,7 @@ using SingleAppClient;
 namespace DorreNex.Tests.SingleApp
 {
     /// <summary>
-    /// The mobile app's side of a running DorreNexDevice: 013's AppClient with the app's token.
+    /// The mobile app's side of a running DorreNexDevice: SingleAppClient's AppClient with the app's token.
     /// </summary>
     public static class App
     {

@@ -16,7 +16,7 @@ using Xunit;
 namespace DorreNex.Tests.SingleApp
 {
     /// <summary>
-    /// The app API of the running DorreNexApp, with 013's AppClient playing the mobile app.
+    /// The app API of the running DorreNexApp, with SingleAppClient's AppClient playing the mobile app.
     /// </summary>
     public class AppApiTests
     {

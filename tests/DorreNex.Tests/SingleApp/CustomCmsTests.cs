@@ -29,7 +29,7 @@ namespace DorreNex.Tests.SingleApp
             cms.Start();
             File.WriteAllText(Path.Combine(cmsFolder, "device-1", "commands.json"), new JObject
             {
-                ["appToken"] = App.Token(Path.Combine(DorreNexDevice.Source(), "006_DorreNexApp", "device-token")),
+                ["appToken"] = App.Token(Path.Combine(DorreNexDevice.Source(), "DorreNexApp", "device-token")),
                 ["commands"] = new JArray
                 {
                     new JObject { ["id"] = 1, ["method"] = "GET", ["route"] = "PinCode" },

@@ -19,7 +19,7 @@ using Xunit;
 namespace DorreNex.Tests.SingleApp
 {
     /// <summary>
-    /// The media and update upload servers of the running DorreNexApp, with 013's clients.
+    /// The media and update upload servers of the running DorreNexApp, with SingleAppClient's clients.
     /// </summary>
     public class UploadTests
     {

@@ -19,7 +19,7 @@ namespace DorreNex.Tests.Together
 {
     /// <summary>
     /// DorreNexApp on its shipped config with CyvoLin as its core: "mono CyvoLin.exe -p ./" on a
-    /// copy of 008's shipped settings (the display board is its register file "i2c", the player
+    /// copy of CyvoLin's shipped settings (the display board is its register file "i2c", the player
     /// the VlcRc stand-in), both in one private view with its own network, so the shipped ports
     /// (core port 1336) are theirs.
     /// </summary>
@@ -100,7 +100,7 @@ namespace DorreNex.Tests.Together
         private static Process StartCyvoLin(string settings, string dorreNex)
         {
             string source = DorreNexDevice.Source();
-            DorreNexDevice.CopyFolder(Path.Combine(source, "008_CyvoLin", "settings"), settings);
+            DorreNexDevice.CopyFolder(Path.Combine(source, "CyvoLin", "settings"), settings);
             // One media folder and one playlist folder for both, as the README's start joins them.
             foreach (var (link, folder) in new[] { ("media", "files"), ("playlists", "playlists") })
             {
