@@ -3,11 +3,11 @@ using System.Net.Sockets;
 
 internal class UdpState
 {
-    internal UdpClient c;
-    internal IPEndPoint e;
-    internal UdpState(UdpClient c, IPEndPoint e)
+    internal UdpClient client;
+    internal IPEndPoint endPoint;
+    internal UdpState(UdpClient client, IPEndPoint endPoint)
     {
-        this.c = c;
-        this.e = e;
+        this.client = client;
+        this.endPoint = endPoint;
     }
 }

@@ -963,10 +963,10 @@ namespace CyvoLin
             {
                 if (System.IO.File.Exists(FileKey))
                 {
-                    byte[] KeyArraynetx;
+                    byte[] KeyBytes;
                     try
                     {
-                        KeyArraynetx = File.ReadAllBytes(FileKey);
+                        KeyBytes = File.ReadAllBytes(FileKey);
                     }
                     catch
                     {
@@ -981,7 +981,7 @@ namespace CyvoLin
                         // The key bytes are framed by two 0x04 commands to register 3.
                         i2c.WriteBytes(I2CAddress, 3, buf);//Write
 
-                        foreach (var t in KeyArraynetx)
+                        foreach (var t in KeyBytes)
                         {
                             buf[0] = t;
                             // Each byte is written on its own to register 0x82, in file order. An

@@ -254,7 +254,7 @@ namespace CyvoLin
                     Display.ErrorI2C = false;
                 }
                 Console.Write("VersionFPGA = " + VersionFPGA + " \n");
-                int loop = 0;
+                int flashResult = 0;
                 switch (VersionFPGA)
                 {
                     case "0.0.0":
@@ -267,7 +267,7 @@ namespace CyvoLin
                                 // argument 0. Start-up does not wait for it.
                                 var ThreadWriteXSVF = new Thread(WriteXSVF);
                                 ThreadWriteXSVF.Start(0);
-                                loop = 2;
+                                flashResult = 2;
                             }
                             else
                             {
@@ -276,7 +276,7 @@ namespace CyvoLin
                                 MessageCRM.Add(3004);
                                 MessageErr.Add(3004);
                                 Mode = 5;
-                                loop = 2;
+                                flashResult = 2;
                             }
                         }
                         else
@@ -284,9 +284,9 @@ namespace CyvoLin
                             MessageCRM.Add(3004);
                             MessageErr.Add(3004);
                             Mode = 5;
-                            loop = 2;
+                            flashResult = 2;
                         }
-                        switch (loop)
+                        switch (flashResult)
                         {
                             case 0:
                                 Mode = 5;
@@ -313,13 +313,13 @@ namespace CyvoLin
                         {
                             // The update check returns 0 to 3. Each value selects one of the
                             // message and mode combinations below.
-                            loop = СheckUpdateFPGA();
+                            flashResult = СheckUpdateFPGA();
                         }
                         else
                         {
-                            loop = 1;
+                            flashResult = 1;
                         }
-                        switch (loop)
+                        switch (flashResult)
                         {
                             case 0:
                                 //LoadMode
@@ -982,10 +982,10 @@ namespace CyvoLin
 		private static string GenerateName()
 		{
 			string r = "";
-			var CodeName = new Random();
+			var random = new Random();
 			for (int i = 0; i < 10; i++)
 			{
-				int Part = CodeName.Next(0, 26);
+				int Part = random.Next(0, 26);
 				char CodePart = (char)('a' + Part);
 				r = r + CodePart.ToString();
 			}

@@ -508,9 +508,9 @@ namespace CyvoLin
                                                 // "goto 5" the text is "5" and the data is 11 bytes.
                                                 byte[] val_goto = new byte[cnt_data - 10];
                                                 Array.Copy(LIST_1, 13, val_goto, 0, cnt_data - 10);
-                                                string cnt_goto = System.Text.Encoding.UTF8.GetString(val_goto);
+                                                string text_goto = System.Text.Encoding.UTF8.GetString(val_goto);
                                                 MainClass.CMD_SYNC.code = 2102;
-                                                MainClass.CMD_SYNC.data = "goto " + cnt_goto; break;
+                                                MainClass.CMD_SYNC.data = "goto " + text_goto; break;
 
                                             // Synchronised playlist: the name is saved in the
                                             // local settings before the player is set, and
@@ -520,11 +520,11 @@ namespace CyvoLin
 
                                                 byte[] val_pls = new byte[cnt_data - 10];
                                                 Array.Copy(LIST_1, 13, val_pls, 0, cnt_data - 10);
-                                                string cnt_pls = System.Text.Encoding.UTF8.GetString(val_pls);
-                                                MainClass.CMD_SYNC.data = cnt_pls;
+                                                string name_pls = System.Text.Encoding.UTF8.GetString(val_pls);
+                                                MainClass.CMD_SYNC.data = name_pls;
 
-                                                MainClass.SettingLocal.PlaylistName = cnt_pls;
-                                                MainClass.SettingLocal.SaveSettingLocal("PlaylistName", cnt_pls);
+                                                MainClass.SettingLocal.PlaylistName = name_pls;
+                                                MainClass.SettingLocal.SaveSettingLocal("PlaylistName", name_pls);
                                               
                                                 
 
@@ -545,10 +545,10 @@ namespace CyvoLin
 
                                                 byte[] val_pls_2 = new byte[cnt_data - 10];
                                                 Array.Copy(LIST_1, 13, val_pls_2, 0, cnt_data - 10);
-                                                string cnt_pls_2 = System.Text.Encoding.UTF8.GetString(val_pls_2);
-                                                MainClass.CMD_SYNC.data = cnt_pls_2;
+                                                string name_pls_2 = System.Text.Encoding.UTF8.GetString(val_pls_2);
+                                                MainClass.CMD_SYNC.data = name_pls_2;
 
-                                                if (MainClass.PlayList.SetPlayList(cnt_pls_2,MainClass.SettingLocal.FilePathForPlaylist, MainClass.SettingLocal.FilePathForMedia, MainClass.VLC, true))
+                                                if (MainClass.PlayList.SetPlayList(name_pls_2,MainClass.SettingLocal.FilePathForPlaylist, MainClass.SettingLocal.FilePathForMedia, MainClass.VLC, true))
                                                 {
 
                                                     // CountMediaPlay is set to the index of the last
@@ -572,8 +572,8 @@ namespace CyvoLin
 
                                                 // The playlist name is saved even when the list
                                                 // could not be set and the logo is shown instead.
-                                                MainClass.SettingLocal.PlaylistName = cnt_pls_2;
-                                                MainClass.SettingLocal.SaveSettingLocal("PlaylistName", cnt_pls_2);
+                                                MainClass.SettingLocal.PlaylistName = name_pls_2;
+                                                MainClass.SettingLocal.SaveSettingLocal("PlaylistName", name_pls_2);
 
                                                 break;
                                             default: MainClass.CMD_SYNC.data = "1"; break;
@@ -796,12 +796,12 @@ namespace CyvoLin
         {
             // Every command method first stops TimerWallSet_Time and waits 400 ms, sends its
             // frames, and turns the timer back on only if it was running before.
-            bool StopWoodTimer = false;
+            bool StoppedWallTimer = false;
                    
                 if (MainClass.TimerWallSet_Time.Enabled)
                 {
                 MainClass.TimerWallSet_Time.Enabled = false;
-                StopWoodTimer = true;
+                StoppedWallTimer = true;
                 Thread.Sleep(400);
             }
 
@@ -816,7 +816,7 @@ namespace CyvoLin
                     System.Threading.Thread.Sleep(250);
 
 
-            if (StopWoodTimer)
+            if (StoppedWallTimer)
             { MainClass.TimerWallSet_Time.Enabled = true; }
 
         }
@@ -829,11 +829,11 @@ namespace CyvoLin
 
         public override void PI_Motor_Off(string[] Name)
         {
-            bool StopWoodTimer = false;
+            bool StoppedWallTimer = false;
             if (MainClass.TimerWallSet_Time.Enabled)
             {
                 MainClass.TimerWallSet_Time.Enabled = false;
-                StopWoodTimer = true;
+                StoppedWallTimer = true;
                 Thread.Sleep(400);
             }
                     Send(AddressMaster, NoAddressSlave, 0, 5, null);
@@ -843,7 +843,7 @@ namespace CyvoLin
                     Send(AddressMaster, NoAddressSlave, 0, 5, null);
                     System.Threading.Thread.Sleep(250);
 
-            if (StopWoodTimer)
+            if (StoppedWallTimer)
             { MainClass.TimerWallSet_Time.Enabled = true; }
 
         }
@@ -856,11 +856,11 @@ namespace CyvoLin
 
         public override void PI_Power_On(string[] Name)
         {
-            bool StopWoodTimer = false;
+            bool StoppedWallTimer = false;
             if (MainClass.TimerWallSet_Time.Enabled)
             {
                 MainClass.TimerWallSet_Time.Enabled = false;
-                StopWoodTimer = true;
+                StoppedWallTimer = true;
                 Thread.Sleep(400);
             }
                     Send(AddressMaster, NoAddressSlave, 0, 6, null);
@@ -870,7 +870,7 @@ namespace CyvoLin
                     Send(AddressMaster, NoAddressSlave, 0, 6, null);
                     System.Threading.Thread.Sleep(250);
 
-            if (StopWoodTimer)
+            if (StoppedWallTimer)
             { MainClass.TimerWallSet_Time.Enabled = true; }
 
         }
@@ -883,11 +883,11 @@ namespace CyvoLin
 
         public override void PI_Diagnostic_On(string[] Name)
         {
-                      bool StopWoodTimer= false;
+                      bool StoppedWallTimer= false;
             if (MainClass.TimerWallSet_Time.Enabled)
             {
                 MainClass.TimerWallSet_Time.Enabled = false;
-                StopWoodTimer = true;
+                StoppedWallTimer = true;
                 Thread.Sleep(400);
             }
 
@@ -901,7 +901,7 @@ namespace CyvoLin
                     Send(AddressMaster, NoAddressSlave, (UInt16)LIST_1.Length, 9, LIST_1);
                     System.Threading.Thread.Sleep(250);
 
-            if (StopWoodTimer)
+            if (StoppedWallTimer)
             { MainClass.TimerWallSet_Time.Enabled = true; }
         }
 
@@ -913,11 +913,11 @@ namespace CyvoLin
 
         public override void PI_Diagnostic_Off(string[] Name)
         {
-              bool StopWoodTimer = false;
+              bool StoppedWallTimer = false;
             if (MainClass.TimerWallSet_Time.Enabled)
             {
                 MainClass.TimerWallSet_Time.Enabled = false;
-                StopWoodTimer = true;
+                StoppedWallTimer = true;
                 Thread.Sleep(400);
             }
 
@@ -929,7 +929,7 @@ namespace CyvoLin
                     Send(AddressMaster, NoAddressSlave, (UInt16)LIST_1.Length, 9, LIST_1);
                     System.Threading.Thread.Sleep(250);
 
-            if (StopWoodTimer)
+            if (StoppedWallTimer)
             { MainClass.TimerWallSet_Time.Enabled = true; }
         }
 
@@ -941,11 +941,11 @@ namespace CyvoLin
 
         public override void PI_Power_Off(string[] Name)
         {
-             bool StopWoodTimer = false;
+             bool StoppedWallTimer = false;
             if (MainClass.TimerWallSet_Time.Enabled)
             {
                 MainClass.TimerWallSet_Time.Enabled = false;
-                StopWoodTimer = true;
+                StoppedWallTimer = true;
                 Thread.Sleep(400);
             }
                     Send(AddressMaster, NoAddressSlave, 0, 7, null);
@@ -955,7 +955,7 @@ namespace CyvoLin
                     Send(AddressMaster, NoAddressSlave, 0, 7, null);
                     System.Threading.Thread.Sleep(250);
 
-            if (StopWoodTimer)
+            if (StoppedWallTimer)
             { MainClass.TimerWallSet_Time.Enabled = true; }
 
         }
@@ -966,11 +966,11 @@ namespace CyvoLin
         /// </summary>
         public override void PI_Set_Diff_AngleF(string Name, int Angle)
         {
-                      bool StopWoodTimer = false;
+                      bool StoppedWallTimer = false;
             if (MainClass.TimerWallSet_Time.Enabled)
             {
                 MainClass.TimerWallSet_Time.Enabled = false;
-                StopWoodTimer = true;
+                StoppedWallTimer = true;
                 Thread.Sleep(400);
             }
 
@@ -979,11 +979,11 @@ namespace CyvoLin
                 {
                     // Convert.ToUInt32 throws on a non-number name; the catch below logs it and no
                     // frame is sent.
-                    uint ggg = Convert.ToUInt32(Name); 
+                    uint deviceNumber = Convert.ToUInt32(Name); 
 
                     byte[] Cmd = BitConverter.GetBytes((UInt16)CMD.Set_AngleF);
                     byte[] AngleData = BitConverter.GetBytes(Convert.ToInt16(Angle));
-                    byte[] number = StringToByteArray(ggg.ToString("x6"));//name
+                    byte[] number = StringToByteArray(deviceNumber.ToString("x6"));//name
 
                     // Packet is sub-command 2, name 3, angle 2, counter 1, which is eight bytes
                     // and matches the offsets the slave reads.
@@ -1030,7 +1030,7 @@ namespace CyvoLin
 
             }
 
-            if (StopWoodTimer)
+            if (StoppedWallTimer)
             { MainClass.TimerWallSet_Time.Enabled = true; }
         }
 
@@ -1039,11 +1039,11 @@ namespace CyvoLin
         /// </summary>
         public override void PI_Set_Diff_Angle(string Name, int Angle)
         {
-                      bool StopWoodTimer = false;
+                      bool StoppedWallTimer = false;
             if (MainClass.TimerWallSet_Time.Enabled)
             {
                 MainClass.TimerWallSet_Time.Enabled = false;
-                StopWoodTimer = true;
+                StoppedWallTimer = true;
                 Thread.Sleep(400);
             }
 
@@ -1051,11 +1051,11 @@ namespace CyvoLin
             {
                 try
                 {
-                    uint ggg = Convert.ToUInt32(Name);
+                    uint deviceNumber = Convert.ToUInt32(Name);
 
                     byte[] Cmd = BitConverter.GetBytes((UInt16)CMD.Set_Angle);
                     byte[] AngleData = BitConverter.GetBytes(Convert.ToInt16(Angle));
-                    byte[] number = StringToByteArray(ggg.ToString("x6"));//name
+                    byte[] number = StringToByteArray(deviceNumber.ToString("x6"));//name
 
                     byte[] Packet = new byte[(Cmd.Length + AngleData.Length + 3) + 1];//CR
 
@@ -1100,7 +1100,7 @@ namespace CyvoLin
 
             }
 
-            if (StopWoodTimer)
+            if (StoppedWallTimer)
             { MainClass.TimerWallSet_Time.Enabled = true; }
         }
 
@@ -1131,11 +1131,11 @@ namespace CyvoLin
         /// </summary>
         public override void PI_Send_Player_CMD(string Name, int code, string CMD_Send, int TimeForSync)
         {
-                 bool StopWoodTimer = false;
+                 bool StoppedWallTimer = false;
             if (MainClass.TimerWallSet_Time.Enabled)
             {
                 MainClass.TimerWallSet_Time.Enabled = false;
-                StopWoodTimer = true;
+                StoppedWallTimer = true;
                 Thread.Sleep(400);
             }
 
@@ -1145,7 +1145,7 @@ namespace CyvoLin
                     byte[] CMD_FOR_SLAVE = new byte[1];
                     // An empty name is sent to device 17000.
                     if (Name == "") { Name = "17000"; };
-                    uint ggg = Convert.ToUInt32(Name);
+                    uint deviceNumber = Convert.ToUInt32(Name);
 
                     byte[] list_dt = new byte[1];
                     int  Size_list_send = 0;
@@ -1157,7 +1157,7 @@ namespace CyvoLin
 
                     if (code != 2014 && code != 2102)
                     {
-                        if (StopWoodTimer)
+                        if (StoppedWallTimer)
                         { MainClass.TimerWallSet_Time.Enabled = true; }
                         return;
                     }
@@ -1240,7 +1240,7 @@ namespace CyvoLin
 
 
 
-                    byte[] number = StringToByteArray(ggg.ToString("x6"));//name
+                    byte[] number = StringToByteArray(deviceNumber.ToString("x6"));//name
 
                     Boolean flag_broad = true;
                     for (int i = 0; i < number.Length; i++)
@@ -1295,7 +1295,7 @@ namespace CyvoLin
                 }
             }
 
-            if (StopWoodTimer)
+            if (StoppedWallTimer)
             { MainClass.TimerWallSet_Time.Enabled = true; }
 
         }
@@ -1304,18 +1304,18 @@ namespace CyvoLin
       //--------CASINO-----------
         public void PI_Send_SMD_Game(string Name, UInt16 cmd_Game, int reply)
         {
-            bool StopWoodTimer = false;
+            bool StoppedWallTimer = false;
             if (MainClass.TimerWallSet_Time.Enabled)
             {
                 MainClass.TimerWallSet_Time.Enabled = false;
-                StopWoodTimer = true;
+                StoppedWallTimer = true;
                 Thread.Sleep(400);
             }
             try
             {
-                uint ggg = Convert.ToUInt32(Name);
+                uint deviceNumber = Convert.ToUInt32(Name);
                 byte[] Cmd = BitConverter.GetBytes(cmd_Game);
-                byte[] number = StringToByteArray(ggg.ToString("x6"));//name
+                byte[] number = StringToByteArray(deviceNumber.ToString("x6"));//name
 
                 byte[] Packet = new byte[(Cmd.Length + 3) + 1];//CR
 
@@ -1357,7 +1357,7 @@ namespace CyvoLin
             {
                 Console.WriteLine("Error 485: Set = " + cmd_Game);
             }
-            if (StopWoodTimer)
+            if (StoppedWallTimer)
             { MainClass.TimerWallSet_Time.Enabled = true; }
         }
 
@@ -1418,18 +1418,18 @@ namespace CyvoLin
         /// </summary>
         public override void Pi_SetCoordinate(string Name, byte x, byte y, byte z)
         {
-                  bool StopWoodTimer = false;
+                  bool StoppedWallTimer = false;
             if (MainClass.TimerWallSet_Time.Enabled)
             {
                 MainClass.TimerWallSet_Time.Enabled = false;
-                StopWoodTimer = true;
+                StoppedWallTimer = true;
                 Thread.Sleep(400);
             }
 
             {
                 try
                 {
-                    uint ggg = Convert.ToUInt32(Name);
+                    uint deviceNumber = Convert.ToUInt32(Name);
 
                     byte[] Cmd = BitConverter.GetBytes((UInt16)CMD.SetCoordinate);
                     byte[] AngleData = new byte[3];
@@ -1437,7 +1437,7 @@ namespace CyvoLin
                     AngleData[1]=y;
                     AngleData[2]=z;
 
-                    byte[] number = StringToByteArray(ggg.ToString("x6"));//name
+                    byte[] number = StringToByteArray(deviceNumber.ToString("x6"));//name
 
                     byte[] Packet = new byte[(Cmd.Length + AngleData.Length + 3) + 1];//CR
 
@@ -1475,7 +1475,7 @@ namespace CyvoLin
 
             }
 
-            if (StopWoodTimer)
+            if (StoppedWallTimer)
             { MainClass.TimerWallSet_Time.Enabled = true; }
         
         }
@@ -1490,16 +1490,16 @@ namespace CyvoLin
         /// </summary>
         public override void PI_InitBrightnessDisplay_Casino(string Name, byte R, byte G, byte B)
         {
-            bool StopWoodTimer = false;
+            bool StoppedWallTimer = false;
             if (MainClass.TimerWallSet_Time.Enabled)
             {
                 MainClass.TimerWallSet_Time.Enabled = false;
-                StopWoodTimer = true;
+                StoppedWallTimer = true;
                 Thread.Sleep(400);
             }
             try
             {
-                uint ggg = Convert.ToUInt32(Name);
+                uint deviceNumber = Convert.ToUInt32(Name);
                 byte[] Cmd = BitConverter.GetBytes((UInt16)CMD.InitBrightness_Casino);
 
                 byte[] ColorData = new byte[3];
@@ -1507,7 +1507,7 @@ namespace CyvoLin
                 ColorData[1]=G;
                 ColorData[2]=B;
 
-                byte[] number = StringToByteArray(ggg.ToString("x6"));//name
+                byte[] number = StringToByteArray(deviceNumber.ToString("x6"));//name
 
                 byte[] Packet = new byte[(Cmd.Length + ColorData.Length + 3) + 1];//CR
 
@@ -1556,7 +1556,7 @@ namespace CyvoLin
             {
                 Console.WriteLine("Error 485: InitBrightness_Casino");
             }
-            if (StopWoodTimer)
+            if (StoppedWallTimer)
             { MainClass.TimerWallSet_Time.Enabled = true; }
         }
 
@@ -1565,17 +1565,17 @@ namespace CyvoLin
         /// </summary>
         public override void Stop_Casino(string Name, byte Result1, byte Result2, byte Result3)
         {
-            bool StopWoodTimer = false;
+            bool StoppedWallTimer = false;
             if (MainClass.TimerWallSet_Time.Enabled)
             {
                 MainClass.TimerWallSet_Time.Enabled = false;
-                StopWoodTimer = true;
+                StoppedWallTimer = true;
                 Thread.Sleep(400);
             }
 
             try
             {
-                uint ggg = Convert.ToUInt32(Name);
+                uint deviceNumber = Convert.ToUInt32(Name);
 
                 byte[] Cmd = BitConverter.GetBytes((UInt16)CMD.STOP);
                 byte[] AngleData = new byte[3];
@@ -1583,7 +1583,7 @@ namespace CyvoLin
                 AngleData[1] = Result2;
                 AngleData[2] = Result3;
 
-                byte[] number = StringToByteArray(ggg.ToString("x6"));//name
+                byte[] number = StringToByteArray(deviceNumber.ToString("x6"));//name
 
                 byte[] Packet = new byte[(Cmd.Length + AngleData.Length + 3) + 1];//CR
 
@@ -1633,7 +1633,7 @@ namespace CyvoLin
 
 
 
-            if (StopWoodTimer)
+            if (StoppedWallTimer)
             { MainClass.TimerWallSet_Time.Enabled = true; }
         }
 

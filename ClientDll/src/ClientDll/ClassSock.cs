@@ -206,8 +206,8 @@ namespace ClientDll
                         {
                             Thread.Sleep(100);
                             SetupRecieveCallback(m_sock);
-                            byte[] abc = CodeAnswer.Encrypt(DeviceName + " " + DeviceSignatute + "\n", OpenKey);
-                            m_sock.Send(abc, abc.Length, SocketFlags.None);
+                            byte[] loginBytes = CodeAnswer.Encrypt(DeviceName + " " + DeviceSignatute + "\n", OpenKey);
+                            m_sock.Send(loginBytes, loginBytes.Length, SocketFlags.None);
                         }
                         catch
                         {
@@ -950,20 +950,20 @@ namespace ClientDll
                                     {
                                         FilePath = FilePathForPlaylist;
                                     }
-                                    int TheBytes;
+                                    int slashIndex;
                                     NameFile = Encoding.UTF8.GetString(RequestClientAnswer.Data);
                                     string delimStr = "/";//delim
 
-                                    TheBytes = NameFile.IndexOf(delimStr);
-                                    NameFile = NameFile.Substring(0, TheBytes);
+                                    slashIndex = NameFile.IndexOf(delimStr);
+                                    NameFile = NameFile.Substring(0, slashIndex);
                                     if (!IsRelativeFileName(NameFile))
                                     {
                                         throw new InvalidDataException("FILE_NAME_ERROR");
                                     }
                                     NameFile = FilePath + NameFile;
 
-                                    lenght_File = Convert.ToInt32(Encoding.UTF8.GetString(RequestClientAnswer.Data).Substring(TheBytes + 1,
-                                               Encoding.UTF8.GetString(RequestClientAnswer.Data).Length - TheBytes - 1));
+                                    lenght_File = Convert.ToInt32(Encoding.UTF8.GetString(RequestClientAnswer.Data).Substring(slashIndex + 1,
+                                               Encoding.UTF8.GetString(RequestClientAnswer.Data).Length - slashIndex - 1));
                                     
                                     CreateDirectoryFromPath(NameFile);//создаем директорию
 
@@ -1122,8 +1122,8 @@ namespace ClientDll
         {
             ErrorPing = 0;
 
-            UdpClient c = ((UdpState)(ar.AsyncState)).c;
-            IPEndPoint wantedIpEndPoint = ((UdpState)(ar.AsyncState)).e;
+            UdpClient c = ((UdpState)(ar.AsyncState)).client;
+            IPEndPoint wantedIpEndPoint = ((UdpState)(ar.AsyncState)).endPoint;
             IPEndPoint remoteIpEndPoint = new IPEndPoint(IPAddress.Any, 0);
 
             Byte[] receivedData;
