@@ -169,16 +169,16 @@ namespace CyvoLin
 				{
 					switch (err)
 					{
-						case (Int32)CODE_CRM.ERROR_JTAG:
+						case CODE_CRM.ERROR_JTAG:
 							StrError += ":ERROR_JTAG";
 							break;
-						case (Int32)CODE_CRM.ERROR_UPDATE_FPGA:
+						case CODE_CRM.ERROR_UPDATE_FPGA:
 							StrError += ":ERROR_UPDATE_FPGA";
 							break;
-						case (Int32)CODE_CRM.ERROR_I2C:
+						case CODE_CRM.ERROR_I2C:
 							StrError += ":ERROR_I2C";
 							break;
-						case (Int32)CODE_CRM.ERROR_FPGA_KEY:
+						case CODE_CRM.ERROR_FPGA_KEY:
 							StrError += ":ERROR_FPGA_KEY";
 							break;
 					}

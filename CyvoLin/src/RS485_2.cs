@@ -1532,17 +1532,17 @@ namespace CyvoLin
                                 return;
                             }
 
-                            if (((float)DifferenceSpeed / (float)SpeedKorrect) < 8)//проверка min отличия в скорости полученных относительно установленных
+                            if ((DifferenceSpeed / (float)SpeedKorrect) < 8)//проверка min отличия в скорости полученных относительно установленных
                             {
                                 DifferenceSpeed = 8;
                             }
 
-                            if (((float)DifferenceSpeed / (float)SpeedKorrect) > 50)//макс отличия в скорости полученных от установленных
+                            if ((DifferenceSpeed / (float)SpeedKorrect) > 50)//макс отличия в скорости полученных от установленных
                             {
                                 DifferenceSpeed = 50;
                             }
 
-                            calculateSpeed = Convert.ToInt32(((RPM - Speed_Now) * (float)SpeedKorrect) / ((float)DifferenceSpeed));//расчет скорости в пульсах для установки
+                            calculateSpeed = Convert.ToInt32(((RPM - Speed_Now) * (float)SpeedKorrect) / DifferenceSpeed);//расчет скорости в пульсах для установки
 
                             if (calculateSpeed > 0)
                             {
@@ -3088,7 +3088,7 @@ namespace CyvoLin
                         CorrCheckSumm += (ushort)(Dt[i3 + 1] << 8);
                     }
 
-                    byte[] CheckSumm = BitConverter.GetBytes((ushort)CorrCheckSumm);
+                    byte[] CheckSumm = BitConverter.GetBytes(CorrCheckSumm);
 
                     TestConnect = new byte[10];
                     byte[] TempSize = BitConverter.GetBytes(sizeBlock);
