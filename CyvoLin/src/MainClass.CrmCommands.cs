@@ -248,7 +248,7 @@ namespace CyvoLin
 								}
 								break;
 							//CMD_WIFI_HOST
-							case 4006:
+							case CODE_CRM.WIFI_HOST:
 								FlagLoading = false;
 								WifiHostSetPlaylist();
 								break;
@@ -357,10 +357,10 @@ namespace CyvoLin
 								DeviceReboot();
 								break;
 							// читать DNA
-							case 4016:
+							case CODE_CRM.HARDWARE_CONFFIG:
 								string DNA_CMD = Display.ReadDNA();
 								DNA_CMD = Crypto.Encrypt(DNA_CMD,"DNA_ENCRYPTION_KEY_PLACEHOLDER");
-								SendCRM_ErrorWarning("cmd",4016,"HARDWARE_CONFFIG",DNA_CMD);
+								SendCRM_ErrorWarning("cmd",CODE_CRM.HARDWARE_CONFFIG,"HARDWARE_CONFFIG",DNA_CMD);
 								break;
 							//set StartTime
 							case 4018:
@@ -390,11 +390,11 @@ namespace CyvoLin
 								}
 								break;
 							//GET SCREEN ANGLE
-							case 4019:
-								SendCRM_ErrorWarning("cmd",4019,"GET_SCREEN_ANGLE",Display.Angle.ToString());
+							case CODE_CRM.GET_SCREEN_ANGLE:
+								SendCRM_ErrorWarning("cmd",CODE_CRM.GET_SCREEN_ANGLE,"GET_SCREEN_ANGLE",Display.Angle.ToString());
 							break;
 							//SET SCREEN ANGLE
-							case 4020:
+							case CODE_CRM.SET_SCREEN_ANGLE:
 								try
 								{
 									Value = CRMMessage.value.Split(';').ToArray();
@@ -416,16 +416,16 @@ namespace CyvoLin
 									{
 										Display.Rotation(SetAngle);
 									}
-									SendCRM_ErrorWarning("cmd",4020,"SET_SCREEN_ANGLE","OK");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.SET_SCREEN_ANGLE,"SET_SCREEN_ANGLE","OK");
 								}
 								catch
 								{
 									Console.WriteLine("Error Set Angle = "+CRMMessage.value);
-									SendCRM_ErrorWarning("cmd",4020,"SET_SCREEN_ANGLE","ERROR");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.SET_SCREEN_ANGLE,"SET_SCREEN_ANGLE","ERROR");
 								}
 							break;
 							//SET DIAGNOSTIC SCREEN
-							case 4021:
+							case CODE_CRM.TOOGLE_DIAGNOSTIC_SCREEN:
 								Value = CRMMessage.value.Split(';').ToArray();
 								NameCmd = new string[1];
 								NameCmd[0] = RS232.DeviceName_Broadcast;
@@ -470,23 +470,23 @@ namespace CyvoLin
 											});
 										}
 									}
-									SendCRM_ErrorWarning("cmd",4021,"TOOGLE_DIAGNOSTIC_SCREEN","OK");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.TOOGLE_DIAGNOSTIC_SCREEN,"TOOGLE_DIAGNOSTIC_SCREEN","OK");
 								}
 								catch
 								{
-									SendCRM_ErrorWarning("cmd",4021,"TOOGLE_DIAGNOSTIC_SCREEN","ERROR");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.TOOGLE_DIAGNOSTIC_SCREEN,"TOOGLE_DIAGNOSTIC_SCREEN","ERROR");
 								}
 							break;
 							//SET MODE Player and CRM
-							case 4023:
+							case CODE_CRM.SET_MODE:
 								try
 								{
 									SetMode(Convert.ToByte(CRMMessage.value));
-									SendCRM_ErrorWarning("cmd",4023,"SET_MODE","OK");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.SET_MODE,"SET_MODE","OK");
 								}
 								catch
 								{
-									SendCRM_ErrorWarning("cmd",4023,"SET_MODE","ERROR");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.SET_MODE,"SET_MODE","ERROR");
 								}
 							break;
 							//set StopTimeSync
@@ -532,7 +532,7 @@ namespace CyvoLin
 							}
 							break;
 							//SET COLOR R G B
-							case 4029:
+							case CODE_CRM.SET_COLOR:
 								try
 								{
 									string[] ColorS = CRMMessage.value.Split(';').ToArray();
@@ -572,44 +572,44 @@ namespace CyvoLin
 											RS232Port.PI_SetBrightness(NameCmd,R,G,B);
 										});
 									}
-									SendCRM_ErrorWarning("cmd",4029,"SET_COLOR","OK");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.SET_COLOR,"SET_COLOR","OK");
 								}
 								catch
 								{
 										Console.WriteLine("Error Set Color");
-										SendCRM_ErrorWarning("cmd",4029,"SET_COLOR","ERROR");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.SET_COLOR,"SET_COLOR","ERROR");
 								}
 							break;
 							//GET COLOR R G B
-							case 4073:
+							case CODE_CRM.GET_COLOR:
 								try
 								{
 										Display.ReadBrightnessDisplay();
-										SendCRM_ErrorWarning("cmd",4073,"GET_COLOR",Display.R+";"+Display.G+";"+Display.B);
+										SendCRM_ErrorWarning("cmd",CODE_CRM.GET_COLOR,"GET_COLOR",Display.R+";"+Display.G+";"+Display.B);
 								}
 								catch
 								{
 										Console.WriteLine("Error GET_COLOR Color");
-										SendCRM_ErrorWarning("cmd",4073,"GET_COLOR","ERROR");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.GET_COLOR,"GET_COLOR","ERROR");
 								}
 							break;
 							//GET MODE
-							case 4030:
-								SendCRM_ErrorWarning("cmd",4030,"GET_MODE",Mode.ToString()+";"+FlagWall.ToString());
+							case CODE_CRM.GET_MODE:
+								SendCRM_ErrorWarning("cmd",CODE_CRM.GET_MODE,"GET_MODE",Mode.ToString()+";"+FlagWall.ToString());
 							break;
 							//GET OPERATION MODE
-							case 4058:
-								SendCRM_ErrorWarning("cmd",4058,"GET_OPERATION_MODE",SettingLocal.ModeFile.ToString());
+							case CODE_CRM.GET_OPERATION_MODE:
+								SendCRM_ErrorWarning("cmd",CODE_CRM.GET_OPERATION_MODE,"GET_OPERATION_MODE",SettingLocal.ModeFile.ToString());
 							break;
 							//SET OPERATION MODE
-							case 4059:
+							case CODE_CRM.SET_OPERATION_MODE:
 							try
 							{
 							byte ModeSet = Convert.ToByte(CRMMessage.value);
 								if ((ModeSet == 0)||(ModeSet == 1))
 								{
 									SettingLocal.SaveSettingLocal("Mode",ModeSet.ToString());
-									SendCRM_ErrorWarning("cmd",4059,"SET_OPERATION_MODE","OK");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.SET_OPERATION_MODE,"SET_OPERATION_MODE","OK");
 									if(Mode != 3)
 									{
 										FlagSetModeSuccess = true;
@@ -653,7 +653,7 @@ namespace CyvoLin
 								}
 								else
 								{
-									SendCRM_ErrorWarning("cmd",4059,"SET_OPERATION_MODE","ERROR");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.SET_OPERATION_MODE,"SET_OPERATION_MODE","ERROR");
 									Task.Run(() =>
 									{
 										PlayList.SetPlayMedia(SettingLocal.FilePathForLogo,Notification.GetFileName(SettingLocal.FilePathForLogo,Notification.Settings.Error.Default,NotificationType.Error),100);
@@ -662,11 +662,11 @@ namespace CyvoLin
 							}
 							catch
 							{
-								SendCRM_ErrorWarning("cmd",4059,"SET_OPERATION_MODE","ERROR");
+								SendCRM_ErrorWarning("cmd",CODE_CRM.SET_OPERATION_MODE,"SET_OPERATION_MODE","ERROR");
 							}
 							break;
 							//GET PLAYLIST
-							case 4031:
+							case CODE_CRM.GET_PLAYLIST:
 								if (PlayList.FlagMedia == 0)
 								{
 									VLC.Send("key");
@@ -676,24 +676,24 @@ namespace CyvoLin
 									PlayList.ActivMedia = VLC.Send_Recive("get_title");
 									PlayList.ActivMedia = PlayList.ActivMedia.Trim();
 								}
-								SendCRM_ErrorWarning("cmd",4031,"GET_PLAYLIST",SettingLocal.PlaylistName+";"+PlayList.ActivMedia+";"+PlayList.FlagMedia);
+								SendCRM_ErrorWarning("cmd",CODE_CRM.GET_PLAYLIST,"GET_PLAYLIST",SettingLocal.PlaylistName+";"+PlayList.ActivMedia+";"+PlayList.FlagMedia);
 							break;
 							//GET_ANALITICS
-							case 4082:
+							case CODE_CRM.GET_ANALITICS:
 								try
 								{
 									if(FlagGlobalSync)
 									{
-										SendCRM_ErrorWarning("cmd", 4082, "GET_ANALITICS", SettingLocal.PlaylistName+";"+Analitic_Media.MediaName+";"+PlayList.FlagMedia+";"+Analitic_Media.position+";"+ConvertToUnixTimestamp(Analitic_Media.StartDate));
+										SendCRM_ErrorWarning("cmd", CODE_CRM.GET_ANALITICS, "GET_ANALITICS", SettingLocal.PlaylistName+";"+Analitic_Media.MediaName+";"+PlayList.FlagMedia+";"+Analitic_Media.position+";"+ConvertToUnixTimestamp(Analitic_Media.StartDate));
 									}
 									else
 									{
-										SendCRM_ErrorWarning("cmd", 4082, "GET_ANALITICS", "ERROR");
+										SendCRM_ErrorWarning("cmd", CODE_CRM.GET_ANALITICS, "GET_ANALITICS", "ERROR");
 									}
 								}
 								catch
 								{
-									SendCRM_ErrorWarning("cmd",4082,"GET_ANALITICS","ERROR");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.GET_ANALITICS,"GET_ANALITICS","ERROR");
 								}
 							break;
 							//GET ACTIVACTION
@@ -701,12 +701,12 @@ namespace CyvoLin
 								SendCRM_ErrorWarning("cmd",4032,"GET_ACTIVATION",FlagActivationCRM.ToString());
 							break;
 							//GET TEMP
-							case 4033:
-								SendCRM_ErrorWarning("cmd",4033,"GET_TEMP",Temperature.ToString());
+							case CODE_CRM.GET_TEMP:
+								SendCRM_ErrorWarning("cmd",CODE_CRM.GET_TEMP,"GET_TEMP",Temperature.ToString());
 							break;
 							//GET ENGINE SPEED
-							case 4034:
-								SendCRM_ErrorWarning("cmd",4034,"GET_ENGINE_SPEED",Display.rpmI2C.ToString());
+							case CODE_CRM.GET_ENGINE_SPEED:
+								SendCRM_ErrorWarning("cmd",CODE_CRM.GET_ENGINE_SPEED,"GET_ENGINE_SPEED",Display.rpmI2C.ToString());
 							break;
 							//GET LICENCE_TIME
 							case 4035:
@@ -763,7 +763,7 @@ namespace CyvoLin
 								}
 							break;
 							//GET_MEDIA_INFO
-							case 4039:
+							case CODE_CRM.GET_MEDIA_INFO:
 								try
 								{
 									string[] uris = Directory.GetFiles(Socket.FilePathForMedia);
@@ -785,7 +785,7 @@ namespace CyvoLin
 										urisFile[uris_i] = urisFile[uris_i]+";"+TableMedia.duaration+";"+TableMedia.size+";"+TableMedia.hash.ToUpper()+";"+TableMedia.sign+";"+TableMedia.codec;
 										uris_i = uris_i+1;
 									}
-									SendCRM_ErrorWarning("cmd",4039,"GET_MEDIA_INFO",string.Join("\n",urisFile));
+									SendCRM_ErrorWarning("cmd",CODE_CRM.GET_MEDIA_INFO,"GET_MEDIA_INFO",string.Join("\n",urisFile));
 								}	
 								catch
 								{
@@ -793,7 +793,7 @@ namespace CyvoLin
 								}
 							break;
 							//CMD_PLAY_MEDIA
-							case 4078:
+							case CODE_CRM.PLAY_MEDIA:
 								if((FlagActivationCRM)&&(Mode != 7))
 								{
 									string[] VlCCMD;
@@ -805,7 +805,7 @@ namespace CyvoLin
 										VlCCMD = VlCLoad.Split(';').ToArray();
 										if (!IsPathInFolder(SettingLocal.FilePathForMedia,VlCCMD[0]))
 										{
-											SendCRM_ErrorWarning("cmd",4078,"PLAY_MEDIA","ERROR");
+											SendCRM_ErrorWarning("cmd",CODE_CRM.PLAY_MEDIA,"PLAY_MEDIA","ERROR");
 											break;
 										}
 										int TimeForSync = 0;
@@ -839,16 +839,16 @@ namespace CyvoLin
 											CMD_SYNC.data = "addMedia "+VlCCMD[0];
 											CMD_SYNC.Time = Convert.ToInt64(TimeForSync);
 										}
-										SendCRM_ErrorWarning("cmd",4078,"PLAY_MEDIA","OK");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.PLAY_MEDIA,"PLAY_MEDIA","OK");
 									}
 									catch
 									{
-										SendCRM_ErrorWarning("cmd",4078,"PLAY_MEDIA","ERROR");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.PLAY_MEDIA,"PLAY_MEDIA","ERROR");
 									}
 								}
 								else
 								{
-									SendCRM_ErrorWarning("cmd",4078,"PLAY_MEDIA","ERROR");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.PLAY_MEDIA,"PLAY_MEDIA","ERROR");
 								}
 							break;
 							//SEND PLAYER
@@ -1123,7 +1123,7 @@ namespace CyvoLin
 								}
 							break;
 							//SET_PLAYLIST_APP
-							case 4041:
+							case CODE_CRM.SET_PLAYLIST_APP:
 								Task.Run(() =>
 								{
 									MainClass.ClearRAM_MEMORY(2000);
@@ -1185,7 +1185,7 @@ namespace CyvoLin
 											}
 											else
 											{
-												SendCRM_ErrorWarning("cmd",4041,"SET_PLAYLIST_APP","BUSY");
+												SendCRM_ErrorWarning("cmd",CODE_CRM.SET_PLAYLIST_APP,"SET_PLAYLIST_APP","BUSY");
 												return;
 											}
 										}
@@ -1250,20 +1250,20 @@ namespace CyvoLin
 												}
 											}
 										}
-										SendCRM_ErrorWarning("cmd",4041,"SET_PLAYLIST_APP","OK");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.SET_PLAYLIST_APP,"SET_PLAYLIST_APP","OK");
 									}
 									else
 									{
-										SendCRM_ErrorWarning("cmd",4041,"SET_PLAYLIST_APP","ERROR MODE");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.SET_PLAYLIST_APP,"SET_PLAYLIST_APP","ERROR MODE");
 									}
 								}
 								else
 								{
-									SendCRM_ErrorWarning("cmd",4041,"SET_PLAYLIST_APP","BUSY");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.SET_PLAYLIST_APP,"SET_PLAYLIST_APP","BUSY");
 								}
 							break;
 							//TURN_DEVICE_ON
-							case 4042:
+							case CODE_CRM.TURN_DEVICE_ON:
 								if (FlagWall)
 								{
 									Value = CRMMessage.value.Split(';').ToArray();
@@ -1281,22 +1281,22 @@ namespace CyvoLin
 											RS232Port.PI_Power_On(NameCmd);
 										});
 										Console.WriteLine("CRM 485 PI_Power_On");
-										SendCRM_ErrorWarning("cmd",4042,"TURN_DEVICE_ON","OK");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.TURN_DEVICE_ON,"TURN_DEVICE_ON","OK");
 									}
 									catch
 									{
-										SendCRM_ErrorWarning("cmd",4042,"TURN_DEVICE_ON","ERROR");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.TURN_DEVICE_ON,"TURN_DEVICE_ON","ERROR");
 										Console.WriteLine(" 485 ERROR");
 									}
 								}
 								else
 								{
-									SendCRM_ErrorWarning("cmd",4042,"TURN_DEVICE_ON","ERROR MODE");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.TURN_DEVICE_ON,"TURN_DEVICE_ON","ERROR MODE");
 									Console.WriteLine(" 485 ERROR MODE");
 								}
 							break;
 							//TURN_DEVICE_OFF
-							case 4043:
+							case CODE_CRM.TURN_DEVICE_OFF:
 								if (FlagWall)
 								{
 									Value = CRMMessage.value.Split(';').ToArray();
@@ -1314,22 +1314,22 @@ namespace CyvoLin
 											RS232Port.PI_Power_Off(NameCmd);
 										});
 										Console.WriteLine("CRM 485 PI_Power_Off");
-										SendCRM_ErrorWarning("cmd",4043,"TURN_DEVICE_OFF","OK");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.TURN_DEVICE_OFF,"TURN_DEVICE_OFF","OK");
 									}
 									catch
 									{
-										SendCRM_ErrorWarning("cmd",4043,"TURN_DEVICE_OFF","ERROR");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.TURN_DEVICE_OFF,"TURN_DEVICE_OFF","ERROR");
 										Console.WriteLine(" 485 TURN_DEVICE_OFF ERROR");
 									}
 								}
 								else
 								{
-									SendCRM_ErrorWarning("cmd",4043,"TURN_DEVICE_OFF","ERROR MODE");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.TURN_DEVICE_OFF,"TURN_DEVICE_OFF","ERROR MODE");
 									Console.WriteLine(" 485 TURN_DEVICE_OFF ERROR MODE");
 								}
 							break;
 							//TURN_ENGINE_ON
-							case 4049:
+							case CODE_CRM.TURN_ENGINE_ON:
 								if (FlagWall)
 								{
 									try
@@ -1347,11 +1347,11 @@ namespace CyvoLin
 											RS232Port.PI_Motor_On(NameCmd);
 										});
 										Console.WriteLine("CRM 485 PI_Motor_On");
-										SendCRM_ErrorWarning("cmd",4049,"TURN_ENGINE_ON","OK");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.TURN_ENGINE_ON,"TURN_ENGINE_ON","OK");
 									}	
 									catch
 									{
-										SendCRM_ErrorWarning("cmd",4049,"TURN_ENGINE_ON","ERROR");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.TURN_ENGINE_ON,"TURN_ENGINE_ON","ERROR");
 										Console.WriteLine(" 485 ERROR");
 									}
 								}
@@ -1363,17 +1363,17 @@ namespace CyvoLin
 										{
 											return RS232Port.Eragon_Motor_On();
 										});
-										SendCRM_ErrorWarning("cmd",4049,"TURN_ENGINE_ON","OK");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.TURN_ENGINE_ON,"TURN_ENGINE_ON","OK");
 									}
 									catch
 									{
-										SendCRM_ErrorWarning("cmd",4049,"TURN_ENGINE_ON","ERROR");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.TURN_ENGINE_ON,"TURN_ENGINE_ON","ERROR");
 										Console.WriteLine(" 485 ERROR");
 									}
 								}
 							break;
 							//TURN_ENGINE_OFF
-							case 4050:
+							case CODE_CRM.TURN_ENGINE_OFF:
 								if (FlagWall)
 								{
 									Value = CRMMessage.value.Split(';').ToArray();
@@ -1391,11 +1391,11 @@ namespace CyvoLin
 											RS232Port.PI_Motor_Off(NameCmd);
 										});
 										Console.WriteLine("CRM 485 PI_Motor_Off");
-										SendCRM_ErrorWarning("cmd",4050,"TURN_ENGINE_OFF","OK");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.TURN_ENGINE_OFF,"TURN_ENGINE_OFF","OK");
 									}	
 									catch
 									{
-										SendCRM_ErrorWarning("cmd",4050,"TURN_ENGINE_OFF","ERROR");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.TURN_ENGINE_OFF,"TURN_ENGINE_OFF","ERROR");
 										Console.WriteLine(" 485 ERROR");
 									}
 								}
@@ -1407,79 +1407,79 @@ namespace CyvoLin
 										{
 											return RS232Port.Eragon_Motor_Off();
 										});
-										SendCRM_ErrorWarning("cmd",4050,"TURN_ENGINE_OFF","OK");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.TURN_ENGINE_OFF,"TURN_ENGINE_OFF","OK");
 									}
 									catch
 									{
-										SendCRM_ErrorWarning("cmd",4050,"TURN_ENGINE_OFF","ERROR");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.TURN_ENGINE_OFF,"TURN_ENGINE_OFF","ERROR");
 										Console.WriteLine(" 485 ERROR");
 									}
 								}
 							break;
 							//SET_WALL_CONFIGURATION
-							case 4047:
+							case CODE_CRM.SET_WALL_CONFIGURATION:
 								if((FlagActivationCRM)&&(Mode != 7))
 								{
 									try
 									{
 										MainWall.Wall = MainWall.GetJSON_Object(CRMMessage.value);
 										MainWall.writeWallConfig();
-										SendCRM_ErrorWarning("cmd",4047,"SET_WALL_CONFIGURATION","OK");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.SET_WALL_CONFIGURATION,"SET_WALL_CONFIGURATION","OK");
 										Console.WriteLine("SET_WALL_CONFIGURATION : OK");
 									}
 									catch
 									{
-										SendCRM_ErrorWarning("cmd",4047,"SET_WALL_CONFIGURATION","ERROR");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.SET_WALL_CONFIGURATION,"SET_WALL_CONFIGURATION","ERROR");
 										Console.WriteLine("ERROR : SET_WALL_CONFIGURATION");
 									}
 								}
 								else
 								{
-									SendCRM_ErrorWarning("cmd",4047,"SET_WALL_CONFIGURATION","ERROR");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.SET_WALL_CONFIGURATION,"SET_WALL_CONFIGURATION","ERROR");
 									Console.WriteLine("ERROR : SET_WALL_CONFIGURATION : ERROR Activation or Lic");
 								}
 							break;
 							//GET_WALL_STATUS
-							case 4046:
+							case CODE_CRM.GET_WALL_STATUS:
 								try
 								{
 									string Wall_JSON = MainWall.GetJSON_String(MainWall.Wall);
-									SendCRM_ErrorWarning("cmd",4046,"GET_WALL_STATUS",Wall_JSON);
+									SendCRM_ErrorWarning("cmd",CODE_CRM.GET_WALL_STATUS,"GET_WALL_STATUS",Wall_JSON);
 									Console.WriteLine("GET_WALL_STATUS : OK");
 								}
 								catch
 								{
-									SendCRM_ErrorWarning("cmd",4046,"GET_WALL_STATUS","ERROR");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.GET_WALL_STATUS,"GET_WALL_STATUS","ERROR");
 									Console.WriteLine("ERROR : GET_WALL_STATUS");
 								}
 							break;
 							//WRITE_BOOTLOADER
-							case 4051:
+							case CODE_CRM.WRITE_BOOTLOADER:
 								try
 								{
 									Value = CRMMessage.value.Split(';').ToArray();
 									bool WriteBootloader = RS232Port.PI_WriteBootloader(Value[1],Value[0]);
 									if (WriteBootloader)
 									{
-										SendCRM_ErrorWarning("cmd",4051,"WRITE_BOOTLOADER","OK");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.WRITE_BOOTLOADER,"WRITE_BOOTLOADER","OK");
 									}
 									else
 									{
-										SendCRM_ErrorWarning("cmd",4051,"WRITE_BOOTLOADER","BUSY");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.WRITE_BOOTLOADER,"WRITE_BOOTLOADER","BUSY");
 									}
 									Console.WriteLine("WRITE_BOOTLOADER : "+WriteBootloader);
 								}
 								catch
 								{
-									SendCRM_ErrorWarning("cmd",4051,"WRITE_BOOTLOADER","ERROR");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.WRITE_BOOTLOADER,"WRITE_BOOTLOADER","ERROR");
 									Console.WriteLine("ERROR : WRITE_BOOTLOADER");
 								}
 							break;
 							//GET_BOOTLOADER_STATUS
-							case 4052:
+							case CODE_CRM.GET_BOOTLOADER_STATUS:
 								try
 								{
-									SendCRM_ErrorWarning("cmd",4052,"GET_BOOTLOADER_STATUS",RS232.BootloaderResult+";"+Convert.ToInt16(RS232.ProgressBootloader));
+									SendCRM_ErrorWarning("cmd",CODE_CRM.GET_BOOTLOADER_STATUS,"GET_BOOTLOADER_STATUS",RS232.BootloaderResult+";"+Convert.ToInt16(RS232.ProgressBootloader));
 									Console.WriteLine("GET_BOOTLOADER_STATUS : "+RS232.BootloaderResult+";"+Convert.ToInt16(RS232.ProgressBootloader));
 									if ((RS232.BootloaderResult != 1))
 									{
@@ -1489,7 +1489,7 @@ namespace CyvoLin
 								}
 								catch
 								{
-									SendCRM_ErrorWarning("cmd",4052,"GET_BOOTLOADER_STATUS","ERROR");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.GET_BOOTLOADER_STATUS,"GET_BOOTLOADER_STATUS","ERROR");
 									Console.WriteLine("ERROR : GET_BOOTLOADER_STATUS");
 								}
 							break;
@@ -1511,7 +1511,7 @@ namespace CyvoLin
 							}
 							break;
 							//SYNC_NETWORKS_BOX
-							case 4062:
+							case CODE_CRM.SYNC_NETWORKS_BOX:
 								try
 								{
 									NetworksClass NetworksInfo = new NetworksClass();
@@ -1520,24 +1520,24 @@ namespace CyvoLin
 									{
 										RS232Port.PI_Send_Networks(NetworksInfo.NetworksConfig.NetworksINFO);
 									});
-									SendCRM_ErrorWarning("cmd",4062,"SYNC_NETWORKS_BOX","OK");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.SYNC_NETWORKS_BOX,"SYNC_NETWORKS_BOX","OK");
 								}
 								catch
 								{
-									SendCRM_ErrorWarning("cmd",4062,"SYNC_NETWORKS_BOX","ERROR");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.SYNC_NETWORKS_BOX,"SYNC_NETWORKS_BOX","ERROR");
 								}
 							break;
 							//GET_LOCAL_NTP_CLIENT
-							case 4056:
+							case CODE_CRM.GET_LOCAL_NTP_CLIENT:
 							try
 							{
-								SendCRM_ErrorWarning("cmd",4056,"GET_LOCAL_NTP_CLIENT",SettingLocal.Local_NTP_Cient.ToString());
+								SendCRM_ErrorWarning("cmd",CODE_CRM.GET_LOCAL_NTP_CLIENT,"GET_LOCAL_NTP_CLIENT",SettingLocal.Local_NTP_Cient.ToString());
 							}
 							catch
 							{ }
 							break;
 							//SET_LOCAL_NTP_CLIENT
-							case 4057:
+							case CODE_CRM.SET_LOCAL_NTP_CLIENT:
 							try
 							{
 								bool Local_NTP_Cient = Convert.ToBoolean(CRMMessage.value);
@@ -1551,15 +1551,15 @@ namespace CyvoLin
 								}
 								SettingLocal.Local_NTP_Cient = Local_NTP_Cient;
 								SettingLocal.SaveSettingLocal("Local_NTP_Cient",SettingLocal.Local_NTP_Cient.ToString());
-								SendCRM_ErrorWarning("cmd",4057,"SET_LOCAL_NTP_CLIENT","OK");
+								SendCRM_ErrorWarning("cmd",CODE_CRM.SET_LOCAL_NTP_CLIENT,"SET_LOCAL_NTP_CLIENT","OK");
 							}
 							catch
 							{
-								SendCRM_ErrorWarning("cmd",4057,"SET_LOCAL_NTP_CLIENT","ERROR");
+								SendCRM_ErrorWarning("cmd",CODE_CRM.SET_LOCAL_NTP_CLIENT,"SET_LOCAL_NTP_CLIENT","ERROR");
 							}
 							break;
 							//SYNC_RESET_TIME
-							case 4064:
+							case CODE_CRM.SYNC_RESET_TIME:
 							try
 							{
 								if (FlagWall)
@@ -1580,19 +1580,19 @@ namespace CyvoLin
 									TimerSyncTime.Interval = RND.Next(10, 10000);
 									TimerSyncTime.Enabled = true;
 								}
-								SendCRM_ErrorWarning("cmd",4064,"SYNC_RESET_TIME","OK");
+								SendCRM_ErrorWarning("cmd",CODE_CRM.SYNC_RESET_TIME,"SYNC_RESET_TIME","OK");
 							}
 							catch
 							{
-								SendCRM_ErrorWarning("cmd",4064,"SYNC_RESET_TIME","ERROR");
+								SendCRM_ErrorWarning("cmd",CODE_CRM.SYNC_RESET_TIME,"SYNC_RESET_TIME","ERROR");
 							}
 							break;
 							//GET_SETTING_SPEED
-							case 4065:
-								SendCRM_ErrorWarning("cmd",4065,"GET_SETTING_SPEED",SettingLocal.RPM_SET.ToString());
+							case CODE_CRM.GET_SETTING_SPEED:
+								SendCRM_ErrorWarning("cmd",CODE_CRM.GET_SETTING_SPEED,"GET_SETTING_SPEED",SettingLocal.RPM_SET.ToString());
 							break;
 							//SET_SETTING_SPEED
-							case 4066:
+							case CODE_CRM.SET_SETTING_SPEED:
 							try
 							{
 								Value = CRMMessage.value.Split(';').ToArray();
@@ -1625,21 +1625,21 @@ namespace CyvoLin
 										else
 										{
 											Console.WriteLine("Set SETTING_SPEED Error = not on the list");
-											SendCRM_ErrorWarning("cmd",4066,"SET_SETTING_SPEED","ERROR");
+											SendCRM_ErrorWarning("cmd",CODE_CRM.SET_SETTING_SPEED,"SET_SETTING_SPEED","ERROR");
 											break;
 										}
 									}
 									else
 									{
-										SendCRM_ErrorWarning("cmd",4066,"SET_SETTING_SPEED","BUSY");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.SET_SETTING_SPEED,"SET_SETTING_SPEED","BUSY");
 										break;
 									}
 								}
-								SendCRM_ErrorWarning("cmd",4066,"SET_SETTING_SPEED","OK");
+								SendCRM_ErrorWarning("cmd",CODE_CRM.SET_SETTING_SPEED,"SET_SETTING_SPEED","OK");
 							}
 							catch
 							{
-								SendCRM_ErrorWarning("cmd",4066,"SET_SETTING_SPEED","ERROR");
+								SendCRM_ErrorWarning("cmd",CODE_CRM.SET_SETTING_SPEED,"SET_SETTING_SPEED","ERROR");
 							}
 							break;
 							//SET_LICENCES
@@ -1665,10 +1665,10 @@ namespace CyvoLin
 								}
 							break;
 							//GET_ALARM_STATUS
-							case 4068:
+							case CODE_CRM.GET_ALARM_STATUS:
 								try
 								{
-									SendCRM_ErrorWarning("cmd",4068,"GET_ALARM_STATUS",Alarm_Status.ToString());
+									SendCRM_ErrorWarning("cmd",CODE_CRM.GET_ALARM_STATUS,"GET_ALARM_STATUS",Alarm_Status.ToString());
 								}
 								catch
 								{
@@ -1676,63 +1676,63 @@ namespace CyvoLin
 								}
 							break;
 							//ADD_MEDIA_TO_DATABASE
-							case 4069:
+							case CODE_CRM.ADD_MEDIA_TO_DATABASE:
 								try
 								{
 									Console.WriteLine("Start ADD_MEDIA_TO_DATABASE");
 									if(PlayList.SearchInBase(SettingLocal.FilePathForMedia,CRMMessage.value,TypeMedia.Player).hash != "-")
 									{
-										SendCRM_ErrorWarning("cmd",4069,"ADD_MEDIA_TO_DATABASE","OK");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.ADD_MEDIA_TO_DATABASE,"ADD_MEDIA_TO_DATABASE","OK");
 										Console.WriteLine("Start ADD_MEDIA_TO_DATABASE OK");
 									}
 									else
 									{
-										SendCRM_ErrorWarning("cmd",4069,"ADD_MEDIA_TO_DATABASE","ERROR");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.ADD_MEDIA_TO_DATABASE,"ADD_MEDIA_TO_DATABASE","ERROR");
 										Console.WriteLine("Start ADD_MEDIA_TO_DATABASE ERROR");
 									}
 								}
 								catch
 								{
-									SendCRM_ErrorWarning("cmd",4069,"ADD_MEDIA_TO_DATABASE","ERROR");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.ADD_MEDIA_TO_DATABASE,"ADD_MEDIA_TO_DATABASE","ERROR");
 									Console.WriteLine("Start ADD_MEDIA_TO_DATABASE catch ERROR");
 								}
 							break;
 							//GET_FIRMWARE_SETTINGS
-							case 4070:
+							case CODE_CRM.GET_FIRMWARE_SETTINGS:
 							if(FlagWall == false)
 							{
 								try
 								{
 									string GET_FIRMWARE_SETTINGS = SettingFW.GetJSON_String(SettingFW.FW);
-									SendCRM_ErrorWarning("cmd",4070,"GET_FIRMWARE_SETTINGS",GET_FIRMWARE_SETTINGS);
+									SendCRM_ErrorWarning("cmd",CODE_CRM.GET_FIRMWARE_SETTINGS,"GET_FIRMWARE_SETTINGS",GET_FIRMWARE_SETTINGS);
 									Console.WriteLine("GET_FIRMWARE_SETTINGS : OK");
 								}
 								catch
 								{
-									SendCRM_ErrorWarning("cmd",4070,"GET_FIRMWARE_SETTINGS","ERROR");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.GET_FIRMWARE_SETTINGS,"GET_FIRMWARE_SETTINGS","ERROR");
 									Console.WriteLine("ERROR : GET_FIRMWARE_SETTINGS");
 								}
 							}
 							else
 							{
-								SendCRM_ErrorWarning("cmd",4070,"GET_FIRMWARE_SETTINGS","ERROR");
+								SendCRM_ErrorWarning("cmd",CODE_CRM.GET_FIRMWARE_SETTINGS,"GET_FIRMWARE_SETTINGS","ERROR");
 								Console.WriteLine("ERROR : GET_FIRMWARE_SETTINGS");
 							}
 							break;
 							//GET_BRIGHTNESS
-							case 4071:
+							case CODE_CRM.GET_BRIGHTNESS:
 							try
 							{
-								SendCRM_ErrorWarning("cmd",4071,"GET_BRIGHTNESS",SettingLocal.Brightness.ToString());
+								SendCRM_ErrorWarning("cmd",CODE_CRM.GET_BRIGHTNESS,"GET_BRIGHTNESS",SettingLocal.Brightness.ToString());
 							}
 							catch
 							{
-								SendCRM_ErrorWarning("cmd",4071,"GET_BRIGHTNESS","ERROR");
+								SendCRM_ErrorWarning("cmd",CODE_CRM.GET_BRIGHTNESS,"GET_BRIGHTNESS","ERROR");
 								Console.WriteLine("ERROR : GET_BRIGHTNESS");
 							}
 							break;
 							//SET_BRIGHTNESS
-							case 4072:
+							case CODE_CRM.SET_BRIGHTNESS:
 							try
 							{
 								int Value_BRIGHTNESS = Convert.ToInt32(CRMMessage.value);
@@ -1757,20 +1757,20 @@ namespace CyvoLin
 									else
 									{
 										Console.WriteLine("Set Brightness_Percent Error = not on the list");
-										SendCRM_ErrorWarning("cmd",4072,"SET_BRIGHTNESS","ERROR");
+										SendCRM_ErrorWarning("cmd",CODE_CRM.SET_BRIGHTNESS,"SET_BRIGHTNESS","ERROR");
 										break;
 									}
 								}
-								SendCRM_ErrorWarning("cmd",4072,"SET_BRIGHTNESS","OK");
+								SendCRM_ErrorWarning("cmd",CODE_CRM.SET_BRIGHTNESS,"SET_BRIGHTNESS","OK");
 							}
 							catch
 							{
-								SendCRM_ErrorWarning("cmd",4072,"SET_BRIGHTNESS","ERROR");
+								SendCRM_ErrorWarning("cmd",CODE_CRM.SET_BRIGHTNESS,"SET_BRIGHTNESS","ERROR");
 								Console.WriteLine("ERROR : SET_BRIGHTNESS");
 							}
 							break;
 							//CLEAR_CONTENT_BOX
-							case 4074:
+							case CODE_CRM.CLEAR_CONTENT_BOX:
 							try
 							{
 								if (FlagWall)
@@ -1792,14 +1792,14 @@ namespace CyvoLin
 								}
 								else
 								{
-									SendCRM_ErrorWarning("cmd",4074,"CLEAR_CONTENT_BOX","ERROR MODE");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.CLEAR_CONTENT_BOX,"CLEAR_CONTENT_BOX","ERROR MODE");
 									break;
 								}
-								SendCRM_ErrorWarning("cmd",4074,"CLEAR_CONTENT_BOX","OK");
+								SendCRM_ErrorWarning("cmd",CODE_CRM.CLEAR_CONTENT_BOX,"CLEAR_CONTENT_BOX","OK");
 							}
 							catch
 							{
-								SendCRM_ErrorWarning("cmd",4074,"CLEAR_CONTENT_BOX","ERROR");
+								SendCRM_ErrorWarning("cmd",CODE_CRM.CLEAR_CONTENT_BOX,"CLEAR_CONTENT_BOX","ERROR");
 								Console.WriteLine("ERROR : CLEAR_CONTENT_BOX");
 							}
 							break;
@@ -1823,10 +1823,10 @@ namespace CyvoLin
 								CMD_SYNC.Time = seconds;
 							break;
 							//GET_EMERGENCY_STOP
-							case 4077:
+							case CODE_CRM.GET_EMERGENCY_STOP:
 								try
 								{
-									SendCRM_ErrorWarning("cmd",4077,"GET_EMERGENCY_STOP",SettingLocal.EmergencyStop.ToString());
+									SendCRM_ErrorWarning("cmd",CODE_CRM.GET_EMERGENCY_STOP,"GET_EMERGENCY_STOP",SettingLocal.EmergencyStop.ToString());
 								}
 								catch
 								{
@@ -1834,7 +1834,7 @@ namespace CyvoLin
 								}
 							break;
 							//SET_EMERGENCY_STOP
-							case 4076:
+							case CODE_CRM.SET_EMERGENCY_STOP:
 							try
 							{
 								Value = CRMMessage.value.Split(';').ToArray();
@@ -1884,67 +1884,67 @@ namespace CyvoLin
 									});
 									Console.WriteLine("SET_EMERGENCY_STOP = "+Value[0].ToString());
 								}
-								SendCRM_ErrorWarning("cmd",4076,"SET_EMERGENCY_STOP","OK");
+								SendCRM_ErrorWarning("cmd",CODE_CRM.SET_EMERGENCY_STOP,"SET_EMERGENCY_STOP","OK");
 							}
 							catch
 							{
-								SendCRM_ErrorWarning("cmd",4076,"SET_EMERGENCY_STOP","ERROR");
+								SendCRM_ErrorWarning("cmd",CODE_CRM.SET_EMERGENCY_STOP,"SET_EMERGENCY_STOP","ERROR");
 								Console.WriteLine("ERROR : SET_EMERGENCY_STOP");
 							}
 							break;
 							//GET_SYNC_TIME
-							case 4081:
+							case CODE_CRM.GET_SYNC_TIME:
 							try
 							{
 								Thread.Sleep(1000);
 								string GET_SYNC_TIME = Get_TimeSync();
-								SendCRM_ErrorWarning("cmd",4081,"GET_SYNC_TIME",GET_SYNC_TIME);
+								SendCRM_ErrorWarning("cmd",CODE_CRM.GET_SYNC_TIME,"GET_SYNC_TIME",GET_SYNC_TIME);
 							}
 							catch
 							{
-								SendCRM_ErrorWarning("cmd",4081,"GET_SYNC_TIME","ERROR");
+								SendCRM_ErrorWarning("cmd",CODE_CRM.GET_SYNC_TIME,"GET_SYNC_TIME","ERROR");
 								Console.WriteLine("ERROR : GET_SYNC_TIME");
 							}
 							break;
 							//GET_TIME_ZONE
-							case 4079:
+							case CODE_CRM.GET_TIME_ZONE:
 							try
 							{
 								string GET_TIME_ZONE = Get_TimeZone();
 								if(GET_TIME_ZONE != "")
 								{
-									SendCRM_ErrorWarning("cmd",4079,"GET_TIME_ZONE",GET_TIME_ZONE);
+									SendCRM_ErrorWarning("cmd",CODE_CRM.GET_TIME_ZONE,"GET_TIME_ZONE",GET_TIME_ZONE);
 								}
 								else
 								{
-									SendCRM_ErrorWarning("cmd",4079,"GET_TIME_ZONE","ERROR");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.GET_TIME_ZONE,"GET_TIME_ZONE","ERROR");
 									Console.WriteLine("ERROR : GET_TIME_ZONE");
 								}
 							}
 							catch
 							{
-								SendCRM_ErrorWarning("cmd",4079,"GET_TIME_ZONE","ERROR");
+								SendCRM_ErrorWarning("cmd",CODE_CRM.GET_TIME_ZONE,"GET_TIME_ZONE","ERROR");
 								Console.WriteLine("ERROR : GET_TIME_ZONE");
 							}
 							break;
 							//SET_TIME_ZONE
-							case 4080:
+							case CODE_CRM.SET_TIME_ZONE:
 							try
 							{
 								string[] ValueTIME_ZONE = CRMMessage.value.Split(';');
 								if(Set_TimeZone(ValueTIME_ZONE[0]))
 								{
-									SendCRM_ErrorWarning("cmd",4080,"SET_TIME_ZONE","OK");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.SET_TIME_ZONE,"SET_TIME_ZONE","OK");
 								}
 								else
 								{
-									SendCRM_ErrorWarning("cmd",4080,"SET_TIME_ZONE","ERROR");
+									SendCRM_ErrorWarning("cmd",CODE_CRM.SET_TIME_ZONE,"SET_TIME_ZONE","ERROR");
 									Console.WriteLine("ERROR : SET_TIME_ZONE");
 								}
 							}
 							catch
 							{
-								SendCRM_ErrorWarning("cmd",4080,"SET_TIME_ZONE","ERROR");
+								SendCRM_ErrorWarning("cmd",CODE_CRM.SET_TIME_ZONE,"SET_TIME_ZONE","ERROR");
 								Console.WriteLine("ERROR : SET_TIME_ZONE");
 							}
 							break;
@@ -1974,17 +1974,17 @@ namespace CyvoLin
 				{
 					switch (E)
 					{
-						case 3003:
+						case CODE_CRM.ERROR_JTAG:
 							//ERROR JTAG
-							SendCRM_ErrorWarning("error",3003,"ERROR_JTAG","");
+							SendCRM_ErrorWarning("error",CODE_CRM.ERROR_JTAG,"ERROR_JTAG","");
 						break;
-						case 3004:
+						case CODE_CRM.ERROR_UPDATE_FPGA:
 							//ERROR UPDATE FPGA
-							SendCRM_ErrorWarning("error",3004,"ERROR_UPDATE_FPGA","");
+							SendCRM_ErrorWarning("error",CODE_CRM.ERROR_UPDATE_FPGA,"ERROR_UPDATE_FPGA","");
 						break;
-						case 3005:
+						case CODE_CRM.ERROR_I2C:
 							//ERROR I2C
-							SendCRM_ErrorWarning("error",3005,"ERROR_I2C","");
+							SendCRM_ErrorWarning("error",CODE_CRM.ERROR_I2C,"ERROR_I2C","");
 						break;  
 						case 3006:
 							//ERROR FAN
@@ -1998,13 +1998,13 @@ namespace CyvoLin
 							//ERROR HALL
 
 						break;  
-						case 3009:
+						case CODE_CRM.ERROR_FPGA_KEY:
 							//ERROR FPGA KEY
-							SendCRM_ErrorWarning("error",3009,"ERROR_FPGA_KEY","");
+							SendCRM_ErrorWarning("error",CODE_CRM.ERROR_FPGA_KEY,"ERROR_FPGA_KEY","");
 						break;
-						case 4006:
+						case CODE_CRM.WIFI_HOST:
 							//answerWiFiHost
-							SendCRM_ErrorWarning("cmd",4006,"WIFI_HOST","");
+							SendCRM_ErrorWarning("cmd",CODE_CRM.WIFI_HOST,"WIFI_HOST","");
 						break;
 					}
 				}

@@ -892,7 +892,7 @@ namespace CyvoLin
                 // mode stored there is the last of those two. Save errors are ignored.
                 if ((Mode == 1) || (Mode == 0))
                 {
-                    SendCRM_ErrorWarning("log", 1013, "OPERATION_MODE_UPDATED", Mode.ToString());
+                    SendCRM_ErrorWarning("log", CODE_CRM.OPERATION_MODE_UPDATED, "OPERATION_MODE_UPDATED", Mode.ToString());
 
                     try
                     {

@@ -134,7 +134,7 @@ namespace CyvoLin
                         // playlist was accepted.
                         if (PlayList.FlagCRM_Playlist_OK)
                         {
-                            SendCRM_ErrorWarning("log", 1007, "PLAYLIST_UPDATE", "");
+                            SendCRM_ErrorWarning("log", CODE_CRM.PLAYLIST_UPDATE, "PLAYLIST_UPDATE", "");
                         }
                         if (FlagPlayerStop == false || PlayList.PlaylistNull > 0)
                         {
@@ -309,7 +309,7 @@ namespace CyvoLin
                 Flag_DISCONNECTED = true;
                 Display.BlinkOff();
                 Display.FlagVLC = false;
-                SendCRM_ErrorWarning("error", 3010, "ERROR_PLAYER", "");
+                SendCRM_ErrorWarning("error", CODE_CRM.ERROR_PLAYER, "ERROR_PLAYER", "");
                 switch (Mode)
                 {
                     case 0:

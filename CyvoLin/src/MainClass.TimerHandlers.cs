@@ -713,7 +713,7 @@ namespace CyvoLin
                if (Temperature >= 75)
                 {
                     //отправляем CRM ОШИБКУ - используем Класс 1 не критическая ошибка
-                    SendCRM_ErrorWarning("log", 1003, "TEMP", Temperature.ToString());
+                    SendCRM_ErrorWarning("log", CODE_CRM.TEMP, "TEMP", Temperature.ToString());
                 }
             }
 
@@ -748,13 +748,13 @@ namespace CyvoLin
                     if (Display.Error_3V > 0)
                     {
                         //отправляем CRM ОШИБКУ - используем Класс 3006
-                        SendCRM_ErrorWarning("error", 3006, "ERROR_3V_DROPPED", Display.Error_3V.ToString()); //есть для платы где есть подключение 3.3
+                        SendCRM_ErrorWarning("error", CODE_CRM.ERROR_3V_DROPPED, "ERROR_3V_DROPPED", Display.Error_3V.ToString()); //есть для платы где есть подключение 3.3
                     }
 
                     if (Display.Error_5V > 0)
                     {
                         //отправляем CRM ОШИБКУ - используем Класс 3007
-                        SendCRM_ErrorWarning("error", 3007, "ERROR_5V_DROPPED", Display.Error_5V.ToString()); //есть для платы где есть подключение 5.0
+                        SendCRM_ErrorWarning("error", CODE_CRM.ERROR_5V_DROPPED, "ERROR_5V_DROPPED", Display.Error_5V.ToString()); //есть для платы где есть подключение 5.0
                     }
                 }
             }
@@ -813,7 +813,7 @@ namespace CyvoLin
                         // when sending succeeds, so a failed send is retried on the next tick.
                         if (!WIFI_HOST_WALL)
                         {
-                            if (SendCRM_ErrorWarning("cmd", 4006,"WIFI_HOST", ""))
+                            if (SendCRM_ErrorWarning("cmd", CODE_CRM.WIFI_HOST,"WIFI_HOST", ""))
                             {
                                 WIFI_HOST_WALL = true;
                                 Console.WriteLine("WIFI_HOST ON");
@@ -825,7 +825,7 @@ namespace CyvoLin
                         if (WIFI_HOST_WALL)
                         {
                             //если ничего не наступило за это время - выключаем хост
-                            if(SendCRM_ErrorWarning("cmd", 4007, "DISABLE_WIFI_HOST", ""))
+                            if(SendCRM_ErrorWarning("cmd", CODE_CRM.DISABLE_WIFI_HOST, "DISABLE_WIFI_HOST", ""))
                             {
                                 WIFI_HOST_WALL = false;
                                 Console.WriteLine("WIFI_HOST OFF");

@@ -549,7 +549,7 @@ namespace CyvoLin
                                     break;
                                 }
                                 CountRepeatReceive = Repeat;
-                                MainClass.SendCRM_ErrorWarning("cmd", 4075, "CLEAR_CONTENT_DEVICE", "");
+                                MainClass.SendCRM_ErrorWarning("cmd", CODE_CRM.CLEAR_CONTENT_DEVICE, "CLEAR_CONTENT_DEVICE", "");
                                 Console.WriteLine("485 Clear_Content");
                                 break;
                             case (ushort)CMD485.Emergency_Stop_ON:
@@ -1186,7 +1186,7 @@ namespace CyvoLin
                                         countNet++;
                                     }
                                     Text = Networks.GetJSON_String(Networks.NetworksConfig);
-                                    MainClass.SendCRM_ErrorWarning("cmd", 4063, "SYNC_NETWORKS_DEVICE", Text);
+                                    MainClass.SendCRM_ErrorWarning("cmd", CODE_CRM.SYNC_NETWORKS_DEVICE, "SYNC_NETWORKS_DEVICE", Text);
                                     foreach (NetworksConfigClass.StructNetwork item in Networks.NetworksConfig.NetworksINFO)
                                     {
                                         Console.WriteLine("485 Set_Networks Ssid = " + item.Ssid + "; WifiType = " + item.WifiType);
