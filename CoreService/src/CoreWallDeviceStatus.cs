@@ -79,7 +79,7 @@ namespace CoreService
 				.Where(c =>
 				{
 					var bits = new BitArray(new [] { (int) c });
-					const int foreign = 0b1111;
+					const int modeMask = 0b1111;
 					// A code whose top four bits (15 to 12) are all clear is passed through as an
 					// error; every other code is a data word and is dropped from the list.
 					var isReserved = !bits.Get(15) && !bits.Get(14) && !bits.Get(13) && !bits.Get(12);
@@ -97,7 +97,7 @@ namespace CoreService
 					if (isMostSignificantBit)
 					{
 						// The low four bits give the mode, e.g. 0x8003 yields mode 3.
-						deviceMode = (DeviceMode) ((int) c & foreign);
+						deviceMode = (DeviceMode) ((int) c & modeMask);
 						isSubscriptionLicenseOk = bits.Get(4);
 						isDemoLicenseOk = bits.Get(5);
 						isSyncLicenseOk = bits.Get(6);
