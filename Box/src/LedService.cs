@@ -288,7 +288,7 @@ namespace Box
 
         private void Visualize(NetworkConnectionState state, bool isFinal)
         {
-            LedMode isFinalMode = (isFinal ? LedMode.On : LedMode.Pulse);
+            LedMode problemLedMode = (isFinal ? LedMode.On : LedMode.Pulse);
 
             switch (state)
             {
@@ -298,18 +298,18 @@ namespace Box
                     break;
 
                 case NetworkConnectionState.NoInternet:
-                    InternetLed.SetMode(isFinalMode);
+                    InternetLed.SetMode(problemLedMode);
                     PlatformLed.SetMode(LedMode.Off);
                     break;
 
                 case NetworkConnectionState.NoNetwork:
-                    InternetLed.SetMode(isFinalMode);
+                    InternetLed.SetMode(problemLedMode);
                     PlatformLed.SetMode(LedMode.Off);
                     break;
 
                 case NetworkConnectionState.NoPlatform:
                     InternetLed.SetMode(LedMode.Off);
-                    PlatformLed.SetMode(isFinalMode);
+                    PlatformLed.SetMode(problemLedMode);
                     break;
 
                 default:
