@@ -81,11 +81,11 @@ namespace PelriVel.WebServer
                 WebServerUtils.LogRequest(ServerName, request, response.StatusCode);
                 return response;
             }
-            catch (Exception res)
+            catch (Exception ex)
             {
                 // Errors from the not-found function, before-handlers, route handler and
                 // after-handlers all land here.
-                WebRequestErrorChainHandlerResult result = await TryHandleError(request, res).ConfigureAwait(false);
+                WebRequestErrorChainHandlerResult result = await TryHandleError(request, ex).ConfigureAwait(false);
                 if (result.IsHandled)
                 {
                     WebServerUtils.LogRequest(ServerName, request, result.Response.StatusCode, result.Message);
