@@ -76,17 +76,17 @@ namespace MediaLibrary {
         private void CleanUpMediaImageRepository() {
             // This set starts as every media id and ids are taken out as previews are seen, so
             // what remains afterwards is media without a preview; it is not read again here.
-            HashSet<string> notUseImageIds = new HashSet<string>(_media.Keys);
+            HashSet<string> mediaIdsWithoutImage = new HashSet<string>(_media.Keys);
             List<string> removedIds = new List<string>();
             foreach (MediaImage mediaImage in MediaImageRepository.GetAll()) {
-                if (notUseImageIds.Contains(mediaImage.Id)) {
-                    notUseImageIds.Remove(mediaImage.Id);
+                if (mediaIdsWithoutImage.Contains(mediaImage.Id)) {
+                    mediaIdsWithoutImage.Remove(mediaImage.Id);
                 } else {
                     removedIds.Add(mediaImage.Id);
                 }
             }
-            foreach (string galleryId in removedIds) {
-                MediaImageRepository.Remove(galleryId);
+            foreach (string imageId in removedIds) {
+                MediaImageRepository.Remove(imageId);
             }
             // Shrink is called on the media info repository, not the image one, and only when at
             // least one preview was removed.
@@ -131,12 +131,12 @@ namespace MediaLibrary {
                                 if (string.IsNullOrEmpty(info.Codec) || info.Length == TimeSpan.Zero) {
                                     Logger.Debug("Update media codec and length: " + info.Path);
                                     (string itemCodec, TimeSpan length) = GetMediaInfo(info.Path);
-                                    var info2 = info.With(newLength: length, newCodec: itemCodec);
-                                    MediaInfoRepository.Add(info2);
-                                    AddMediaItemToNewMedia(newMedia, info2);
+                                    var probedInfo = info.With(newLength: length, newCodec: itemCodec);
+                                    MediaInfoRepository.Add(probedInfo);
+                                    AddMediaItemToNewMedia(newMedia, probedInfo);
                                     // Removing the path here keeps the file from also being added
                                     // as a new item in the loop below.
-                                    allMediaPaths.Remove(info2.Path);
+                                    allMediaPaths.Remove(probedInfo.Path);
                                     continue;
                                 }
                             }
@@ -262,13 +262,13 @@ namespace MediaLibrary {
             }
             // Size in kilobytes, rounded up: 1 byte gives 1, 1024 gives 1, 1025 gives 2.
             var size = (int)((new FileInfo(path).Length + 1023) / 1024);
-            var item1 = MediaInfoRepository.Get(id);
+            var existingItem = MediaInfoRepository.Get(id);
 
             // An existing record with the same size and name is returned as is, skipping the probe
             // and hash; a changed file of equal size is not detected.
-            if (item1 != null
-             && item1.SizeKb == size
-             && item1.Name == name) return item1;
+            if (existingItem != null
+             && existingItem.SizeKb == size
+             && existingItem.Name == name) return existingItem;
 
             (string itemCodec, TimeSpan length) = GetMediaInfo(path);
             if (string.IsNullOrEmpty(hash)) {
