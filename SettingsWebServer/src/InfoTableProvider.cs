@@ -181,30 +181,30 @@ namespace SettingsWebServer
                 ? string.Join("<br/>", errors)
                 : "-";
 
-            var hardwareErrorStatus = !deviceStatus.HasHardwareErrors();
-            var deviceModeErrorStatus = IsDeviceModeErrorStatus(deviceStatus);
+            var isHardwareOk = !deviceStatus.HasHardwareErrors();
+            var isDeviceModeOk = IsDeviceModeOk(deviceStatus);
             var isStatorOk = deviceStatus.IsStatorOk;
-            var engineErrorStatus = !deviceStatus.HasEngineSpeedError();
-            var syncErrorStatus = !deviceStatus.HasSyncError();
+            var isEngineOk = !deviceStatus.HasEngineSpeedError();
+            var isSyncOk = !deviceStatus.HasSyncError();
 
-            var hardwareErrorFieldType = GetUsualFieldType(hardwareErrorStatus);
-            var deviceModeErrorFieldType = GetUsualFieldType(deviceModeErrorStatus);
+            var hardwareErrorFieldType = GetUsualFieldType(isHardwareOk);
+            var deviceModeErrorFieldType = GetUsualFieldType(isDeviceModeOk);
             var statorErrorFieldType = GetUsualFieldType(isStatorOk);
-            var engineErrorFieldType = GetUsualFieldType(engineErrorStatus);
-            var syncErrorFieldType = GetUsualFieldType(syncErrorStatus);
+            var engineErrorFieldType = GetUsualFieldType(isEngineOk);
+            var syncErrorFieldType = GetUsualFieldType(isSyncOk);
 
             var fields = new List<WallDeviceInfoField>
             {
                 CreateWallField("RS-485", ChildDeviceStatorText(isStatorOk), GetTooltip(isStatorOk, ControlsPageDeviceFields.Rs485On, errorKey: ControlsPageDeviceFields.Rs485Off), statorErrorFieldType),
                 CreateWallInfoField("Power", ChildDeviceStatusText(deviceStatus.IsPowerOk, isStatorOk), GetTooltip(deviceStatus.IsPowerOk, ControlsPageDeviceFields.PowerOn, ControlsPageDeviceFields.PowerOff)),
-                CreateWallField("Motor", EngineStatusWrapper(deviceStatus), GetTooltip(engineErrorStatus, ControlsPageDeviceFields.MotorOn, ControlsPageDeviceFields.MotorOff), engineErrorFieldType),
+                CreateWallField("Motor", EngineStatusWrapper(deviceStatus), GetTooltip(isEngineOk, ControlsPageDeviceFields.MotorOn, ControlsPageDeviceFields.MotorOff), engineErrorFieldType),
                 CreateWallInfoField("Computer", ChildDeviceStatusText(deviceStatus.IsComputerOk, isStatorOk), GetTooltip(deviceStatus.IsComputerOk, ControlsPageDeviceFields.ComputerOn, ControlsPageDeviceFields.ComputerOff)),
-                CreateWallField("Device mode", DeviceModeText(deviceStatus.DeviceMode), GetTooltip(deviceModeErrorStatus, errorKey: ControlsPageDeviceFields.DeviceModeError), deviceModeErrorFieldType),
+                CreateWallField("Device mode", DeviceModeText(deviceStatus.DeviceMode), GetTooltip(isDeviceModeOk, errorKey: ControlsPageDeviceFields.DeviceModeError), deviceModeErrorFieldType),
                 CreateWallInfoField("Demo", GetLicenseText(deviceStatus.IsDemoLicenseOk), ""),
                 CreateWallField("Permission sync", GetLicenseText(deviceStatus.IsSyncLicenseOk), "", GetUsualFieldType(!deviceStatus.HasSyncLicenseError())),
                 CreateWallField("Subscription", GetLicenseText(deviceStatus.IsSubscriptionLicenseOk), "", GetUsualFieldType(!deviceStatus.HasSubscriptionLicenseError())),
-                CreateWallField("Sync", ChildDeviceStatusText(deviceStatus.IsSyncOk, isStatorOk), GetTooltip(syncErrorStatus, errorKey: ControlsPageDeviceFields.Sync), syncErrorFieldType),
-                CreateWallField("Hardware errors", errorMessage, GetTooltip(hardwareErrorStatus, errorKey: ControlsPageDeviceFields.HardwareError), hardwareErrorFieldType)
+                CreateWallField("Sync", ChildDeviceStatusText(deviceStatus.IsSyncOk, isStatorOk), GetTooltip(isSyncOk, errorKey: ControlsPageDeviceFields.Sync), syncErrorFieldType),
+                CreateWallField("Hardware errors", errorMessage, GetTooltip(isHardwareOk, errorKey: ControlsPageDeviceFields.HardwareError), hardwareErrorFieldType)
             };
 
             if (deviceStatus.Temperature.HasValue)
@@ -215,7 +215,7 @@ namespace SettingsWebServer
             return fields;
         }
 
-        private bool IsDeviceModeErrorStatus(WallChildDeviceStatus deviceStatus)
+        private bool IsDeviceModeOk(WallChildDeviceStatus deviceStatus)
         {
             if (!deviceStatus.IsStatorOk)
             {
