@@ -28,9 +28,9 @@ namespace SettingsWebServer
             {
                 _rsaKeyManager.GenerateKeys();
                 _rsaKeyManager.UpdateWebpageKey();
-                var keyText = CreateRsaProvider();
+                var newProvider = CreateRsaProvider();
                 _rsaProvider?.Dispose();
-                _rsaProvider = keyText;
+                _rsaProvider = newProvider;
             }
             catch (Exception e)
             {
