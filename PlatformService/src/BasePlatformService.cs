@@ -147,10 +147,10 @@ namespace PlatformService
         /// </summary>
         public async Task<HttpResponse> GetPlatformHttpTime()
         {
-            var googleTimeResponse = await GetInternetHttpTime("http://cms.device-platform.example").ConfigureAwait(false);
-            if (googleTimeResponse.IsOk)
+            var platformTimeResponse = await GetInternetHttpTime("http://cms.device-platform.example").ConfigureAwait(false);
+            if (platformTimeResponse.IsOk)
             {
-                return googleTimeResponse;
+                return platformTimeResponse;
             }
 
             return await GetInternetHttpTime("http://google.com").ConfigureAwait(false);
