@@ -14,13 +14,13 @@ namespace SettingsWebServer
 
         private int _currentLoginTry;
         private TimeSpan _currentLoginTimeout;
-        private DateTime _loggingUnlockTime;
+        private DateTime _loginUnlockTime;
 
         public TimeSpan GetCurrentTimeout()
         {
             if (_currentLoginTry > Config.FreeLoginCount)
             {
-                var timeout = _loggingUnlockTime - DateTime.UtcNow;
+                var timeout = _loginUnlockTime - DateTime.UtcNow;
                 if (timeout >= TimeSpan.Zero)
                 {
                     return timeout;
@@ -55,7 +55,7 @@ namespace SettingsWebServer
                     _currentLoginTimeout = Config.MaxLoginTimeout;
                 }
 
-                _loggingUnlockTime = DateTime.UtcNow + _currentLoginTimeout;
+                _loginUnlockTime = DateTime.UtcNow + _currentLoginTimeout;
             }
         }
 
