@@ -19,7 +19,7 @@ namespace LogStorage
 			// 1000 and end 1060 give 60.
 			int duration = (int) (value.EndDate - value.StartDate);
 
-			AnalyticReportRecord messageRec = new AnalyticReportRecord()
+			AnalyticReportRecord record = new AnalyticReportRecord()
 			{
 				CampaignId = GetTextId(value.CampaignId),
 				MediaId = GetTextId(value.MediaId),
@@ -30,7 +30,7 @@ namespace LogStorage
 			// The type byte comes first. The reader consumes it while skipping string
 			// declarations.
 			stream.WriteByte((byte) LogRecordType.AnalyticReport);
-			messageRec.WriteDelimitedTo(stream);
+			record.WriteDelimitedTo(stream);
 		}
 	}
 }
