@@ -60,7 +60,7 @@ namespace PlatformService
         private async Task<Result> DownloadInner<T>(string updateId, IReadOnlyList<T> packages) where T : IPlatformDownloadPackageInfo
         {
             Logger.Info($"Download started: {packages.Count} packages");
-            var utcNow = UtcTime;
+            var lastUpdateCheckTime = UtcTime;
             foreach (var package in packages)
             {
                 Logger.Info($"Check package {package.Name}");
@@ -116,7 +116,7 @@ namespace PlatformService
                     }
                 }
 
-                var elapsedTime = UtcTime - utcNow;
+                var elapsedTime = UtcTime - lastUpdateCheckTime;
                 // The update is rechecked at most once per UpdateCheckInterval of download time,
                 // and only between packages; the timer restarts after each check.
                 if (elapsedTime > UpdateCheckInterval)
@@ -129,7 +129,7 @@ namespace PlatformService
                     }
                     else
                     {
-                        utcNow = UtcTime;
+                        lastUpdateCheckTime = UtcTime;
                     }
                 }
 
