@@ -43,10 +43,10 @@ namespace Wifi
             // together with respect to other holders of the lock.
             lock (_configLockObject)
             {
-                string passphraseConfigFilename = "/etc/wpa_supplicant/wpa_supplicant-" + WlanInterface + ".conf-hotspot";
+                string hotspotConfigPath = "/etc/wpa_supplicant/wpa_supplicant-" + WlanInterface + ".conf-hotspot";
                 // The result of this parse is ignored. A missing hotspot file throws from
                 // ReadAllText before any parse happens.
-                WifiConfig.TryParse(System.IO.File.ReadAllText(passphraseConfigFilename), out WifiConfig hotspotConfig);
+                WifiConfig.TryParse(System.IO.File.ReadAllText(hotspotConfigPath), out WifiConfig hotspotConfig);
                 _hotspotConfig = hotspotConfig;
                 bool success = WifiConfig.TryParse(System.IO.File.ReadAllText(ConfigPath), out WifiConfig wpaConfig);
                 Config = wpaConfig;
