@@ -91,7 +91,7 @@ namespace LogStorage
             _textMap = new Dictionary<int, string>();
             _currentLogPath = FileSystem.Path.Combine(DirectoryPath, CurrentFilename);
 
-            GetCurrentFileIndex();
+            LoadArchiveFiles();
 
             lock (_lockObject)
             {
@@ -103,7 +103,7 @@ namespace LogStorage
         /// Archives left by earlier runs are "&lt;index&gt;.zip" files in the directory. They are
         /// taken lowest index (oldest) first, and numbering goes on after the highest one.
         /// </summary>
-        private void GetCurrentFileIndex()
+        private void LoadArchiveFiles()
         {
             FileSystem.Directory.CreateDirectory(DirectoryPath);
             var archives = FileSystem.Directory.GetFiles(DirectoryPath, $"*.{FileExtension}")
@@ -262,7 +262,7 @@ namespace LogStorage
                 // New archives are appended, so index 0 is always the oldest. DeleteOldestArchive
                 // and GetOldestArchive depend on that.
                 _archiveFiles = _archiveFiles.Add(new ArchiveInfo(filepath, FileSystem));
-                DeleteCurentLogFile();
+                DeleteCurrentLogFile();
                 Utilities.SafeDelete(FileSystem, _currentLogPath);
                 InitCurrentLogFile();
 
@@ -272,7 +272,7 @@ namespace LogStorage
             }
         }
 
-        private void DeleteCurentLogFile()
+        private void DeleteCurrentLogFile()
         {
             _fileStream.Close();
             if (_chunkStartSequenceNumber != 0)
@@ -454,7 +454,7 @@ namespace LogStorage
             if (errorCount > 0)
             {
                 Logger.Info("Current log file has some errors. Trying to recover log records and then file is going to be deleted");
-                DeleteCurentLogFile();
+                DeleteCurrentLogFile();
                 InitCurrentLogFile();
                 foreach (var record in records)
                 {
