@@ -76,13 +76,13 @@ namespace PelriVel
             // platform.
             if (Environment.OSVersion.Platform == PlatformID.Win32NT)
                 filename = filename.Replace(@"⏐", @":");
-            // Only the first two pieces are used; without a divider tmp[1] throws
+            // Only the first two pieces are used; without a divider parts[1] throws
             // IndexOutOfRangeException.
-            var tmp = filename.Split(NameVersionDivider);
-            var name = tmp[0].Trim();
+            var parts = filename.Split(NameVersionDivider);
+            var name = parts[0].Trim();
             // Drops the last four characters, meaning the ".deb" extension; a second piece shorter
             // than four characters throws.
-            var version = tmp[1].Substring(0, tmp[1].Length - 4).Trim();
+            var version = parts[1].Substring(0, parts[1].Length - 4).Trim();
             IPackageInfo result = new DefaultPackageInfo(name, version);
             return result;
         }
