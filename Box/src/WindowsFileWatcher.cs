@@ -36,7 +36,7 @@ namespace Box
 			_fileWatcher.Changed += OnFileChanged;
 		}
 
-		private void OnFileChanged(object p, FileSystemEventArgs e)
+		private void OnFileChanged(object sender, FileSystemEventArgs e)
 		{
 			Changed?.Invoke(this, e);
 		}

@@ -22,7 +22,7 @@ namespace DorreNex
 
         public event EventHandler<WebProxy> ProxyChangedEvent;
 
-        private void OnProxySettingsChanged(object a, ProxyConfig proxyConfig)
+        private void OnProxySettingsChanged(object sender, ProxyConfig proxyConfig)
         {
             Proxy = GetProxyFromConfig(proxyConfig);
             ProxyChangedEvent?.Invoke(this, Proxy);
