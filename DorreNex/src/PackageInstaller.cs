@@ -189,9 +189,9 @@ namespace DorreNex
         private bool ShouldBeInstalled(IEnumerable<IPackageInfo> installedPackages, IPackageInfo newPackage)
         {
             // по умолчанию принудительная установка не выполняется, но если это запрошено - выполняем её
-            if (newPackage is IForcedFlag ff)
+            if (newPackage is IForcedFlag forcedFlag)
             {
-                if (ff.IsForced)
+                if (forcedFlag.IsForced)
                 {
                     return true;
                 }
