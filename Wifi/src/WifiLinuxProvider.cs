@@ -86,10 +86,10 @@ namespace Wifi
             // such row there is no current network.
             var line = info.FirstOrDefault(l => l.Trim().EndsWith("[CURRENT]", StringComparison.Ordinal));
             if (line is null) return null;
-            var s = line.Split(new []{'\t'}, StringSplitOptions.RemoveEmptyEntries);
+            var columns = line.Split(new []{'\t'}, StringSplitOptions.RemoveEmptyEntries);
             // Column 1 of the tab-separated row is the SSID; empty fields are dropped, so an empty
             // BSSID column would shift the index.
-            var ssid = s[1];
+            var ssid = columns[1];
             return Config.NetworkConfigs.FirstOrDefault(n => n.Ssid == ssid);
         }
 
