@@ -89,8 +89,8 @@ namespace SingleAppService
 
         public Task<WebResponse> ApplyPlayerCommand(WebRequest request)
         {
-            var c = request.DeserializeBody<ApplyPlayerCmdRequest>(true);
-            return Controller.ApplyPlayerCommand(c);
+            var body = request.DeserializeBody<ApplyPlayerCmdRequest>(true);
+            return Controller.ApplyPlayerCommand(body);
         }
 
         public async Task<WebResponse> DeleteAnalyticArchives(WebRequest request)
@@ -120,8 +120,8 @@ namespace SingleAppService
 
         public Task<WebResponse> EraseUserContent(WebRequest request)
         {
-            var c = request.DeserializeBody<EraseUserContentRequest>(true);
-            return Controller.EraseUserContent(c);
+            var body = request.DeserializeBody<EraseUserContentRequest>(true);
+            return Controller.EraseUserContent(body);
         }
 
         public async Task<WebResponse> GetAnalyticArchive(WebRequest request)
@@ -276,14 +276,14 @@ namespace SingleAppService
 
         public Task<WebResponse> PlayMedia(WebRequest request)
         {
-            var c = request.DeserializeBody<PlayMediaRequest>(true);
-            return Controller.PlayMedia(c);
+            var body = request.DeserializeBody<PlayMediaRequest>(true);
+            return Controller.PlayMedia(body);
         }
 
         public Task<WebResponse> PlayPlaylist(WebRequest request)
         {
-            var c = request.DeserializeBody<PlayPlaylistRequest>(true);
-            return Controller.PlayPlaylist(c);
+            var body = request.DeserializeBody<PlayPlaylistRequest>(true);
+            return Controller.PlayPlaylist(body);
         }
 
         public async Task<WebResponse> RemoveNetwork(WebRequest request)
@@ -294,9 +294,9 @@ namespace SingleAppService
 
         public Task<WebResponse> RestorePreviousPlaylist(WebRequest request)
         {
-            var c = request.DeserializeBody<RestorePlaylistRequest>(true);
+            var body = request.DeserializeBody<RestorePlaylistRequest>(true);
             // The body may be absent; a null body passes a null time through to the controller.
-            return Controller.RestorePreviousPlaylist(c?.Time);
+            return Controller.RestorePreviousPlaylist(body?.Time);
         }
 
         public async Task<WebResponse> RotateScreen(WebRequest request)
@@ -321,8 +321,8 @@ namespace SingleAppService
 
         public Task<WebResponse> SetDevicePower(WebRequest request)
         {
-            var c = request.DeserializeBody<PowerRequest>(true);
-            return Controller.SetDevicePower(c);
+            var body = request.DeserializeBody<PowerRequest>(true);
+            return Controller.SetDevicePower(body);
         }
 
         public Task<WebResponse> SetDiagnosticScreenActive(WebRequest request)
@@ -334,8 +334,8 @@ namespace SingleAppService
 
         public Task<WebResponse> SetEnginePower(WebRequest request)
         {
-            var c = request.DeserializeBody<PowerRequest>(true);
-            return Controller.SetEnginePower(c);
+            var body = request.DeserializeBody<PowerRequest>(true);
+            return Controller.SetEnginePower(body);
         }
 
         public async Task<WebResponse> SetFastPlaybackMode(WebRequest request)
@@ -368,8 +368,8 @@ namespace SingleAppService
 
         public Task<WebResponse> SetWallConfiguration(WebRequest request)
         {
-            var c = request.DeserializeBody<WallConfiguration>(true);
-            return Controller.SetWallConfiguration(c);
+            var body = request.DeserializeBody<WallConfiguration>(true);
+            return Controller.SetWallConfiguration(body);
         }
 
         public async Task<WebResponse> SetWifiMode(WebRequest request)
@@ -397,8 +397,8 @@ namespace SingleAppService
 
         public Task<WebResponse> SetColorSettings(WebRequest request)
         {
-            var c = request.DeserializeBody<ColorSettings>(true);
-            return Controller.SetColorSettings(c);
+            var body = request.DeserializeBody<ColorSettings>(true);
+            return Controller.SetColorSettings(body);
         }
 
         public Task<WebResponse> UploadMedia(WebRequest request)
