@@ -80,8 +80,8 @@ namespace DorreNexApp
         {
             try
             {
-                Assembly RadAssembly = Assembly.GetEntryAssembly();
-                AssemblyFileVersionAttribute attribute = RadAssembly.GetCustomAttribute<AssemblyFileVersionAttribute>();
+                Assembly entryAssembly = Assembly.GetEntryAssembly();
+                AssemblyFileVersionAttribute attribute = entryAssembly.GetCustomAttribute<AssemblyFileVersionAttribute>();
                 return attribute.Version;
             }
             catch (Exception e)
