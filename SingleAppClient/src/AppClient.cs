@@ -501,8 +501,8 @@ namespace SingleAppClient
         virtual public Task<HttpResponse> SeekPlayback(TimeSpan position, DateTimeOffset? time = null)
         {
             string uri = EndPoint + "/" + nameof(SeekPlayback);
-            var arg = (int)Math.Round(position.TotalSeconds);
-            var request = new SeekPlaybackRequest(arg, time);
+            var seconds = (int)Math.Round(position.TotalSeconds);
+            var request = new SeekPlaybackRequest(seconds, time);
             return PerformPostRequest(uri, request);
         }
 
@@ -513,8 +513,8 @@ namespace SingleAppClient
         virtual public Task<HttpResponse> SetFastPlaybackMode(bool enabled, TimeSpan step)
         {
             string uri = EndPoint + "/" + "FastPlaybackMode";
-            var arg = (int)Math.Round(step.TotalSeconds);
-            var request = new FastPlaybackRequest(enabled, arg);
+            var seconds = (int)Math.Round(step.TotalSeconds);
+            var request = new FastPlaybackRequest(enabled, seconds);
             return PerformPostRequest(uri, request);
         }
 
