@@ -39,11 +39,11 @@ namespace PelriVel.Platform
 
         public static PlatformPlaylist Parse(string json)
         {
-            var o = JObject.Parse(json);
+            var root = JObject.Parse(json);
             // A missing "message" field throws before anything is built.
-            var message = Utilities.DeserializeJson<List<PlatformPlaylistItem>>(o["message"].ToString());
-            var synchronized = o["synchronized"]?.ToObject<bool?>();
-            var key = o["key"]?.ToString();
+            var message = Utilities.DeserializeJson<List<PlatformPlaylistItem>>(root["message"].ToString());
+            var synchronized = root["synchronized"]?.ToObject<bool?>();
+            var key = root["key"]?.ToString();
             return new PlatformPlaylist(message, synchronized, key);
         }
 
