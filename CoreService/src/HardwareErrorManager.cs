@@ -52,9 +52,9 @@ namespace CoreService
                     // int.Parse throws on a null or non-numeric Value, and then the code is not
                     // added to either list.
                     var rayError = new RayError(errorCode, int.Parse(error.Value));
-                    UpdareError(ref _rayErrors, rayError);
+                    UpdateError(ref _rayErrors, rayError);
                 }
-                UpdareError(ref _hardwareErrors, errorCode);
+                UpdateError(ref _hardwareErrors, errorCode);
             }
         }
 
@@ -62,7 +62,7 @@ namespace CoreService
         /// Replaces an equal entry in place so each error appears once, keeping its first position;
         /// otherwise appends.
         /// </summary>
-        private void UpdareError<T>(ref ImmutableArray<T> array, T error)
+        private void UpdateError<T>(ref ImmutableArray<T> array, T error)
         {
             if(array.Contains(error))
             {

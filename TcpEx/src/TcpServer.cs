@@ -26,7 +26,7 @@ namespace TcpEx
         /// <summary>
         /// Message processor factory
         /// </summary>
-        private readonly Func<IMessageProcessor<T>> _processsorFactory;
+        private readonly Func<IMessageProcessor<T>> _processorFactory;
 
         /// <summary>
         /// Connect event
@@ -92,7 +92,7 @@ namespace TcpEx
             }
 
             IsWorking = false;
-            _processsorFactory = processorFactory ?? throw new NullReferenceException(nameof(processorFactory));
+            _processorFactory = processorFactory ?? throw new NullReferenceException(nameof(processorFactory));
             _clients = new List<ITcpClient<T>>();
         }
 
@@ -148,7 +148,7 @@ namespace TcpEx
                 {
                     var newClient = await _tcpListener.AcceptTcpClientAsync().ConfigureAwait(false);
 
-                    var messageProcessor = _processsorFactory();
+                    var messageProcessor = _processorFactory();
                     var tcpClient = new TcpClientEx<T>(messageProcessor, Config, newClient);
 
                     AddClient(tcpClient);

@@ -131,7 +131,7 @@ namespace Wifi
 
             // A recent successful platform response shortcuts everything below, including the
             // interface check and the pings.
-            if (IsPlatformConnectionStateIsValid(out var connectionState) && connectionState.HasValue)
+            if (IsPlatformConnectionStateValid(out var connectionState) && connectionState.HasValue)
             {
                 return connectionState.Value;
             }
@@ -202,7 +202,7 @@ namespace Wifi
         /// <summary>
         /// Checks if wi-fi connection is available in case of some errors we will assume that we are using wi-fi connection and it is working.
         /// </summary>
-        private bool IsPlatformConnectionStateIsValid(out NetworkConnectionState? connectionState)
+        private bool IsPlatformConnectionStateValid(out NetworkConnectionState? connectionState)
         {
             HttpResponseInfo lastResponseInfo = PlatformResponseInfoProvider.LastResponseInfo;
             connectionState = null;

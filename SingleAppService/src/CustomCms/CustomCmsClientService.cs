@@ -152,8 +152,8 @@ namespace SingleAppService.CustomCms
                 // empty.
                 headers.Add("km-device-auth", appToken);
 
-                var requestWithMediaSteam = new WebRequest(request.Method, request.Route, request.Query, headers, mediaResponse.Value.Content);
-                WebResponse response = await RequestHandler.HandleRequest(requestWithMediaSteam).ConfigureAwait(false);
+                var requestWithMediaStream = new WebRequest(request.Method, request.Route, request.Query, headers, mediaResponse.Value.Content);
+                WebResponse response = await RequestHandler.HandleRequest(requestWithMediaStream).ConfigureAwait(false);
                 return GetDeviceCommandResult(command, response);
             }
             catch (Exception ex)
