@@ -148,7 +148,7 @@ namespace DorreNex
                 LicenseManager.GetLicense(LicenseType.Demo),
                 LicenseManager.GetLicense(LicenseType.Sync),
                 LicenseManager.GetLicense(LicenseType.Time),
-                ((IWifiModeProvider)WifiManager).Mode,
+                WifiManager.Mode,
                 DeviceModeManager.DeviceMode,
                 MediaPlayer.Volume,
                 ColorSettingsManager.Brightness,

@@ -390,7 +390,7 @@ namespace DorreNex
             else if (e.EventType == CoreEventType.SetWifiMode)
             {
                 // Only the DisableWifiHost code selects station mode (sink). Any other code selects hotspot mode (source).
-                var wifiMode = (int)e.Message.Code == (int)CoreCmdCode.DisableWifiHost ? WifiMode.Station : WifiMode.Hotspot;
+                var wifiMode = e.Message.Code == CoreCmdCode.DisableWifiHost ? WifiMode.Station : WifiMode.Hotspot;
                 SetWifiModeMessage(wifiMode);
             }
             else if (e.EventType == CoreEventType.CriticalMemoryUsage)

@@ -276,7 +276,7 @@ namespace MediaLibrary {
             }
 
             MediaItem item = new MediaItem(path, isContentMedia, name, coreName, id, hash, itemCodec, size, false, length, additionalInfo);
-            MediaInfoRepository.Add((IMediaItem)item);
+            MediaInfoRepository.Add(item);
             return item;
         }
 

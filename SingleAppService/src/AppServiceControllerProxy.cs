@@ -143,7 +143,7 @@ namespace SingleAppService
         }
 
         public Task<WebResponse> GetDevicePublicInfo(WebRequest request) =>
-            SerializeJsonAsync(((IDevicePublicInfoProvider)Controller).GetDevicePublicInfo());
+            SerializeJsonAsync(Controller.GetDevicePublicInfo());
 
         public async Task<WebResponse> GetDiagnosticScreenStatus(WebRequest request)
         {

@@ -49,7 +49,7 @@ namespace SettingsWebServer.WebRequestChainHandlers
             response.Headers.Add("Set-Cookie", UpdateTokenExpirationTime(request.SessionToken));
 
             var plainText = Utilities.AsString(response.Content);
-            var encrypted = ((ICryptoEngine)request.SessionToken.SessionCryptoEngine).Encrypt(plainText);
+            var encrypted = request.SessionToken.SessionCryptoEngine.Encrypt(plainText);
             response.Content = new MemoryStream(Encoding.UTF8.GetBytes(encrypted));
             // The ciphertext is sent as text/html whatever the original content type was.
             response.ContentType = "text/html";

@@ -24,7 +24,7 @@ namespace PelriVel.WebServer.WebRequestChainHandlers
                 return WebRequestErrorChainHandlerResult.NotHandled;
             }
 
-            var response = new ErrorResponse((int)(errorCode ?? (int)statusCode), error);
+            var response = new ErrorResponse(errorCode ?? (int)statusCode, error);
             string json = Utilities.SerializeJson(response);
             var webResponse = new WebResponse(statusCode, json);
             if (logStacktrace)
