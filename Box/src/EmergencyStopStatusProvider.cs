@@ -5,7 +5,7 @@ namespace Box
 {
     public sealed class EmergencyStopStatusProvider : IEmergencyStopStatusProvider
     {
-        private readonly Result _emergencyStopStatus = Result.Fail(1004, "Emergency motor stop. Scheduled power is temporarily disabled. (P1)");
+        private readonly Result _emergencyStopStatus = Result.Fail(ApiErrors.HardwareError, "Emergency motor stop. Scheduled power is temporarily disabled. (P1)");
 
         public IWallManager WallManager { get; }
 

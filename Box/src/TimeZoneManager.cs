@@ -40,7 +40,7 @@ namespace Box
             catch (Exception ex)
             {
                 Logger.Error("Can't get time zone: " + ex.GetMessage());
-                LocalTimeZone = Result.Fail<TimeZoneInfo>(10000, "Hardware clock error");
+                LocalTimeZone = Result.Fail<TimeZoneInfo>(ApiErrors.CoreError, "Hardware clock error");
             }
         }
 

@@ -201,7 +201,7 @@ namespace DorreNex
             // ResetButtonHandler may likewise be null when it is not registered.
             ResetButtonHandler = container.Resolve<ResetButtonHandler>(IfUnresolved.ReturnDefault);
             // Resolved by the service key 501, not by the unkeyed registration.
-            WebpageService = container.Resolve<IWebServer>(501);
+            WebpageService = container.Resolve<IWebServer>((int)CompositionRoot.WebServerType.Webpage);
             OnlineLogCollector = container.Resolve<IOnlineLogCollector>();
             this.PackageInstaller = container.Resolve<PackageInstaller>();
             this.DbBackupService = container.Resolve<DbBackupService>();

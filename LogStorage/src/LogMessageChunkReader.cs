@@ -9,7 +9,7 @@ namespace LogStorage
 		/// <summary>
 		/// A zero Code, which is also what an absent field parses to, marks the record invalid.
 		/// </summary>
-		protected override bool IsValid(IndexedCoreMessage record) => record.Message.Code != 0;
+		protected override bool IsValid(IndexedCoreMessage record) => record.Message.Code != CoreCmdCode.Unknown;
 
 		protected override IndexedCoreMessage ReadRecord(Stream stream, long sequenceNumber, ref long date)
 		{

@@ -83,7 +83,7 @@ namespace MediaLibrary
             var warningMessage = "Can't use deviceSerialNumbers with Solo device";
             Logger.Warn(warningMessage);
 
-            var warningResult = Result.Fail(1002, warningMessage);
+            var warningResult = Result.Fail(ApiErrors.InvalidArgument, warningMessage);
             return warningResult;
         }
 
@@ -93,7 +93,7 @@ namespace MediaLibrary
             var warningMessage = "Error: time parameter is already in the past";
             Logger.Warn(warningMessage);
 
-            var warningResult = Result.Fail(1002, warningMessage);
+            var warningResult = Result.Fail(ApiErrors.InvalidArgument, warningMessage);
             return warningResult;
         }
 
@@ -104,7 +104,7 @@ namespace MediaLibrary
                 var warningMessage = "Can't play media that does not exist";
                 Logger.Warn(warningMessage);
 
-                var warningResult = Result.Fail(1002, warningMessage);
+                var warningResult = Result.Fail(ApiErrors.InvalidArgument, warningMessage);
                 return warningResult;
             }
 
@@ -141,7 +141,7 @@ namespace MediaLibrary
             if (playlist == null)
             {
                 Logger.Warn("Trying to play playlist that does not exist");
-                return Result.Fail(1002, "Trying to play playlist that does not exist");
+                return Result.Fail(ApiErrors.InvalidArgument, "Trying to play playlist that does not exist");
             }
 
             // A null device list means serial numbers were given for a solo device, which is

@@ -27,6 +27,6 @@ namespace PelriVel
         /// <summary>
         /// Code 1001 is the fallback used by ValueOrThrow when no error is recorded.
         /// </summary>
-        public static readonly Error UnknownError = new Error(1001, "Unknown error");
+        public static readonly Error UnknownError = new Error(ApiErrors.UnknownError, "Unknown error");
     }
 }

@@ -416,7 +416,7 @@ namespace SettingsWebServer
             var playlist = MediaLibrary.GetPlaylist(request.Id);
             if (playlist == null)
             {
-                var result = Result.Fail(1002, "Can't find playlist with id: " + request.Id);
+                var result = Result.Fail(ApiErrors.InvalidArgument, "Can't find playlist with id: " + request.Id);
                 return result;
             }
 

@@ -50,7 +50,7 @@ namespace PelriVel.WebServer
             }
 
             // Error code 1002 maps to 400; every other error code maps to 500.
-            var httpCode = result.Error.Code == 1002
+            var httpCode = result.Error.Code == ApiErrors.InvalidArgument
                 ? HttpStatusCode.BadRequest
                 : HttpStatusCode.InternalServerError;
 

@@ -16,7 +16,7 @@ namespace SettingsWebServer.WebRequestChainHandlers
 
         public override HttpStatusCode GetStatusCode(ErrorResultException exception)
         {
-            var statusCode = exception.Error.Code == 1003 ?
+            var statusCode = exception.Error.Code == ApiErrors.Warning ?
                 (HttpStatusCode)199 : HttpStatusCode.InternalServerError;
 
             return statusCode;
@@ -24,7 +24,7 @@ namespace SettingsWebServer.WebRequestChainHandlers
 
         public override ProblemType GetProblemType(ErrorResultException exception)
         {
-            var problemType = exception.Error.Code == 1003 ? ProblemType.warning : ProblemType.error;
+            var problemType = exception.Error.Code == ApiErrors.Warning ? ProblemType.warning : ProblemType.error;
             return problemType;
         }
     }

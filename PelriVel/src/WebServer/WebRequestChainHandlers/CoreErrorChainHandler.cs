@@ -17,7 +17,7 @@ namespace PelriVel.WebServer.WebRequestChainHandlers
                 exception,
                 System.Net.HttpStatusCode.InternalServerError,
                 message,
-                10000);
+                ApiErrors.CoreError);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace PelriVel.WebServer.WebRequestChainHandlers
             bool logStacktrace = true;
             // Error code 1001 marks unexpected failures in the body, and the stack trace is logged
             // to help diagnosis.
-            return Utils.TryHandle<Exception>(exception, System.Net.HttpStatusCode.InternalServerError, message, 1001, logStacktrace);
+            return Utils.TryHandle<Exception>(exception, System.Net.HttpStatusCode.InternalServerError, message, ApiErrors.UnknownError, logStacktrace);
         }
     }
 }
