@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using JetBrains.Annotations;
@@ -87,15 +88,7 @@ namespace PelriVel
                     return false;
                 }
 
-                var count = queue.Count;
-                for (var i = 0; i < count; i++)
-                {
-                    var item = queue.Dequeue();
-                    if (item != completionSource)
-                    {
-                        queue.Enqueue(item);
-                    }
-                }
+                _requestDictionary[cmdCode] = new Queue<TaskCompletionSource<TResult>>(queue.Where(source => source != completionSource));
                 return true;
             }
             finally
