@@ -105,7 +105,20 @@ namespace TcpEx
 
             if (_client.Connected)
             {
-                OnConnect();
+                // An accepted client starts reading in StartReading, once the server has
+                // subscribed its handlers.
+                OnConnect(false);
+            }
+        }
+
+        /// <summary>
+        /// Starts the background read of an accepted client.
+        /// </summary>
+        internal void StartReading()
+        {
+            if (Config.BackgroundMessageProcess)
+            {
+                Task.Run(BackgroundMessageProcessCycle);
             }
         }
         
@@ -148,11 +161,11 @@ namespace TcpEx
             OnConnect();
         }
 
-        private void OnConnect()
+        private void OnConnect(bool startReading = true)
         {
             _networkStream = Config.CreateNetworkStreamEx(_client.GetStream());
 
-            if (_client.Connected && Config.BackgroundMessageProcess)
+            if (startReading && _client.Connected && Config.BackgroundMessageProcess)
             {
                 Task.Run(BackgroundMessageProcessCycle);
             }

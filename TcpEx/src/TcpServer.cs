@@ -152,6 +152,7 @@ namespace TcpEx
                     var tcpClient = new TcpClientEx<T>(messageProcessor, Config, newClient);
 
                     AddClient(tcpClient);
+                    tcpClient.StartReading();
                 }
                 catch (Exception e)
                 {

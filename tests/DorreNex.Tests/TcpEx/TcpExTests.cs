@@ -28,6 +28,14 @@ namespace DorreNex.Tests.TcpEx
                 received.TrySetResult(Encoding.UTF8.GetString(m));
                 await ((ITcpClient<byte[]>)client).WriteAsync(Encoding.UTF8.GetBytes("{\"answer\":\"}\"}"));
             };
+            // A handler that subscribes while the server is still announcing the client gets the
+            // first message too.
+            var readByConnection = new TaskCompletionSource<string>();
+            server.ConnectEvent += (_, client) =>
+            {
+                System.Threading.Thread.Sleep(300);
+                client.MessageReadEvent += (_, m) => readByConnection.TrySetResult(Encoding.UTF8.GetString(m));
+            };
             server.Start(IPAddress.Loopback, 0);
 
             using var clientEx = new TcpClientEx<byte[]>(new JsonMessageProcessor(), new TcpClientConfig(backgroundMessageProcess: false));
@@ -35,6 +43,7 @@ namespace DorreNex.Tests.TcpEx
             await clientEx.WriteAsync(Encoding.UTF8.GetBytes("noise{\"a\":{\"b\":1}}"));
 
             Assert.Equal("{\"a\":{\"b\":1}}", await received.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+            Assert.Equal("{\"a\":{\"b\":1}}", await readByConnection.Task.WaitAsync(TimeSpan.FromSeconds(5)));
             Assert.Equal("{\"answer\":\"}\"}", Encoding.UTF8.GetString(await clientEx.ReadAsync().WaitAsync(TimeSpan.FromSeconds(5))));
         }
 
