@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 
@@ -15,6 +17,9 @@ namespace SingleAppService
     public class MediaUploadServer : DataUploadServer
     {
         private IDownloadTask _currentDownloadTask;
+
+        private readonly ConcurrentDictionary<IDataUploadConnection, IDownloadTask> _connectionDownloadTasks =
+            new ConcurrentDictionary<IDataUploadConnection, IDownloadTask>();
 
         public IExternalMediaHandler ExternalMediaHandler { get; }
 
@@ -68,9 +73,11 @@ namespace SingleAppService
         protected override void OnUploadCanceled(object sender, EventArgs e)
         {
             Logger.Info("Cancel media upload");
-            // Only the most recently started download is cancelled, whichever connection sent the
-            // cancel.
-            DownloadManager.Cancel(_currentDownloadTask);
+            // Only the download started by the connection that sent the cancel is cancelled.
+            if (_connectionDownloadTasks.TryGetValue((IDataUploadConnection)sender, out var downloadTask))
+            {
+                DownloadManager.Cancel(downloadTask);
+            }
         }
 
         /// <summary>
@@ -107,6 +114,7 @@ namespace SingleAppService
                 // The lock makes checking for an existing download of this id, cancelling it and
                 // starting the new one a single step, so two requests for one id cannot both
                 // start.
+                IDownloadTask downloadTask;
                 lock (_addDownloadLock)
                 {
                     if (DownloadManager.IsLoading(request.Id))
@@ -116,23 +124,24 @@ namespace SingleAppService
 
                     var chunkSizeKb = GetChunkSize(request.Size);
                     var downloadTaskConfig = new DownloadTaskConfig(request.Id, Downloader, strategyFactory, null, chunkSizeKb);
-                    _currentDownloadTask = DownloadManager.Download(downloadTaskConfig, mediaPath, null);
+                    downloadTask = _currentDownloadTask = DownloadManager.Download(downloadTaskConfig, mediaPath, null);
+                    _connectionDownloadTasks[connection] = downloadTask;
                 }
 
-                // Reads the shared field after the lock; another upload may have replaced it by
-                // then.
-                var result = await _currentDownloadTask.ResultTask.ConfigureAwait(false);
+                var result = await downloadTask.ResultTask.ConfigureAwait(false);
+                _connectionDownloadTasks.TryRemove(new KeyValuePair<IDataUploadConnection, IDownloadTask>(connection, downloadTask));
                 if (result.Result == ResponseResult.Ok)
                 {
                     // The file is added to the library only on success; other results are just
-                    // reported.
-                    await AddDownloadedMedia(mediaPath).ConfigureAwait(false);
+                    // reported, and a failure to add it is reported instead of the result.
+                    if (!await AddDownloadedMedia(mediaPath).ConfigureAwait(false))
+                    {
+                        return;
+                    }
                 }
 
                 var dataUploadResult = GetDataUploadResult(result.Result);
                 Logger.Info($"App download media result: {dataUploadResult}, message: {result.Message}");
-                // Runs even when adding the media failed, so the app may receive an error report
-                // followed by this result.
                 connection.ReportFinish(dataUploadResult, request.Filename, result.Message);
             }
             catch (Exception e)
@@ -142,7 +151,7 @@ namespace SingleAppService
             }
 
             // Decryption failures are reported to the app as internal errors.
-            async Task AddDownloadedMedia(string mediaPath)
+            async Task<bool> AddDownloadedMedia(string mediaPath)
             {
                 var addMediaArgs = new AddMediaItemArgs(mediaPath, request.Id, request.Filename, request.Hash, request.AdditionalInfo);
                 var decryptionResult = await ExternalMediaHandler.AddMedia(addMediaArgs).ConfigureAwait(false);
@@ -152,6 +161,8 @@ namespace SingleAppService
                     Logger.Warn(warn);
                     connection.ReportFinish(DataUploadResult.Error, request.Filename, warn);
                 }
+
+                return !decryptionResult.DecryptionResult.IsError;
             }
         }
 

@@ -362,11 +362,12 @@ namespace SingleAppService
 
             // The lock makes the check for a running task and starting a new one a single step, so
             // two requests cannot both start the same download.
+            IDownloadTask downloadTask;
             lock (_addDownloadLock)
             {
                 if (DownloadManager.IsLoading(DownloadTaskId(package)))
                 {
-                    _currentDownloadTask = DownloadManager.FindTask(DownloadTaskId(package));
+                    downloadTask = _currentDownloadTask = DownloadManager.FindTask(DownloadTaskId(package));
                 }
                 else
                 {
@@ -374,11 +375,11 @@ namespace SingleAppService
                     var filePath = GetDownloadPath(package);
                     var config = new DownloadTaskConfig(DownloadTaskId(package), Downloader, strategy,
                         null, chunkSize, Priority.Normal, true);
-                    _currentDownloadTask = DownloadManager.Download(config, filePath);
+                    downloadTask = _currentDownloadTask = DownloadManager.Download(config, filePath);
                 }
             }
 
-            return _currentDownloadTask.ResultTask;
+            return downloadTask.ResultTask;
         }
         
         protected override Task RunMethod() => Task.CompletedTask;

@@ -110,6 +110,73 @@ namespace DorreNex.Tests.SingleApp
         }
 
         [Fact]
+        public async Task EachMediaUploadHearsOnlyItsOwnOutcome()
+        {
+            if (PrivateView.RunTestInside(typeof(UploadTests)))
+            {
+                return;
+            }
+
+            using var device = await DorreNexDevice.Start();
+            var data = new byte[100 * 1024];
+            new Random(3).NextBytes(data);
+
+            async Task<(TcpClientEx<DataUploadMessage>, ConcurrentQueue<FinishMediaMessage>, Task<ChunkRequest>)> Upload(string id, byte[] bytes, bool answer)
+            {
+                var finishes = new ConcurrentQueue<FinishMediaMessage>();
+                var asked = new TaskCompletionSource<ChunkRequest>();
+                var app = new TcpClientEx<DataUploadMessage>(new DataUploadMessageProcessor(),
+                    new TcpClientConfig(1024, true, true, s => SingleAppClient.Utils.NetworkStreamExFactory(s, 1024, SslProtocols.None)));
+                app.MessageReadEvent += (_, message) =>
+                {
+                    if (message.Header.Code == DataUploadCmdCode.ReportFinish)
+                    {
+                        finishes.Enqueue(JsonConvert.DeserializeObject<FinishMediaMessage>(message.Header.Value));
+                        return;
+                    }
+
+                    var request = JsonConvert.DeserializeObject<ChunkRequest>(message.Header.Value);
+                    asked.TrySetResult(request);
+                    if (answer)
+                    {
+                        app.WriteAsync(SingleAppClient.Utils.GetChunkMessage(request.Filename, request.Index, bytes.Skip(request.Index * request.Size).Take(request.Size).ToArray()));
+                    }
+                };
+                await app.Connect(IPAddress.Loopback, device.Config.AppServiceSettings.MediaServerPort);
+                var start = new StartUploadMediaMessage("Clip", id, bytes.Length, SingleAppClient.Utils.GetHash(bytes, 0, bytes.Length), device.Token(), "");
+                await app.WriteAsync(new DataUploadMessage(new DataUploadHeader(DataUploadCmdCode.StartUpload, JsonConvert.SerializeObject(start)), Array.Empty<byte>()));
+                return (app, finishes, asked.Task);
+            }
+
+            async Task<DataUploadResult[]> Results(ConcurrentQueue<FinishMediaMessage> finishes)
+            {
+                for (int i = 0; i < 300 && finishes.IsEmpty; i++)
+                {
+                    await Task.Delay(100);
+                }
+
+                await Task.Delay(1000);
+                return finishes.Select(f => f.Result).ToArray();
+            }
+
+            // The first app cancels while a second upload is the latest: only the first one stops.
+            var (first, firstFinishes, firstAsked) = await Upload("clip-5", data, false);
+            var request = await firstAsked.WaitAsync(TimeSpan.FromSeconds(30));
+            var (second, secondFinishes, secondAsked) = await Upload("clip-6", data, true);
+            await secondAsked.WaitAsync(TimeSpan.FromSeconds(30));
+            await first.WriteAsync(SingleAppClient.Utils.GetCancelledChunkResponse(request.Filename, request.Index));
+            // An empty file is downloaded but can't be added: its app hears of the failure alone.
+            var (third, thirdFinishes, _) = await Upload("clip-7", Array.Empty<byte>(), true);
+
+            Assert.Equal(new[] { DataUploadResult.Canceled }, await Results(firstFinishes));
+            Assert.Equal(new[] { DataUploadResult.Ok }, await Results(secondFinishes));
+            Assert.Equal(new[] { DataUploadResult.Error }, await Results(thirdFinishes));
+            first.Dispose();
+            second.Dispose();
+            third.Dispose();
+        }
+
+        [Fact]
         public async Task UpdatePackageReachesTheInstaller()
         {
             if (PrivateView.RunTestInside(typeof(UploadTests)))
