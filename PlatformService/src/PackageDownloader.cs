@@ -89,9 +89,7 @@ namespace PlatformService
                     catch (Exception ex)
                     {
                         Logger.Info($"Error while moving package from cache: {Utilities.GetMessage(ex)}");
-                        // A failed move skips the package without downloading it, so it may be
-                        // missing from DownloadFolder.
-                        continue;
+                        // A package that can't be moved from the cache is downloaded below.
                     }
                     
                 }
