@@ -146,6 +146,9 @@ namespace Box.PowerManagement
 
 		public void Dispose()
 		{
+			ScheduleRepository.ScheduleSchemeChanged -= OnScheduleSchemeChanged;
+			TimeZoneManager.TimeZoneChanged -= OnTimeZoneChanged;
+			_cancellationTokenSource?.Cancel();
 			_cancellationTokenSource?.Dispose();
 		}
 	}

@@ -55,6 +55,26 @@ namespace DorreNex.Tests.Box
         }
 
         [Fact]
+        public async Task DisposedHandlerStopsSwitchingPower()
+        {
+            var (link, wallManager, timeZoneManager, repository) = await Start();
+            using var linkScope = link;
+            DateTimeOffset now = DateTimeOffset.UtcNow;
+            ScheduleScheme TurnOnIn(int seconds) => new ScheduleScheme(PowerMode.Schedule, new Dictionary<DayOfWeek, IReadOnlyList<ScheduleSchemeAction>>
+                { [now.UtcDateTime.DayOfWeek] = new[] { new ScheduleSchemeAction(true, now.UtcDateTime.TimeOfDay + TimeSpan.FromSeconds(seconds)) } }, null, ScheduleTimeZone.UTC);
+            repository.SaveScheduleScheme(TurnOnIn(1));
+            var handler = Handler(wallManager, timeZoneManager, repository);
+            await handler.Initialize();
+
+            // Neither the running plan nor a scheme saved afterwards switches power any more.
+            handler.Dispose();
+            repository.SaveScheduleScheme(TurnOnIn(2));
+            await Task.Delay(3000);
+
+            Assert.DoesNotContain(link.Core.Received, m => (int)m["code"] == (int)CoreCmdCode.TurnDeviceOn);
+        }
+
+        [Fact]
         public async Task PlatformManualPowerActionSwitchesWallPower()
         {
             var (link, wallManager, timeZoneManager, repository) = await Start();
