@@ -195,10 +195,10 @@ namespace SettingsWebServer
                 return WebpageDeviceBootloadStatus.Default;
             }
 
-            // A cancelled write is still reported as running.
+            // A cancelled write has stopped; it is shown as an error with the cancel message.
             if (result.Status == BootloaderStatus.Cancelled)
             {
-                return WebpageDeviceBootloadStatus.Updating;
+                return WebpageDeviceBootloadStatus.Error;
             }
 
             // A finished result with a new write pending for the device shows as queued.

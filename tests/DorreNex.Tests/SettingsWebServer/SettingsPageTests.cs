@@ -167,6 +167,9 @@ namespace DorreNex.Tests.SettingsWebServer
             // The core's "ERROR : WRITE_BOOTLOADER" is UnknownError.
             app.Core.Replies[(int)CoreCmdCode.GetBootloaderStatus] = "100;100";
             Assert.Equal(("Error", "Unknown error."), await Install());
+            // A write the core cancelled is shown as stopped.
+            app.Core.Replies[(int)CoreCmdCode.GetBootloaderStatus] = ((int)BootloaderStatus.Cancelled) + ";40";
+            Assert.Equal(("Error", "The firmware writing is cancelled."), await Install());
         }
 
         [Fact]
