@@ -455,10 +455,6 @@ namespace CyvoLin
                                             {
                                                 CountMediaPlay = 1;
                                             }
-                                            else
-                                            {
-                                                CountMediaPlay = 1;
-                                            }
                                         }
                                         if (FlagGlobalSync == false)
                                         {
