@@ -165,9 +165,9 @@ namespace TcpEx
         {
             _networkStream = Config.CreateNetworkStreamEx(_client.GetStream());
 
-            if (startReading && _client.Connected && Config.BackgroundMessageProcess)
+            if (startReading && _client.Connected)
             {
-                Task.Run(BackgroundMessageProcessCycle);
+                StartReading();
             }
         }
 
