@@ -77,9 +77,7 @@ namespace DorreNex.Tests.SingleApp
             var requests = new ConcurrentQueue<ChunkRequest>();
             var finish = new TaskCompletionSource<FinishMediaMessage>();
             var spoilt = new[] { 0 };
-            using var app = new TcpClientEx<DataUploadMessage>(new DataUploadMessageProcessor(),
-                new TcpClientConfig(1024, true, true, s => SingleAppClient.Utils.NetworkStreamExFactory(s, 1024, SslProtocols.None)));
-            app.MessageReadEvent += (_, message) =>
+            using var app = await StartRawUpload(device, "clip-3", data, (app, message) =>
             {
                 if (message.Header.Code == DataUploadCmdCode.ReportFinish)
                 {
@@ -89,19 +87,14 @@ namespace DorreNex.Tests.SingleApp
 
                 var request = JsonConvert.DeserializeObject<ChunkRequest>(message.Header.Value);
                 requests.Enqueue(request);
-                var chunk = data.Skip(request.Index * request.Size).Take(request.Size).ToArray();
-                var reply = SingleAppClient.Utils.GetChunkMessage(request.Filename, request.Index, chunk);
+                var reply = ChunkReply(data, request);
                 // The first answer for the first chunk is spoilt after its hash was taken.
                 if (request.Index == 0 && Interlocked.Exchange(ref spoilt[0], 1) == 0)
                 {
                     reply.Data[0] ^= 0xFF;
                 }
                 app.WriteAsync(reply);
-            };
-            await app.Connect(IPAddress.Loopback, device.Config.AppServiceSettings.MediaServerPort);
-
-            var start = new StartUploadMediaMessage("Clip", "clip-3", data.Length, SingleAppClient.Utils.GetHash(data, 0, data.Length), device.Token(), "");
-            await app.WriteAsync(new DataUploadMessage(new DataUploadHeader(DataUploadCmdCode.StartUpload, JsonConvert.SerializeObject(start)), Array.Empty<byte>()));
+            });
             var result = await finish.Task.WaitAsync(TimeSpan.FromSeconds(30));
 
             Assert.Equal(DataUploadResult.Ok, result.Result);
@@ -125,9 +118,7 @@ namespace DorreNex.Tests.SingleApp
             {
                 var finishes = new ConcurrentQueue<FinishMediaMessage>();
                 var asked = new TaskCompletionSource<ChunkRequest>();
-                var app = new TcpClientEx<DataUploadMessage>(new DataUploadMessageProcessor(),
-                    new TcpClientConfig(1024, true, true, s => SingleAppClient.Utils.NetworkStreamExFactory(s, 1024, SslProtocols.None)));
-                app.MessageReadEvent += (_, message) =>
+                var app = await StartRawUpload(device, id, bytes, (app, message) =>
                 {
                     if (message.Header.Code == DataUploadCmdCode.ReportFinish)
                     {
@@ -139,12 +130,9 @@ namespace DorreNex.Tests.SingleApp
                     asked.TrySetResult(request);
                     if (answer)
                     {
-                        app.WriteAsync(SingleAppClient.Utils.GetChunkMessage(request.Filename, request.Index, bytes.Skip(request.Index * request.Size).Take(request.Size).ToArray()));
+                        app.WriteAsync(ChunkReply(bytes, request));
                     }
-                };
-                await app.Connect(IPAddress.Loopback, device.Config.AppServiceSettings.MediaServerPort);
-                var start = new StartUploadMediaMessage("Clip", id, bytes.Length, SingleAppClient.Utils.GetHash(bytes, 0, bytes.Length), device.Token(), "");
-                await app.WriteAsync(new DataUploadMessage(new DataUploadHeader(DataUploadCmdCode.StartUpload, JsonConvert.SerializeObject(start)), Array.Empty<byte>()));
+                });
                 return (app, finishes, asked.Task);
             }
 
@@ -203,6 +191,25 @@ namespace DorreNex.Tests.SingleApp
             Assert.Equal(TimeSpan.FromMinutes(1), expectedInstallTime);
             Assert.Contains("appapi-test-tool 1.2.3", File.ReadAllLines(Path.Combine(PrivateView.StateFolder, "installed-packages")));
         }
+
+        /// <summary>
+        /// An app's own connection to the media upload server, starting the upload of data as id;
+        /// onMessage gets every message the server sends on it.
+        /// </summary>
+        private static async Task<TcpClientEx<DataUploadMessage>> StartRawUpload(DorreNexDevice device, string id, byte[] data,
+            Action<TcpClientEx<DataUploadMessage>, DataUploadMessage> onMessage)
+        {
+            var app = new TcpClientEx<DataUploadMessage>(new DataUploadMessageProcessor(),
+                new TcpClientConfig(1024, true, true, s => SingleAppClient.Utils.NetworkStreamExFactory(s, 1024, SslProtocols.None)));
+            app.MessageReadEvent += (_, message) => onMessage(app, message);
+            await app.Connect(IPAddress.Loopback, device.Config.AppServiceSettings.MediaServerPort);
+            var start = new StartUploadMediaMessage("Clip", id, data.Length, SingleAppClient.Utils.GetHash(data, 0, data.Length), device.Token(), "");
+            await app.WriteAsync(new DataUploadMessage(new DataUploadHeader(DataUploadCmdCode.StartUpload, JsonConvert.SerializeObject(start)), Array.Empty<byte>()));
+            return app;
+        }
+
+        private static DataUploadMessage ChunkReply(byte[] data, ChunkRequest request) =>
+            SingleAppClient.Utils.GetChunkMessage(request.Filename, request.Index, data.Skip(request.Index * request.Size).Take(request.Size).ToArray());
 
         private static byte[] MakeDebianPackage(string folder, string name, string version)
         {
