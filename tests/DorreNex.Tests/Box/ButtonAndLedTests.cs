@@ -40,13 +40,27 @@ namespace DorreNex.Tests.Box
             }
         }
 
-        private static ResetButtonWatcher ButtonHandler(string buttonFile, ILedService ledService, IIrControlClient irClient, IDeviceResetHandler resetHandler)
+        private volatile bool _pressSeen;
+
+        private ResetButtonWatcher ButtonHandler(string buttonFile, ILedService ledService, IIrControlClient irClient, IDeviceResetHandler resetHandler)
         {
             var fileWatcher = new LinuxFileWatcher(new FileSystem(), buttonFile,
                 new LinuxFileWatcherConfig(TimeSpan.FromMilliseconds(50), TimeSpan.FromMilliseconds(10), TimeSpan.FromSeconds(1)));
             var buttonWatcher = new ResetButtonWatcher(new FileSystem(), fileWatcher);
             new ResetButtonHandler(buttonWatcher, ledService, irClient, resetHandler);
+            // Subscribed after the button watcher, so it has taken the press when this is set.
+            fileWatcher.Changed += (_, _) => _pressSeen |= File.ReadAllText(buttonFile).Trim() == "0";
             return buttonWatcher;
+        }
+
+        /// <summary>
+        /// Presses the button and waits until the watcher has read the press, however late its
+        /// polling runs on a busy machine.
+        /// </summary>
+        private async Task Press(string buttonFile)
+        {
+            SetButton(buttonFile, "0");
+            await Until(() => _pressSeen);
         }
 
         [Fact]
@@ -60,9 +74,8 @@ namespace DorreNex.Tests.Box
             var resetHandler = Stub<IDeviceResetHandler>.Create(out var reset);
             string button = TempFile("1");
             using var buttonWatcher = ButtonHandler(button, ledService, irClient, resetHandler);
-            await Task.Delay(300);
 
-            SetButton(button, "0");
+            await Press(button);
             await Task.Delay(300);
             SetButton(button, "1");
             using TcpClient peer = await irPeer.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(5));
@@ -85,9 +98,8 @@ namespace DorreNex.Tests.Box
             var irClient = Stub<IIrControlClient>.Create(out var ir);
             string button = TempFile("1");
             using var buttonWatcher = ButtonHandler(button, ledService, irClient, resetHandler);
-            await Task.Delay(300);
 
-            SetButton(button, "0");
+            await Press(button);
             await Task.Delay(TimeSpan.FromSeconds(6));
             SetButton(button, "1");
             await Until(() => !reset.Calls.IsEmpty);
